@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.SceneManagement;
+
+public class MovieTutorialScript : MonoBehaviour {
+}
