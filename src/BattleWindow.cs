@@ -188,7 +188,7 @@ public class BattleWindow : WindowScript {
 		if (!isReplay) {
 
 			//After attacking a field village / neutral camp
-			if(Battles.instance.Report.status == (int)ResultType.win){
+			if(Battles.instance.Report.won){
 				if(Battles.instance.Report.defender.type == (int)BattleSide.player){
 					
 					//Go to home screen

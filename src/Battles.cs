@@ -511,7 +511,7 @@ public class Battles : MonoBehaviour {
 		// The battle window opens only outside the tutorial. Everywhere else, WindowInstace is
 		// checked for null before use.
 		if(StaticData.MyCastle.tutorial_step == 0) {
-			GuiManager.gui.OpenWindow(GUIName.BattleWindow);
+			GuiManager.gui.OpenWindow((int)StaticData.Windows.BattleWindow);
 			WindowInstace = GuiManager.gui.currentWindow as BattleWindow;
 		}
 		

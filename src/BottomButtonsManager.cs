@@ -107,7 +107,7 @@ public class BottomButtonsManager : MonoBehaviour
 	{
 		// The collect button is shown only in normal mode, and only when at least one building can
 		// collect.
-		if (Village.instance.GameMode == Mode.Normal)
+		if (Village.instance.GameMode == Mode.View)
 		{
 			foreach (var b in StaticData.MyCastleBuildings.Values)
 			{

@@ -72,7 +72,7 @@ public class BuyResourceWindow : WindowScript {
 		btnWealthBuy.SetActive(false);
 
 		// Responses are not cached, because prices and availability change after every purchase.
-		ApiService.instance.Call("players/storages/list/wealth.json", null, OnWealthPackagesResponse, cacheResponse: false);
+		ApiService.instance.Call("players/storages/list/wealth.json", null, OnWealthPackagesResponse);
 	}
 
 	public void PopulateWorkers() {
@@ -86,7 +86,7 @@ public class BuyResourceWindow : WindowScript {
 		btnWorkersBuy.SetActive(false);
 		btnWealthBuy.SetActive(true);
 
-		ApiService.instance.Call("players/storages/list/workers.json", null, OnWorkersPackagesResponse, cacheResponse: false);
+		ApiService.instance.Call("players/storages/list/workers.json", null, OnWorkersPackagesResponse);
 	}
 
 	void HideButtons(ScaleInScript[] scaleInScripts) {

@@ -40,7 +40,7 @@ public class CampWindow : WindowScript {
 			buyId = Campaign.instance.clickedSubRegion.buyId, 
 			RegionId =  Campaign.instance.clickedSubRegion.RegionId
 		};
-		GuiManager.gui.CloseActiveWindow (closingCampaignWindow: true);
+		GuiManager.gui.CloseActiveWindow (force: true);
 		GuiManager.gui.SwitchScene ("Village");
 	}
 }

@@ -169,16 +169,16 @@ public class Campaign : MonoBehaviour
                         // opens. A positive value means a trip is already under way.
                         if (clickedRegion.travelRemainingTime.TotalSeconds == 0)
                         {
-                            GuiManager.gui.OpenWindow(CampaignWindowType.CampaignWindowGeneral);
+                            GuiManager.gui.OpenWindow((int)StaticData.Windows.CampaignWindowGeneral);
                         }
                         else if (clickedRegion.travelRemainingTime.TotalSeconds > 0)
                         {
-                            GuiManager.gui.OpenWindow(CampaignWindowType.CampaignWindowTravelingRegion);
+                            GuiManager.gui.OpenWindow((int)StaticData.Windows.CampaignWindowTravelingRegion);
                         }
                     }
                     else
                     {
-                        GuiManager.gui.OpenWindow(CampaignWindowType.CampaignWindowLocked);
+                        GuiManager.gui.OpenWindow((int)StaticData.Windows.CampaignWindowLocked);
                     }
                 }
                 else
@@ -205,7 +205,7 @@ public class Campaign : MonoBehaviour
                 isInertiaActive = false;
                 if (clickedSubRegion.outPost != null)
                 {
-                    GuiManager.gui.OpenWindow(CampaignWindowType.CampaignWindowOutpost);
+                    GuiManager.gui.OpenWindow((int)StaticData.Windows.CampaignWindowOutpost);
                 }
                 else
                 {
@@ -213,7 +213,7 @@ public class Campaign : MonoBehaviour
                     {
                         if (clickedSubRegion.hasCamp)
                         {
-                            GuiManager.gui.OpenWindow(CampaignWindowType.CampaignWindowCamp);
+                            GuiManager.gui.OpenWindow((int)StaticData.Windows.CampaignWindowCamp);
                         }
                         else
                         {
@@ -223,7 +223,7 @@ public class Campaign : MonoBehaviour
                             {
                                 if (clickedSubRegion.city)
                                 {
-                                    GuiManager.gui.OpenWindow(CampaignWindowType.CampaignWindowConquered);
+                                    GuiManager.gui.OpenWindow((int)StaticData.Windows.CampaignWindowConquered);
                                 }
                                 else
                                 {
@@ -235,13 +235,13 @@ public class Campaign : MonoBehaviour
                             {
                                 if (travelingRegion != null)
                                 {
-                                    GuiManager.gui.OpenWindow(CampaignWindowType.CampaignWindowTravelingRegion);
+                                    GuiManager.gui.OpenWindow((int)StaticData.Windows.CampaignWindowTravelingRegion);
                                 }
                                 else
                                 {
                                     if (!clickedSubRegion.captured)
                                     {
-                                        GuiManager.gui.OpenWindow(CampaignWindowType.CampaignWindowAttack);
+                                        GuiManager.gui.OpenWindow((int)StaticData.Windows.TakeSubRegion);
                                     }
                                 }
                             }
@@ -263,7 +263,7 @@ public class Campaign : MonoBehaviour
                 {
                     CampaignSounds.instance.PlayTap();
                 }
-                GuiManager.gui.OpenWindow(CampaignWindowType.CampaignWindowTravelingRegion);
+                GuiManager.gui.OpenWindow((int)StaticData.Windows.CampaignWindowTravelingRegion);
             }
 
         }
@@ -757,7 +757,7 @@ public class Campaign : MonoBehaviour
                         clickedSubRegion = sr;
                         if (clickedSubRegion.city)
                         {
-                            GuiManager.gui.OpenWindow(CampaignWindowType.CampaignWindowConquered);
+                            GuiManager.gui.OpenWindow((int)StaticData.Windows.CampaignWindowConquered);
                         }
                         else if (clickedSubRegion.holyCity)
                         {

@@ -191,7 +191,7 @@ public class ChatScript : MonoBehaviour
     public void OnPlayerVisitClicked()
     {
         Village.instance.ShowNeighbor(clickedPlayerId, playerMenuNamelbl.text, -1);
-        GuiManager.gui.OpenWindow((int)GameWindows.KINGDOMMAP);
+        GuiManager.gui.OpenWindow((int)StaticData.Windows.NeighborCastle);
         playerMenu.gameObject.SetActive(false);
     }
 

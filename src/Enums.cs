@@ -7,6 +7,19 @@ public enum BattleEventTypes
 	Target
 }
 
+/// <summary>
+/// A battle participant's type as BattleReportPlayer.type holds it; -1 is barbarians.
+/// </summary>
+public enum BattleSide
+{
+	player,
+	village,
+	city,
+	holy_city,
+	camp,
+	fort
+}
+
 public enum GradientDir
 {
 	Vertical,

@@ -459,7 +459,7 @@ public class GuiManager : MonoBehaviour {
     /// The button texts are keys, presumably resolved by the dialog's localisation component,
     /// rather than literal strings.
     /// </summary>
-    public void ShowConfirmDialogWindow(string Message, Action Confirm, Action Cancel, string okButtonText = "confirm_ok", string cancelButtonText = "confirm_cancel") {
+    public void ShowConfirmDialogWindow(string Message, Action Confirm, Action Cancel = null, string okButtonText = "confirm_ok", string cancelButtonText = "confirm_cancel") {
         ConfirmDialogWindow.Message.text = Message;
         ConfirmDialogWindow.OnOkClick = Confirm;
         ConfirmDialogWindow.OnCancelClick = Cancel;
@@ -469,7 +469,7 @@ public class GuiManager : MonoBehaviour {
         blackBackground.SetActive(true);
     }
 
-    public void ShowErrorDialogWindow(string Message, Action Ok, string okButtonText = "error_ok") {
+    public void ShowErrorDialogWindow(string Message, Action Ok = null, string okButtonText = "error_ok") {
         ErrorDialogWindow.Message.text = Message;
         ErrorDialogWindow.okButtonText.key = okButtonText;
         ErrorDialogWindow.OnOkClick = Ok;

@@ -421,7 +421,7 @@ public class HeaderManager : MonoBehaviour
             Destroy(btnRankingPulse);
             btnRankingPulse = null;
         }
-        GuiManager.gui.OpenWindow(GuiWindow.RANKING);
+        GuiManager.gui.OpenWindow((int)StaticData.Windows.Ranking);
     }
 
     public void OnSocialClick()
@@ -440,7 +440,7 @@ public class HeaderManager : MonoBehaviour
         }
         else
         {
-            GuiManager.gui.OpenWindow(GuiWindow.SOCIAL_MENU);
+            GuiManager.gui.OpenWindow((int)StaticData.Windows.SocialMenu);
         }
     }
 

@@ -8,7 +8,7 @@ using EnhancedUI.CustomEnhancedScroller;
 /// Scroller delegate that serves one of three lists, chosen by the isConversations, isBattleReports
 /// and isSystemMessage flags.
 /// </summary>
-public class MessagesScrollManager : MonoBehaviour, CustomEnhancedScroller.ICustomEnhancedScrollerDelegate {
+public class MessagesScrollManager : MonoBehaviour, ICustomEnhancedScrollerDelegate {
     public MessagesWindowScript messagesWindow;
     public CustomEnhancedScroller scroller;
     public Action loadNextPageAction;

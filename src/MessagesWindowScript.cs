@@ -228,7 +228,7 @@ public class MessagesWindowScript : WindowScript {
 		if (Village.instance.GameMode != Mode.Neighbor) {
 						GuiManager.gui.CloseActiveWindow (false);
 				} else {
-						GuiManager.gui.OpenWindow (WindowType.MyKingdomWindow);
+						GuiManager.gui.OpenWindow ((int)StaticData.Windows.NeighborCastle);
 				}
 
 

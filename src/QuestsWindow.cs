@@ -134,7 +134,7 @@ public class QuestsWindow : WindowScript
 		}
 
         StaticData.ParseJsonData(questResponse, true);
-        HeaderManager.instance.Populate(forceUpdate: true);
+        HeaderManager.instance.Populate(update: true);
 
         PopulateQuestNumbers();
 
@@ -423,7 +423,7 @@ public class QuestsWindow : WindowScript
 			// This quest is not yet completed, but shown for the first time
             q.is_shown = true;
             newQuestImage.SetActive(true);
-            HeaderManager.instance.PopulateQuestIcon(forceUpdate: true);
+            HeaderManager.instance.PopulateQuestIcon(update: true);
         }
 		else
 			newQuestImage.SetActive(false);
@@ -807,7 +807,7 @@ public class QuestsWindow : WindowScript
 		}
 
         StaticData.ParseJsonData(questResponse, true);
-        HeaderManager.instance.Populate(forceUpdate: true);
+        HeaderManager.instance.Populate(update: true);
 
         PopulateQuest(SelectedQuestId);
     }
@@ -825,7 +825,7 @@ public class QuestsWindow : WindowScript
         }
 
         StaticData.ParseJsonData(questResponse, true);
-        HeaderManager.instance.Populate(forceUpdate: true);
+        HeaderManager.instance.Populate(update: true);
         
         if (questResponse.ContainsKey("quest_id"))
         {
@@ -895,7 +895,7 @@ public class QuestsWindow : WindowScript
 		}
         
         StaticData.ParseJsonData(questResponse, true);
-        HeaderManager.instance.Populate(forceUpdate: true);
+        HeaderManager.instance.Populate(update: true);
 
         if (StaticData.Quests.ContainsKey(SelectedQuestId))
             StaticData.Quests.Remove(SelectedQuestId);
@@ -1495,6 +1495,6 @@ public class QuestsWindow : WindowScript
         }
 
         StaticData.ParseJsonData(questResponse, true);
-        HeaderManager.instance.Populate(forceUpdate: true);
+        HeaderManager.instance.Populate(update: true);
     }
 }

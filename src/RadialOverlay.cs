@@ -195,7 +195,7 @@ public class RadialOverlay : MonoBehaviour
 				Village.instance.StopCoroutine(animationCoroutine);
 			}
             animationCoroutine = Village.instance.StartCoroutine(StartScaleAnimation(false));
-            if (Village.instance.GameMode == STATESPRING.VILLAGE)
+            if (Village.instance.GameMode == Mode.View)
             {
                 BottomButtonsManager.instance.HideAll();
                 BottomButtonsManager.instance.CheckForCollectButton();
@@ -722,13 +722,13 @@ public class RadialOverlay : MonoBehaviour
                 // wealth, workers, gems. Any other shortfall gets a generic message.
                 if (reward.Wealth > 0 && StaticData.MyCastle.wealth < reward.Wealth)
                 {
-                    GuiManager.gui.OpenWindow(GuiWindowID.BuyResource);
+                    GuiManager.gui.OpenWindow((int)StaticData.Windows.BuyResource);
                     BuyResourceWindow tempWindow = GuiManager.gui.currentWindow as BuyResourceWindow;
                     tempWindow.PopulateWealth();
                 }
                 else if (reward.Workers > 0 && StaticData.MyCastle.workers < reward.Workers)
                 {
-                    GuiManager.gui.OpenWindow(GuiWindowID.BuyResource);
+                    GuiManager.gui.OpenWindow((int)StaticData.Windows.BuyResource);
                     BuyResourceWindow tempWindow = GuiManager.gui.currentWindow as BuyResourceWindow;
                     tempWindow.PopulateWorkers();
                 }

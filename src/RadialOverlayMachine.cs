@@ -51,7 +51,7 @@ public class RadialOverlayMachine : MonoBehaviour
 
     public void OnCreateClick()
     {
-        GuiManager.gui.OpenWindow(GuiWindowID.ComingSoon);
+        GuiManager.gui.OpenWindow((int)StaticData.Windows.ComingSoon);
         Hide();
     }
 

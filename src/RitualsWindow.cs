@@ -400,9 +400,9 @@ public class RitualsWindow : WindowScript
 			foreach (string itemString in itemsData.Keys)
 			{
                 InventoryItem item = StaticData.PlayerInventoryItems[int.Parse(itemString)];
-                if (item.type == InventoryItemTypes.None)
+                if (item.type == InventoryItemTypes.DiscoveryPoints)
                 {
-					// For untyped items, bonusValue is the amount, and the count sent by the
+					// For discovery point items, bonusValue is the amount, and the count sent by the
 					// server is ignored.
 					rewardAmount = item.bonusValue;
                 }
@@ -578,7 +578,7 @@ public class RitualsWindow : WindowScript
 		}
 		else if (resourcesWon.Items != null && resourcesWon.Items.Count > 0)
 		{
-            // Only the None and HealingTime item types get a message. Other types show the amount
+            // Only the DiscoveryPoints and HealingTime item types get a message. Other types show the amount
             // with an empty message.
             InventoryItemTypes typeAddedItem = InventoryItemTypes.DiscoveryPoints;
             foreach (InventoryItemTypes itemType in resourcesWon.Items.Keys)
@@ -586,7 +586,7 @@ public class RitualsWindow : WindowScript
                 typeAddedItem = itemType;
                 amount = resourcesWon.Items[itemType];
             }
-            if (typeAddedItem == InventoryItemTypes.None)
+            if (typeAddedItem == InventoryItemTypes.DiscoveryPoints)
             {
                 amount = StaticData.PlayerInventoryItems[resourceItemIdWon].bonusValue;
                 message = Translations.Translate("resources_added_sciencepoints");

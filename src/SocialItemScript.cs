@@ -111,7 +111,7 @@ public class SocialItemScript : MonoBehaviour {
 		form.Add("player_id", item.playerId.ToString());		
 	        // The friendship change is sent without waiting for the reply; the entry leaves the
 	        // list at once.
-	        ApiService.instance.Call("friendships/update.json", form);	
+	        ApiService.instance.Call("friendships/update.json", form, null);	
 		socialWindowScript.RemoveFriend(item);
 	}
 	

@@ -497,7 +497,7 @@ public class TakeSubRegionWindow : WindowScript {
             CaptureAllProvinces(currentRegion);
 
             if(clickedSubRegion.city){
-                GuiManager.gui.OpenWindow(GuiManager.WindowType.CITY_WINDOW);
+                GuiManager.gui.OpenWindow((int)StaticData.Windows.CampaignWindowConquered);
             }else{
                 RitualsWindow.ritualType = 1;
                 RitualsWindow.pulseInfo = true;

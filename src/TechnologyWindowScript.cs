@@ -152,7 +152,7 @@ public class TechnologyWindowScript : WindowScript {
 
 	void Start() {
 		
-		ApiService.instance.Call<string>("researches.json", null, OnResearchesDone);
+		ApiService.instance.Call("researches.json", null, OnResearchesDone);
 
 		MainScreen.SetActive(true);
 		DiscoveryPopup.SetActive(false);
@@ -469,7 +469,7 @@ public class TechnologyWindowScript : WindowScript {
 		btnText3.transform.parent.gameObject.SetActive(false);
 		btnText3.transform.parent.GetComponent<Button>().interactable = false;
 		btn3Active = false;
-		ApiService.instance.Call<string>("researches/check_dp_price/" + ResearchId + ".json", null, OnResearchGemsRequestDone);
+		ApiService.instance.Call("researches/check_dp_price/" + ResearchId + ".json", null, OnResearchGemsRequestDone);
 
 		if (DiscoveryBarAnimation != null) {
 			StopCoroutine(DiscoveryBarAnimation);
@@ -545,7 +545,7 @@ public class TechnologyWindowScript : WindowScript {
 	private void PopulateUnlockCost() {
 
 		// Gems Unlock
-		ApiService.instance.Call<string>("researches/check_research_price/" + ResearchId + ".json", null, OnUnlockGemsRequestDone);
+		ApiService.instance.Call("researches/check_research_price/" + ResearchId + ".json", null, OnUnlockGemsRequestDone);
 
 		UnlockPopupTitle.text = string.Format(Translations.Translate("technology_menu_popup_successfully_discovered"), Translations.Translate(StaticData.PlayerResearches[ResearchId].name));
 
@@ -921,7 +921,7 @@ public class TechnologyWindowScript : WindowScript {
 
 		spendPointsButtonsHolder.SetActive(false);
 		txtSpendPointsLoading.SetActive(true);
-		ApiService.instance.Call<string>("researches/add_points/" + ResearchId + "/" + spendPoints + ".json", data, OnAddPointsDone, true);
+		ApiService.instance.Call("researches/add_points/" + ResearchId + "/" + spendPoints + ".json", data, OnAddPointsDone, true);
 	}
 
 	public void OnAddPointsDone(string response) {
@@ -1010,7 +1010,7 @@ public class TechnologyWindowScript : WindowScript {
 			data.Add("gems", GemsUnlockPrice.ToString());
 		} 
 				
-		ApiService.instance.Call<string>("researches/research/" + ResearchId + ".json", data, OnUnlockDone, true);
+		ApiService.instance.Call("researches/research/" + ResearchId + ".json", data, OnUnlockDone, true);
 
 	}
 

@@ -136,7 +136,7 @@ public class TutorialCampaign : MonoBehaviour
                 // clickedSubRegion must be set before OpenWindow so the window is built for
                 // sub-region 0.
                 Campaign.instance.clickedSubRegion = Campaign.instance.Regions[1].SubRegions[0];
-                GuiManager.gui.OpenWindow(Window.TakeSubRegion);
+                GuiManager.gui.OpenWindow((int)StaticData.Windows.TakeSubRegion);
                 BlackOverlay.SetActive(false);
                 Baloon.gameObject.SetActive(false); // hide baloon
                 
@@ -171,7 +171,7 @@ public class TutorialCampaign : MonoBehaviour
             case 5:
                 HeaderManager.instance.HideAll();
                 Campaign.instance.clickedSubRegion = Campaign.instance.Regions[1].SubRegions[1];
-                GuiManager.gui.OpenWindow(Window.TakeSubRegion);
+                GuiManager.gui.OpenWindow((int)StaticData.Windows.TakeSubRegion);
                 BlackOverlay.SetActive(false);
                 Baloon.gameObject.SetActive(false); // hide baloon
 

@@ -189,6 +189,6 @@ public class VoyageWindow : WindowScript {
         // The journey starts even when the region list was absent, so clickedRegion keeps its old
         // remaining time in that case.
         Campaign.instance.StartDirigibleJourney(clickedRegion);
-        GuiManager.gui.OpenWindow((int)GameWindows.TRAVEL_MAP);
+        GuiManager.gui.OpenWindow((int)StaticData.Windows.CampaignWindowTravelingRegion);
     }
 }

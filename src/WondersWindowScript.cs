@@ -182,9 +182,9 @@ public class WondersWindowScript : WindowScript
 
 	public void OnUpgradeClick()
 	{
-		GuiManager.gui.OpenWindow(WindowType.BuildMenu);
+		GuiManager.gui.OpenWindow((int)StaticData.Windows.Buildings);
 		// Set after OpenWindow so the build menu returns to the wonder window when it closes.
-		BuildWindowScript.callbackWindow = (int)WindowType.Wonders;
+		BuildWindowScript.callbackWindow = (int)StaticData.Windows.Wonders;
 		BuildWindowScript build = GuiManager.gui.currentWindow as BuildWindowScript;
 		build.OnWonderClick(CurrentWonder);
 	}
@@ -193,7 +193,7 @@ public class WondersWindowScript : WindowScript
 	{
 		if (Village.instance.GameMode == Mode.Neighbor)
 		{
-			GuiManager.gui.OpenWindow(WindowType.NeighborCastle);
+			GuiManager.gui.OpenWindow((int)StaticData.Windows.NeighborCastle);
 		}
 		else
 		{

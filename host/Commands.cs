@@ -1,0 +1,326 @@
+// Plays Unity's part: delivers a person's input (taps on handlers, typing, touches), runs frames and
+// tells what the screen shows.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public class Session
+    {
+        const float WaitCap = 60f;
+        const int IdleFrames = 10;
+        const int FramesBetweenCommands = 5;
+
+        // Dialogs and fading texts, shown apart from the other texts.
+        static readonly string[] Fading = { "TextFadeOutScript", "FadeOutImageText", "FadeOutResources" };
+
+        public bool Quit { get; private set; }
+
+        // Starts the game as the host's start does: Login, then frames until nothing is pending.
+        public static Session Start(string apiUrl, string prefsFile)
+        {
+            Frames.Reset();
+            StaticData.API_URL = apiUrl;
+            PlayerPrefs.FilePath = prefsFile;
+            Scenes.Register();
+            SceneManager.LoadScene("Login");
+            Session session = new Session();
+            session.Run("wait");
+            return session;
+        }
+
+        // Runs one command line; returns what it prints (lines, each ending in a newline).
+        public string Run(string line)
+        {
+            string[] parts = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || parts[0].StartsWith("#"))
+            {
+                return string.Empty;
+            }
+            string rest = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+            try
+            {
+                switch (parts[0])
+                {
+                    case "call": return Call(rest);
+                    case "set": return SetField(rest);
+                    case "click": return Click(rest);
+                    case "wait": return Wait(rest);
+                    case "show": return Show(rest);
+                    case "quit": Quit = true; return string.Empty;
+                    default: return "error: unknown command " + parts[0] + "\n";
+                }
+            }
+            catch (HostError e)
+            {
+                return "error: " + e.Message + "\n";
+            }
+        }
+
+        class HostError : Exception
+        {
+            public HostError(string message) : base(message) { }
+        }
+
+        // call Type[.index].Method [args]: the tap on the control wired to that handler.
+        string Call(string rest)
+        {
+            string[] parts = rest.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            (Component target, string member) = Target(parts[0]);
+            string args = parts.Length > 1 ? parts[1] : string.Empty;
+            MethodInfo method = null;
+            object[] values = null;
+            foreach (MethodInfo m in Members(target.GetType()).OfType<MethodInfo>().Where(m => m.Name == member).OrderBy(m => m.IsPublic ? 0 : 1))
+            {
+                ParameterInfo[] ps = m.GetParameters();
+                string[] tokens = ps.Length == 0 ? new string[0] : args.Split(new[] { ' ' }, ps.Length, StringSplitOptions.RemoveEmptyEntries);
+                if ((ps.Length == 0 && args.Length > 0) || tokens.Length > ps.Length || ps.Skip(tokens.Length).Any(p => !p.HasDefaultValue))
+                {
+                    continue;
+                }
+                method = m;
+                values = ps.Select((p, i) => i < tokens.Length ? Convert(tokens[i], p.ParameterType) : p.DefaultValue).ToArray();
+                break;
+            }
+            if (method == null)
+            {
+                throw new HostError("no method " + member + " taking \"" + args + "\" on " + target.GetType().Name);
+            }
+            string output = string.Empty;
+            try
+            {
+                method.Invoke(target, values);
+            }
+            catch (TargetInvocationException e)
+            {
+                output = "exception: " + e.InnerException.GetType().Name + ": " + e.InnerException.Message + "\n";
+            }
+            Step(FramesBetweenCommands);
+            return output;
+        }
+
+        // set Type[.index].field text: types into the InputField, or sets the Slider or Toggle.
+        string SetField(string rest)
+        {
+            string[] parts = rest.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            (Component target, string member) = Target(parts[0]);
+            string text = parts.Length > 1 ? parts[1] : string.Empty;
+            FieldInfo field = Members(target.GetType()).OfType<FieldInfo>().FirstOrDefault(f => f.Name == member);
+            object control = field?.GetValue(target);
+            switch (control)
+            {
+                case InputField input:
+                    input.text = text;
+                    input.onEndEdit.Invoke(text);
+                    break;
+                case Slider slider:
+                    slider.value = float.Parse(text, CultureInfo.InvariantCulture);
+                    break;
+                case Toggle toggle:
+                    toggle.isOn = (bool)Convert(text, typeof(bool));
+                    break;
+                default:
+                    throw new HostError("no InputField, Slider or Toggle " + member + " on " + target.GetType().Name);
+            }
+            Step(FramesBetweenCommands);
+            return string.Empty;
+        }
+
+        // click x y: a touch (and the mouse) down for one frame, up the next.
+        string Click(string rest)
+        {
+            string[] xy = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (xy.Length != 2)
+            {
+                throw new HostError("click x y");
+            }
+            Vector2 at = new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+            Input.SetTouch(at, TouchPhase.Began);
+            Input.SetMouse(at, true);
+            Step(1);
+            Input.ClearTouches();
+            Input.SetTouch(at, TouchPhase.Ended);
+            Input.SetMouse(at, false);
+            Step(1);
+            Input.ClearTouches();
+            Step(FramesBetweenCommands);
+            return string.Empty;
+        }
+
+        // wait: frames until nothing is pending (capped); wait s: frames for s seconds of game time.
+        string Wait(string rest)
+        {
+            float start = Time.time;
+            if (rest.Length > 0)
+            {
+                float seconds = float.Parse(rest, CultureInfo.InvariantCulture);
+                for (int n = 0; Time.time - start < seconds && n < (seconds + 1f) * 60f * 20f; n++)
+                {
+                    Step(1);
+                }
+                return string.Empty;
+            }
+            int idle = 0;
+            for (int n = 0; idle < IdleFrames; n++)
+            {
+                if (n >= WaitCap * 60f)
+                {
+                    return "wait: still busy after " + WaitCap + " s\n";
+                }
+                Step(1);
+                idle = Frames.Idle ? idle + 1 : 0;
+            }
+            return string.Empty;
+        }
+
+        // Runs frames; while a request is in flight the clock gets a moment for the reply.
+        static void Step(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                if (WWW.InFlight > 0)
+                {
+                    Thread.Sleep(1);
+                }
+                Frames.Step();
+            }
+        }
+
+        // show [Type[.index]]: the scene, the open window, dialogs and fading texts, then "path: text"
+        // for each active Text and InputField (under that component when given).
+        string Show(string rest)
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("scene: ").Append(SceneManager.GetActiveScene().name).Append('\n');
+            WindowScript window = GuiManager.gui != null ? GuiManager.gui.currentWindow : null;
+            sb.Append("window: ").Append(window != null ? window.GetType().Name : "none").Append('\n');
+            foreach (WindowScript dialog in UnityEngine.Object.FindObjectsOfType<WindowScript>().Where(w => w.GetType().Name.EndsWith("Dialog")))
+            {
+                sb.Append("dialog: ").Append(dialog.GetType().Name).Append(": ").Append(string.Join(" | ", Texts(dialog.gameObject).Select(t => t.text))).Append('\n');
+            }
+            foreach (MonoBehaviour fading in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(b => Fading.Contains(b.GetType().Name)))
+            {
+                sb.Append("fading: ").Append(string.Join(" | ", Texts(fading.gameObject).Select(t => t.text))).Append('\n');
+            }
+            IEnumerable<GameObject> under = rest.Length > 0
+                ? new[] { Instance(rest).gameObject }
+                : UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null);
+            foreach (GameObject root in under)
+            {
+                foreach ((string path, string text) in Texts(root))
+                {
+                    sb.Append(path).Append(": ").Append(text).Append('\n');
+                }
+            }
+            return sb.ToString();
+        }
+
+        // The non-empty texts of active Text and InputField components, depth first, with their paths.
+        static IEnumerable<(string path, string text)> Texts(GameObject go)
+        {
+            if (!go.activeInHierarchy)
+            {
+                yield break;
+            }
+            foreach (Component c in go.GetComponents<Component>())
+            {
+                string text = c is Text t && t.enabled ? t.text : c is InputField i && i.enabled ? i.text : null;
+                if (!string.IsNullOrWhiteSpace(text))
+                {
+                    yield return (Path(go.transform), text.Replace("\n", "\\n"));
+                }
+            }
+            for (int i = 0; i < go.transform.childCount; i++)
+            {
+                foreach ((string, string) found in Texts(go.transform.GetChild(i).gameObject))
+                {
+                    yield return found;
+                }
+            }
+        }
+
+        static string Path(Transform t)
+        {
+            return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+        }
+
+        // "Type.member" or "Type[i].member".
+        static (Component target, string member) Target(string spec)
+        {
+            int dot = spec.LastIndexOf('.');
+            if (dot < 0)
+            {
+                throw new HostError("expected Type.member, got " + spec);
+            }
+            return (Instance(spec.Substring(0, dot)), spec.Substring(dot + 1));
+        }
+
+        // "Type" or "Type[i]": the i-th active instance of the game's (or the UI's) component type.
+        static Component Instance(string typeName)
+        {
+            int index = 0;
+            int bracket = typeName.IndexOf('[');
+            if (bracket > 0)
+            {
+                index = int.Parse(typeName.Substring(bracket + 1).TrimEnd(']'));
+                typeName = typeName.Substring(0, bracket);
+            }
+            Type type = FindType(typeName);
+            UnityEngine.Object[] found = UnityEngine.Object.FindObjectsOfType(type);
+            if (index >= found.Length)
+            {
+                throw new HostError("no active " + typeName + (index > 0 ? "[" + index + "]" : string.Empty));
+            }
+            return (Component)found[index];
+        }
+
+        static Type FindType(string name)
+        {
+            Type type = new[] { typeof(GuiManager).Assembly, typeof(Text).Assembly }
+                .SelectMany(a => a.GetTypes())
+                .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
+            if (type == null)
+            {
+                throw new HostError("no component type " + name);
+            }
+            return type;
+        }
+
+        // Fields and methods of the type and its bases, public or not.
+        static IEnumerable<MemberInfo> Members(Type type)
+        {
+            for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (MemberInfo m in t.GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    yield return m;
+                }
+            }
+        }
+
+        static object Convert(string text, Type type)
+        {
+            if (type == typeof(string))
+            {
+                return text;
+            }
+            if (type == typeof(bool))
+            {
+                return text == "1" || text == "on" || text.ToLowerInvariant() == "true";
+            }
+            if (type.IsEnum)
+            {
+                return Enum.Parse(type, text);
+            }
+            return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        }
+    }
+}

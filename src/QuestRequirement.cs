@@ -1,0 +1,6 @@
+public class QuestRequirement
+{
+	public int current;
+	public string text;
+	public int total;
+}

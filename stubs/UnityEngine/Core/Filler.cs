@@ -1,0 +1,123 @@
+// Stand-in for Unity's engine (UnityEngine): fills the serialized references that the missing scene files and prefabs would set.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    internal static class Filler
+    {
+        static readonly Assembly engine = typeof(Object).Assembly;
+        static List<Type> chain = new List<Type>();
+
+        internal static bool IsGame(Type t) { return t.Assembly != engine; }
+
+        /// <summary>Unity's serialized fields of a script: public and not hidden or non-serialized, or [SerializeField].</summary>
+        internal static IEnumerable<FieldInfo> Fields(Type type, bool hiddenToo)
+        {
+            for (Type t = type; t != null && IsGame(t); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    bool open = f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute)) && (hiddenToo || !f.IsDefined(typeof(HideInInspector)));
+                    if (!f.IsInitOnly && (open || f.IsDefined(typeof(SerializeField))))
+                    {
+                        yield return f;
+                    }
+                }
+            }
+        }
+
+        internal static void FillScene()
+        {
+            foreach (GameObject go in Frames.objects.Where(g => !g.transform.root.gameObject.keptOnLoad).ToArray())
+            {
+                foreach (Component c in go.components.ToArray())
+                {
+                    Fill(c);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Each null field gets the scene's instance of a game script, else a new child named after the field
+        /// carrying what it needs, whose own fields are filled in turn. A type already being filled further up
+        /// this chain gets nothing new (its field stays null), so filling ends.
+        /// </summary>
+        internal static void Fill(Component c)
+        {
+            Type type = c.GetType();
+            if (!IsGame(type) || chain.Contains(type))
+            {
+                return;
+            }
+            chain.Add(type);
+            try
+            {
+                foreach (FieldInfo f in Fields(type, false))
+                {
+                    if (f.GetValue(c) == null)
+                    {
+                        f.SetValue(c, Value(c, f.FieldType, f.Name));
+                    }
+                }
+            }
+            finally
+            {
+                chain.Remove(type);
+            }
+        }
+
+        static object Value(Component owner, Type t, string name)
+        {
+            if (t == typeof(string))
+            {
+                return "";
+            }
+            if (t == typeof(GameObject))
+            {
+                return Child(owner, name, false);
+            }
+            if (t.IsAbstract || !typeof(Object).IsAssignableFrom(t))
+            {
+                return null;
+            }
+            if (typeof(Transform).IsAssignableFrom(t))
+            {
+                return Child(owner, name, t == typeof(RectTransform)).transform;
+            }
+            if (!typeof(Component).IsAssignableFrom(t))
+            {
+                return Resources.Blank(t, name);
+            }
+            if (IsGame(t))
+            {
+                Component existing = Frames.objects.SelectMany(g => g.components).FirstOrDefault(t.IsInstanceOfType);
+                if (existing != null)
+                {
+                    return existing;
+                }
+            }
+            if (chain.Contains(t))
+            {
+                return null;
+            }
+            GameObject child = Child(owner, name, t.Namespace == "UnityEngine.UI");
+            Component made = child.Attach(t);
+            Fill(made);
+            return made;
+        }
+
+        static GameObject Child(Component owner, string name, bool rect)
+        {
+            GameObject parent = owner.gameObject;
+            GameObject g = new GameObject(name, rect || parent.transform is RectTransform, !parent.asset);
+            g.asset = parent.asset;
+            g.placeholder = true;
+            g.transform.parentTf = parent.transform;
+            parent.transform.children.Add(g.transform);
+            return g;
+        }
+    }
+}

@@ -1,0 +1,65 @@
+// Stand-in for Unity's engine (UnityEngine): Resources, answering blank placeholders for the missing art and prefabs.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        internal static Dictionary<string, Object> cache = new Dictionary<string, Object>();
+
+        /// <summary>How many blank assets LoadAll answers for any folder.</summary>
+        const int LoadAllCount = 32;
+
+        /// <summary>What a placeholder GameObject adds on GetComponent, as the missing prefab would have carried it.</summary>
+        internal static bool Answers(Type t)
+        {
+            return typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform) && t != typeof(Camera);
+        }
+
+        internal static Object Blank(Type t, string name)
+        {
+            Object o = (Object)Activator.CreateInstance(t, true);
+            o.name = name;
+            return o;
+        }
+
+        public static Object Load(string path) { return Load(path, typeof(GameObject)); }
+
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            Object o;
+            string key = systemTypeInstance.FullName + ":" + path;
+            if (!cache.TryGetValue(key, out o))
+            {
+                string name = path.Substring(path.LastIndexOf('/') + 1);
+                if (typeof(Component).IsAssignableFrom(systemTypeInstance))
+                {
+                    o = ((GameObject)Load(path, typeof(GameObject))).GetComponent(systemTypeInstance);
+                }
+                else if (systemTypeInstance == typeof(GameObject))
+                {
+                    GameObject go = new GameObject(name, true, false);
+                    go.asset = go.placeholder = true;
+                    o = go;
+                }
+                else
+                {
+                    o = Blank(systemTypeInstance, name);
+                }
+                cache[key] = o;
+            }
+            return o;
+        }
+
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            return Enumerable.Range(0, LoadAllCount).Select(i => Load<T>(path + "/" + i)).ToArray();
+        }
+
+        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
+    }
+}

@@ -1,0 +1,49 @@
+// Stand-in for Unity's engine (UnityEngine.Animator): keeps its parameters and the state last played; animates nothing.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class RuntimeAnimatorController : Object
+    {
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal int hash;
+
+        public int shortNameHash { get { return hash; } }
+    }
+
+    public class Animator : Behaviour
+    {
+        public float speed = 1f;
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
+        AnimatorStateInfo state;
+
+        // CRC-32 of the name, as Unity hashes state and parameter names.
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in System.Text.Encoding.UTF8.GetBytes(name))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++)
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            return (int)~crc;
+        }
+
+        public void SetTrigger(string name) { parameters[StringToHash(name)] = true; }
+        public void SetTrigger(int id) { parameters[id] = true; }
+        public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
+        public void SetBool(int id, bool value) { parameters[id] = value; }
+        public bool GetBool(string name) { object v; return parameters.TryGetValue(StringToHash(name), out v) && (bool)v; }
+
+        public void Play(string stateName) { state.hash = StringToHash(stateName); }
+        public void Play(string stateName, int layer, float normalizedTime) { state.hash = StringToHash(stateName); }
+        public void CrossFade(int stateNameHash, float transitionDuration, int layer, float normalizedTime) { state.hash = stateNameHash; }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return state; }
+    }
+}
