@@ -16,7 +16,7 @@ namespace Host
     public class Session
     {
         const float WaitCap = 60f;
-        const int IdleFrames = 10;
+        const int IdleFrames = 120;
         const int FramesBetweenCommands = 5;
 
         // Dialogs and fading texts, shown apart from the other texts.
@@ -220,7 +220,38 @@ namespace Host
                     sb.Append(path).Append(": ").Append(text).Append('\n');
                 }
             }
+            if (rest.Length == 0)
+            {
+                foreach (GameObject root in under.Where(g => !(g.transform is RectTransform)))
+                {
+                    foreach (Transform t in root.transform)
+                    {
+                        Map(t, sb);
+                    }
+                }
+            }
             return sb.ToString();
+        }
+
+        // "map: path Script @ x,y" for each active object in the world (not UI) carrying a game script, at its
+        // screen point.
+        static void Map(Transform t, StringBuilder sb)
+        {
+            if (!t.gameObject.activeSelf)
+            {
+                return;
+            }
+            MonoBehaviour script = t.GetComponents<MonoBehaviour>().FirstOrDefault(b => b.GetType().Assembly == typeof(GuiManager).Assembly);
+            if (script != null && !(t is RectTransform))
+            {
+                Vector3 at = Camera.main.WorldToScreenPoint(t.position);
+                sb.Append("map: ").Append(Path(t)).Append(' ').Append(script.GetType().Name).Append(" @ ")
+                    .Append(at.x.ToString("F0", CultureInfo.InvariantCulture)).Append(',').Append(at.y.ToString("F0", CultureInfo.InvariantCulture)).Append('\n');
+            }
+            foreach (Transform child in t)
+            {
+                Map(child, sb);
+            }
         }
 
         // The non-empty texts of active Text and InputField components, depth first, with their paths.

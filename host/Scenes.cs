@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -23,13 +24,13 @@ namespace Host
             ["Login"] = new[]
             {
                 ("Main Camera", new[] { typeof(Camera) }),
-                ("Canvas", new[] { typeof(RectTransform), typeof(Canvas), typeof(GuiManager) }),
+                ("Canvas", new[] { typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler), typeof(GuiManager) }),
                 ("Login", new[] { typeof(RectTransform), typeof(Login), typeof(ApiService) }),
             },
             ["Village"] = new[]
             {
                 ("Main Camera", new[] { typeof(Camera), typeof(CameraScript) }),
-                ("Canvas", new[] { typeof(RectTransform), typeof(Canvas), typeof(GuiManager) }),
+                ("Canvas", new[] { typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler), typeof(GuiManager) }),
                 ("Village", new[] { typeof(Village) }),
                 ("ApiService", new[] { typeof(ApiService) }),
                 ("Analytics", new[] { typeof(Analytics) }),
@@ -46,7 +47,7 @@ namespace Host
             ["Campaign"] = new[]
             {
                 ("Main Camera", new[] { typeof(Camera), typeof(CameraScript) }),
-                ("Canvas", new[] { typeof(RectTransform), typeof(Canvas), typeof(GuiManager) }),
+                ("Canvas", new[] { typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler), typeof(GuiManager) }),
                 ("Campaign", new[] { typeof(Campaign) }),
                 ("ApiService", new[] { typeof(ApiService) }),
                 ("Analytics", new[] { typeof(Analytics) }),
@@ -102,19 +103,54 @@ namespace Host
             (typeof(GuiManager), "Footer", "FooterManager"),
             (typeof(GuiManager), "bottomButtons", "BottomButtonsManager"),
             (typeof(RadialOverlay), "MainCanvas", "Canvas"),
+            (typeof(QuestSystem), "questCanvas", "QuestSystem"),
         };
 
-        // Fields whose object carries more than the field's own component: owner type, field, components.
-        static readonly (Type owner, string field, Type[] components)[] Parts =
+        // Objects the scene file gives a field: owner type, [holder/]field, active at start, components (the
+        // field's own type is added). Skipped when the scene already holds that type (the filling links it).
+        static readonly (Type owner, string field, bool active, Type[] components)[] Parts =
         {
-            (typeof(Campaign), "dirigible", new[] { typeof(BoxCollider) }),
-            (typeof(RadialOverlay), "OverlayWealth", new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(RadialOverlayWealth) }),
-            (typeof(RadialOverlay), "OverlayGoods", new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(RadialOverlayGoods) }),
-            (typeof(RadialOverlay), "OverlayMilitary", new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(RadialOverlayMilitary) }),
-            (typeof(RadialOverlay), "OverlayUnits", new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(RadialOverlayUnits) }),
-            (typeof(RadialOverlay), "OverlayWonders", new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(RadialOverlayWonders) }),
-            (typeof(RadialOverlay), "OverlayMachine", new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(RadialOverlayMachine) }),
-            (typeof(RadialOverlay), "OverlayCastle", new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(RadialOverlayCastle) }),
+            (typeof(Campaign), "dirigible", true, new[] { typeof(BoxCollider) }),
+            (typeof(FooterManager), "shield/shieldTimer", true, Ui),
+            (typeof(QuestSystem), "particleCamera", true, new Type[0]),
+            (typeof(RadialOverlay), "OverlayWealth", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
+            (typeof(RadialOverlay), "OverlayGoods", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
+            (typeof(RadialOverlay), "OverlayMilitary", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
+            (typeof(RadialOverlay), "OverlayUnits", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
+            (typeof(RadialOverlay), "OverlayWonders", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
+            (typeof(RadialOverlay), "OverlayMachine", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
+            (typeof(RadialOverlay), "OverlayCastle", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
+            (typeof(GuiManager), "ConfirmDialogWindow", false, Ui),
+            (typeof(GuiManager), "ErrorDialogWindow", false, Ui),
+            (typeof(GuiManager), "LoadingDialogWindow", false, Ui),
+            (typeof(GuiManager), "questsWindow", false, Ui),
+            (typeof(GuiManager), "socialWindow", false, Ui),
+            (typeof(GuiManager), "inventoryWindow", false, Ui),
+            (typeof(GuiManager), "gemsStoreWindow", false, Ui),
+            (typeof(GuiManager), "missingResourceWindow", false, Ui),
+            (typeof(GuiManager), "profileWindow", false, Ui),
+            (typeof(GuiManager), "unitPopupWindow", false, Ui),
+            (typeof(Village), "ConfirmBuildCanvas", false, Ui),
+            (typeof(Village), "ConfirmExpansionCanvas", false, Ui),
+            (typeof(Village), "MyOffense", false, new Type[0]),
+            (typeof(Village), "Neighbor", false, new Type[0]),
+        };
+
+        // Fields that reference a prefab (an asset, not a scene object): owner type, field.
+        static readonly (Type owner, string field)[] Prefabs =
+        {
+            (typeof(GuiManager), "fadeOutText"),
+            (typeof(GuiManager), "fadeOutImageText"),
+            (typeof(GuiManager), "guildWindow"),
+            (typeof(GuiManager), "ritualsWindow"),
+            (typeof(GuiManager), "loginRegisterWindow"),
+            (typeof(GuiManager), "goodsPopup"),
+        };
+
+        // Fields the scene file leaves empty: they hold Unity's null object, which the filling passes by.
+        static readonly (Type owner, string field)[] Empty =
+        {
+            (typeof(GuiManager), "currentWindow"),
         };
 
         // Array fields the scene file fills: owner type, field, number of elements (each a child object).
@@ -133,6 +169,8 @@ namespace Host
             (typeof(BuildingsSounds), "MillitaryBuildings", 1),
             (typeof(WindowsSounds), "KingdomEvents", 1),
             (typeof(CampaignSounds), "TravelInProgressPopupAmbient", 1),
+            (typeof(RegionCanvas), "StarsActive", SubRegionsPerRegion),
+            (typeof(RegionCanvas), "StarsInactive", SubRegionsPerRegion),
         };
 
         public static void Register()
@@ -152,37 +190,11 @@ namespace Host
             }
             roots["Main Camera"].tag = "MainCamera";
 
-            List<Component> all = roots.Values.SelectMany(g => g.GetComponents<Component>()).ToList();
-            foreach ((Type owner, string field, string root) in Links)
+            foreach (Component c in Made(roots))
             {
-                Component c = all.FirstOrDefault(owner.IsInstanceOfType);
-                if (c != null && roots.ContainsKey(root))
+                foreach ((Type owner, string field, string root) in Links.Where(l => l.owner.IsInstanceOfType(c) && roots.ContainsKey(l.root)))
                 {
-                    Set(c, field, roots[root]);
-                }
-            }
-            foreach ((Type owner, string field, Type[] components) in Parts)
-            {
-                Component c = all.FirstOrDefault(owner.IsInstanceOfType);
-                if (c != null)
-                {
-                    Set(c, field, Child(c.gameObject, field, components));
-                }
-            }
-
-            foreach ((Type owner, string field, int count) in Arrays)
-            {
-                Component c = all.FirstOrDefault(owner.IsInstanceOfType);
-                if (c != null)
-                {
-                    FieldInfo f = owner.GetField(field);
-                    Type element = f.FieldType.GetElementType();
-                    Array items = Array.CreateInstance(element, count);
-                    for (int i = 0; i < count; i++)
-                    {
-                        items.SetValue(Child(c.gameObject, count == 1 ? field : field + i, element).GetComponent(element), i);
-                    }
-                    f.SetValue(c, items);
+                    Field(c, field).SetValue(c, Value(roots[root], Field(c, field).FieldType));
                 }
             }
 
@@ -192,7 +204,7 @@ namespace Host
                 gui.allWindows = new WindowScript[Enum.GetValues(typeof(StaticData.Windows)).Length];
                 foreach (KeyValuePair<StaticData.Windows, Type> w in windows)
                 {
-                    gui.allWindows[(int)w.Key] = (WindowScript)Child(roots["Canvas"], w.Key.ToString(), typeof(RectTransform), w.Value).GetComponent(w.Value);
+                    gui.allWindows[(int)w.Key] = (WindowScript)Make(roots["Canvas"], w.Key.ToString(), w.Value, true, Ui);
                 }
             }
 
@@ -200,26 +212,84 @@ namespace Host
             {
                 BuildRegions(roots["Campaign"].GetComponent<Campaign>());
             }
+
+            List<Component> made = Made(roots);
+            HashSet<Type> present = new HashSet<Type>(made.Select(c => c.GetType()));
+            foreach (Component c in made)
+            {
+                foreach ((Type owner, string field, int count) in Arrays.Where(a => a.owner.IsInstanceOfType(c)))
+                {
+                    Type element = Field(c, field).FieldType.GetElementType();
+                    Array items = Array.CreateInstance(element, count);
+                    for (int i = 0; i < count; i++)
+                    {
+                        items.SetValue(Make(c.gameObject, count == 1 ? field : field + i, element, true), i);
+                    }
+                    Field(c, field).SetValue(c, items);
+                }
+                foreach ((Type owner, string path, bool active, Type[] components) in Parts.Where(p => p.owner.IsInstanceOfType(c)))
+                {
+                    FieldInfo f = Field(c, path.Substring(path.LastIndexOf('/') + 1));
+                    if (!(f.FieldType.Assembly == owner.Assembly && present.Contains(f.FieldType)))
+                    {
+                        GameObject parent = c.gameObject;
+                        foreach (string holder in path.Split('/').SkipLast(1))
+                        {
+                            parent = parent.transform.Find(holder)?.gameObject ?? Child(parent, holder, Ui);
+                        }
+                        f.SetValue(c, Make(parent, f.Name, f.FieldType, active, components));
+                    }
+                }
+                foreach ((Type owner, string field) in Prefabs.Where(p => p.owner.IsInstanceOfType(c)))
+                {
+                    Field(c, field).SetValue(c, Resources.Load(owner.Name + "/" + field, Field(c, field).FieldType));
+                }
+                foreach ((Type owner, string field) in Empty.Where(e => e.owner.IsInstanceOfType(c)))
+                {
+                    GameObject gone = new GameObject(field, Field(c, field).FieldType);
+                    Field(c, field).SetValue(c, gone.GetComponent(Field(c, field).FieldType));
+                    UnityEngine.Object.DestroyImmediate(gone);
+                }
+                if (c is QuestSystem quests)
+                {
+                    quests.particleCamera.targetTexture = new RenderTexture(Screen.width, Screen.height, 0);
+                }
+            }
         }
 
-        // Campaign.Regions is indexed by region id, each region's SubRegions by the sub-region's place.
+        // Campaign.Regions is indexed by region id (three regions an island, islands side by side),
+        // each region's SubRegions by the sub-region's place; sub-regions show when the region opens.
         static void BuildRegions(Campaign campaign)
         {
             campaign.Regions = new CampaignRegion[CampaignRegions + 1];
             for (int r = 1; r <= CampaignRegions; r++)
             {
-                GameObject region = Child(campaign.gameObject, "Region" + r, typeof(PolygonCollider2D), typeof(CampaignRegion));
+                CampaignRegion region = (CampaignRegion)Make(campaign.gameObject, "Region" + r, typeof(CampaignRegion), true, typeof(PolygonCollider2D));
                 region.tag = "Region";
-                CampaignRegion cr = region.GetComponent<CampaignRegion>();
-                cr.SubRegions = new CampaignSubRegion[SubRegionsPerRegion];
+                region.transform.position = new Vector3(-18f + (r - 1) / 3 * 12f, -12f + (r - 1) % 3 * 12f, 0f);
+                region.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-5f, -5f), new Vector2(5f, -5f), new Vector2(5f, 5f), new Vector2(-5f, 5f) };
+                region.SubRegionsParent = (GameObject)Make(region.gameObject, "SubRegionsParent", typeof(GameObject), false);
+                region.RegionCanvasScript = (RegionCanvas)Make(region.gameObject, "RegionCanvasScript", typeof(RegionCanvas), true, Ui);
+                region.SubRegions = new CampaignSubRegion[SubRegionsPerRegion];
                 for (int s = 0; s < SubRegionsPerRegion; s++)
                 {
-                    GameObject sub = Child(region, "SubRegion" + (s + 1), typeof(PolygonCollider2D), typeof(CampaignSubRegion));
-                    sub.tag = "SubRegion";
-                    cr.SubRegions[s] = sub.GetComponent<CampaignSubRegion>();
+                    region.SubRegions[s] = (CampaignSubRegion)Make(region.SubRegionsParent, "SubRegion" + (s + 1), typeof(CampaignSubRegion), true, typeof(PolygonCollider2D));
+                    region.SubRegions[s].tag = "SubRegion";
+                    region.SubRegions[s].transform.localPosition = new Vector3(-4f + 2f * s, 0f, 0f);
                 }
-                campaign.Regions[r] = cr;
+                campaign.Regions[r] = region;
             }
+        }
+
+        // Every component of the objects built so far.
+        static List<Component> Made(Dictionary<string, GameObject> roots)
+        {
+            return roots.Values.SelectMany(g => g.GetComponentsInChildren<Component>(true)).ToList();
+        }
+
+        static FieldInfo Field(Component owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         }
 
         static GameObject Child(GameObject parent, string name, params Type[] components)
@@ -229,14 +299,19 @@ namespace Host
             return go;
         }
 
-        // Sets a field to the object, its transform or its component, as the field's type asks.
-        static void Set(Component owner, string field, GameObject value)
+        // A child object for a field of the given type, carrying that type (when a script) and the extras;
+        // returns what the field takes: the object, its transform or the component.
+        static object Make(GameObject parent, string name, Type type, bool active, params Type[] extras)
         {
-            FieldInfo f = owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            object v = f.FieldType == typeof(GameObject) ? value
-                : typeof(Transform).IsAssignableFrom(f.FieldType) ? value.transform
-                : (object)value.GetComponent(f.FieldType);
-            f.SetValue(owner, v);
+            bool script = typeof(Component).IsAssignableFrom(type) && !typeof(Transform).IsAssignableFrom(type);
+            GameObject go = Child(parent, name, script ? extras.Append(type).ToArray() : extras);
+            go.SetActive(active);
+            return Value(go, type);
+        }
+
+        static object Value(GameObject go, Type type)
+        {
+            return type == typeof(GameObject) ? go : typeof(Transform).IsAssignableFrom(type) ? go.transform : (object)go.GetComponent(type);
         }
     }
 }

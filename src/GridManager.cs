@@ -82,8 +82,8 @@ public class GridManager : MonoBehaviour
         {
             for (int x = 0; x < size; x++)
             {
-                bool horizontal = y >= d.y && x < Mathf.Clamp(d.y + 12, 0, 30);
-                bool vertical = x >= d.x && y < Mathf.Clamp(d.x + 12, 0, 30);
+                bool horizontal = y >= d.y && y < d.y + 12 && x < Mathf.Clamp(d.y + 12, 0, 30);
+                bool vertical = x >= d.x && x < d.x + 12 && y < Mathf.Clamp(d.x + 12, 0, 30);
                 if (horizontal || vertical)
                 {
                     AddPad(defensePads, defenseGrid.transform, new Vector2(x, y));

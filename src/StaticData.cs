@@ -170,7 +170,7 @@ public static class StaticData
 		if (data.TryGetValue("buildings", out v))
 			BuildingsInfo = ParseTable(v, BuildingsInfo, update, "id", ParseBuilding);
 		if (data.TryGetValue("wonders", out v))
-			Wonders = ParseTable(v, Wonders, update, "id", d => new Wonder { id = Int(d, "id"), name = Str(d, "name"), level = Int(d, "level") });
+			Wonders = ParseTable(v, Wonders, update, "id", d => new Wonder { id = Int(d, "id"), level = Int(d, "level") });
 		if (data.TryGetValue("available_buildings", out v))
 			AvailableBuildings = ((List<object>)v).ConvertAll(Convert.ToInt32);
 		if (data.TryGetValue("player", out v))
@@ -212,9 +212,9 @@ public static class StaticData
 		if (data.TryGetValue("event_machine", out v))
 		{
 			Dictionary<string, object> d = (Dictionary<string, object>)v;
-			MyEventMachine = new EventMachine { id = Int(d, "id"), rank = Int(d, "rank") };
+			MyEventMachine = new EventMachine { rank = Int(d, "rank") };
 			if (d.TryGetValue("machine_event", out v))
-				MyEventMachine.MachineEvent = new MachineEvent { id = Int((Dictionary<string, object>)v, "id"), eventTime = Int((Dictionary<string, object>)v, "event_time") };
+				MyEventMachine.MachineEvent = new MachineEvent { eventTime = Int((Dictionary<string, object>)v, "event_time") };
 		}
 	}
 
@@ -267,7 +267,6 @@ public static class StaticData
 		guild.gems = Int(data, "gems");
 		guild.acceptNewMembers = Bool(data, "accept_new_members");
 		guild.newMemberAgeRequirement = Int(data, "new_member_age_req");
-		guild.warFrequency = Int(data, "war_frequency");
 		guild.bannerFormIndex = Int(data, "flag_form", 1);
 		guild.bannerSymbolIndex = Int(data, "flag_symbol", 1);
 		guild.bannerColorIndex = Int(data, "flag_color", 1);
@@ -279,7 +278,6 @@ public static class StaticData
 		guild.socialSkillLevel = Int(data, "social_skill_level");
 		guild.supportSkillLevel = Int(data, "support_skill_level");
 		guild.currentEvent = Int(data, "current_event");
-		guild.currentEventStartTime = Int(data, "current_event_start_time");
 		guild.currentEventEndTime = Int(data, "current_event_end_time");
 		object v;
 		if (data.TryGetValue("event_prices", out v))
@@ -583,7 +581,6 @@ public static class StaticData
 	{
 		InventoryItem item = new InventoryItem();
 		item.id = Int(d, "id");
-		item.name = Str(d, "name");
 		item.type = (InventoryItemTypes)Enum.Parse(typeof(InventoryItemTypes), Str(d, "type"));
 		item.amount = Int(d, "amount");
 		item.price = Int(d, "price");
