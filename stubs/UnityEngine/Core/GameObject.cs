@@ -119,7 +119,7 @@ namespace UnityEngine
             {
                 c = Attach(type);
                 Filler.Fill(c);
-                WakeComponents();
+                Frames.Activate(c);
             }
             return c;
         }
