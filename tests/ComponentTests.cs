@@ -51,14 +51,14 @@ public class ComponentTests
         Text text = new GameObject("Amount").AddComponent<Text>();
         RollingNumberEffect effect = text.gameObject.AddComponent<RollingNumberEffect>();
 
-        effect.UpdateNumber(25300, 1f, string.Empty, "/30,000");
+        effect.UpdateNumber(1234567, 0.5f, "+", string.Empty);
         Frames.Step();
-        Assert.NotEqual("25,300/30,000", text.text);
-        for (int i = 0; i < 120 && effect.GetCurrentNumber() != 25300; i++)
+        Assert.NotEqual("+1,234,567", text.text);
+        for (int i = 0; i < 120 && effect.GetCurrentNumber() != 1234567; i++)
         {
             Frames.Step();
         }
 
-        Assert.Equal("25,300/30,000", text.text);
+        Assert.Equal("+1,234,567", text.text);
     }
 }

@@ -31,13 +31,12 @@ public class DataLayerTests
         EngineFixture.LoadStartup();
 
         // As InventoryItemScript parses the reply to using an item.
-        StaticData.ParseJsonData(EngineFixture.Reply("""{"player":{"discovery_points":6},"inventory_items":[{"id":2,"name":"discovery_points_3","type":"DiscoveryPoints","amount":1,"price":20,"bonus_value":3}]}"""), true);
+        StaticData.ParseJsonData(EngineFixture.Reply("""{"player":{"credits":235},"castle":{"healing_points":80},"inventory_items":[{"id":3,"name":"healing_60","type":"HealingTime","amount":0,"price":15,"bonus_value":3600}]}"""), true);
 
-        Assert.Equal(6, StaticData.Player.discovery_points);
-        Assert.Equal("Aldric", StaticData.Player.name);
-        Assert.Equal(1, StaticData.PlayerInventoryItems[2].amount);
+        Assert.Equal((235, "Aldric"), (StaticData.Player.credits, StaticData.Player.name));
+        Assert.Equal((80, 1200), (StaticData.MyCastle.healing_points, StaticData.MyCastle.wealth));
+        Assert.Equal(0, StaticData.PlayerInventoryItems[3].amount);
         Assert.Equal(6, StaticData.PlayerInventoryItems.Count);
-        Assert.Equal(1200, StaticData.MyCastle.wealth);
         Assert.Equal(25, StaticData.MyGoods[1]);
         Assert.Equal(17, StaticData.MyCastleBuildings.Count);
         Assert.Equal(9, StaticData.BuildingsInfo.Count);

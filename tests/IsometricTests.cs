@@ -24,9 +24,11 @@ public class IsometricTests
     [InlineData(18, 1, 1, 1, true, false, -1, true)]
     [InlineData(20, 2, 1, 1, true, false, -1, true)]
     [InlineData(20, 2, 1, 1, true, false, 203, false)]
+    [InlineData(18, 1, 1, 1, true, false, 1021, false)]
     [InlineData(0, 18, 1, 1, true, false, -1, false)]
     [InlineData(29, 0, 2, 1, false, true, -1, true)]
     [InlineData(2, 0, 1, 1, false, true, -1, true)]
+    [InlineData(2, 0, 1, 1, false, true, 201, false)]
     [InlineData(20, 2, 1, 1, false, true, -1, false)]
     public void CollisionCheck(int x, int y, int width, int height, bool isDefense, bool isOffense, int skipDbId, bool taken)
     {
