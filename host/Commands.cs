@@ -24,14 +24,14 @@ namespace Host
 
         public bool Quit { get; private set; }
 
-        // Starts the game as the host's start does: Login, then frames until nothing is pending.
-        public static Session Start(string apiUrl, string prefsFile)
+        // Starts the game as the host's start does: Login (or the scene named), then frames until nothing is pending.
+        public static Session Start(string apiUrl, string prefsFile, string scene = "Login")
         {
             Frames.Reset();
             StaticData.API_URL = apiUrl;
             PlayerPrefs.FilePath = prefsFile;
             Scenes.Register();
-            SceneManager.LoadScene("Login");
+            SceneManager.LoadScene(scene);
             Session session = new Session();
             session.Run("wait");
             return session;
@@ -53,24 +53,21 @@ namespace Host
                     case "call": return Call(rest);
                     case "set": return SetField(rest);
                     case "click": return Click(rest);
+                    case "drag": return Drag(rest);
                     case "wait": return Wait(rest);
                     case "show": return Show(rest);
                     case "quit": Quit = true; return string.Empty;
                     default: return "error: unknown command " + parts[0] + "\n";
                 }
             }
-            catch (HostError e)
+            catch (Exception e)
             {
+                // The game's own throws are caught and logged by the frame loop; what lands here is the command's.
                 return "error: " + e.Message + "\n";
             }
         }
 
-        class HostError : Exception
-        {
-            public HostError(string message) : base(message) { }
-        }
-
-        // call Type[.index].Method [args]: the tap on the control wired to that handler.
+        // call Type[.index].Method [args]: the tap on the control wired to that handler (a pointer handler gets the tap's event).
         string Call(string rest)
         {
             string[] parts = rest.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -82,17 +79,17 @@ namespace Host
             {
                 ParameterInfo[] ps = m.GetParameters();
                 string[] tokens = ps.Length == 0 ? new string[0] : args.Split(new[] { ' ' }, ps.Length, StringSplitOptions.RemoveEmptyEntries);
-                if ((ps.Length == 0 && args.Length > 0) || tokens.Length > ps.Length || ps.Skip(tokens.Length).Any(p => !p.HasDefaultValue))
+                if ((ps.Length == 0 && args.Length > 0) || tokens.Length > ps.Length || ps.Skip(tokens.Length).Any(p => !p.HasDefaultValue && p.ParameterType != typeof(UnityEngine.EventSystems.PointerEventData)))
                 {
                     continue;
                 }
                 method = m;
-                values = ps.Select((p, i) => i < tokens.Length ? Convert(tokens[i], p.ParameterType) : p.DefaultValue).ToArray();
+                values = ps.Select((p, i) => i < tokens.Length ? Convert(tokens[i], p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)).ToArray();
                 break;
             }
             if (method == null)
             {
-                throw new HostError("no method " + member + " taking \"" + args + "\" on " + target.GetType().Name);
+                throw new ArgumentException("no method " + member + " taking \"" + args + "\" on " + target.GetType().Name);
             }
             string output = string.Empty;
             try
@@ -101,7 +98,9 @@ namespace Host
             }
             catch (TargetInvocationException e)
             {
-                output = "exception: " + e.InnerException.GetType().Name + ": " + e.InnerException.Message + "\n";
+                MethodBase at = new System.Diagnostics.StackTrace(e.InnerException).GetFrame(0)?.GetMethod();
+                output = "exception: " + e.InnerException.GetType().Name + ": " + e.InnerException.Message
+                    + (at != null ? " (in " + at.DeclaringType?.Name + "." + at.Name + ")" : string.Empty) + "\n";
             }
             Step(FramesBetweenCommands);
             return output;
@@ -128,7 +127,7 @@ namespace Host
                     toggle.isOn = (bool)Convert(text, typeof(bool));
                     break;
                 default:
-                    throw new HostError("no InputField, Slider or Toggle " + member + " on " + target.GetType().Name);
+                    throw new ArgumentException("no InputField, Slider or Toggle " + member + " on " + target.GetType().Name);
             }
             Step(FramesBetweenCommands);
             return string.Empty;
@@ -140,7 +139,7 @@ namespace Host
             string[] xy = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (xy.Length != 2)
             {
-                throw new HostError("click x y");
+                throw new ArgumentException("click x y");
             }
             Vector2 at = new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
             Input.SetTouch(at, TouchPhase.Began);
@@ -155,6 +154,31 @@ namespace Host
             return string.Empty;
         }
 
+        // drag x1 y1 x2 y2: a finger down at the first point, moved to the second over 10 frames, lifted there.
+        string Drag(string rest)
+        {
+            float[] p = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+            if (p.Length != 4)
+            {
+                throw new ArgumentException("drag x1 y1 x2 y2");
+            }
+            Vector2 from = new Vector2(p[0], p[1]), to = new Vector2(p[2], p[3]);
+            Input.SetTouch(from, TouchPhase.Began);
+            Step(1);
+            for (int i = 1; i <= 10; i++)
+            {
+                Input.ClearTouches();
+                Input.SetTouch(Vector2.Lerp(from, to, i / 10f), TouchPhase.Moved);
+                Step(1);
+            }
+            Input.ClearTouches();
+            Input.SetTouch(to, TouchPhase.Ended);
+            Step(1);
+            Input.ClearTouches();
+            Step(FramesBetweenCommands);
+            return string.Empty;
+        }
+
         // wait: frames until nothing is pending (capped); wait s: frames for s seconds of game time.
         string Wait(string rest)
         {
@@ -162,6 +186,7 @@ namespace Host
             if (rest.Length > 0)
             {
                 float seconds = float.Parse(rest, CultureInfo.InvariantCulture);
+                // Capped at 20 times the frames, for a game slowed by timeScale.
                 for (int n = 0; Time.time - start < seconds && n < (seconds + 1f) * 60f * 20f; n++)
                 {
                     Step(1);
@@ -222,9 +247,10 @@ namespace Host
             }
             if (rest.Length == 0)
             {
-                foreach (GameObject root in under.Where(g => !(g.transform is RectTransform)))
+                // The world's roots (not UI) hold the map; a prefab left at the root is on the map by its layer.
+                foreach (GameObject root in under.Where(g => !(g.transform is RectTransform) || g.layer != 0))
                 {
-                    foreach (Transform t in root.transform)
+                    foreach (Transform t in root.layer != 0 ? new[] { root.transform } : root.transform.Cast<Transform>())
                     {
                         Map(t, sb);
                     }
@@ -242,7 +268,7 @@ namespace Host
                 return;
             }
             MonoBehaviour script = t.GetComponents<MonoBehaviour>().FirstOrDefault(b => b.GetType().Assembly == typeof(GuiManager).Assembly);
-            if (script != null && !(t is RectTransform))
+            if (script != null)
             {
                 Vector3 at = Camera.main.WorldToScreenPoint(t.position);
                 sb.Append("map: ").Append(Path(t)).Append(' ').Append(script.GetType().Name).Append(" @ ")
@@ -289,7 +315,7 @@ namespace Host
             int dot = spec.LastIndexOf('.');
             if (dot < 0)
             {
-                throw new HostError("expected Type.member, got " + spec);
+                throw new ArgumentException("expected Type.member, got " + spec);
             }
             return (Instance(spec.Substring(0, dot)), spec.Substring(dot + 1));
         }
@@ -308,7 +334,7 @@ namespace Host
             UnityEngine.Object[] found = UnityEngine.Object.FindObjectsOfType(type);
             if (index >= found.Length)
             {
-                throw new HostError("no active " + typeName + (index > 0 ? "[" + index + "]" : string.Empty));
+                throw new ArgumentException("no active " + typeName + (index > 0 ? "[" + index + "]" : string.Empty));
             }
             return (Component)found[index];
         }
@@ -320,7 +346,7 @@ namespace Host
                 .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
             if (type == null)
             {
-                throw new HostError("no component type " + name);
+                throw new ArgumentException("no component type " + name);
             }
             return type;
         }

@@ -12,11 +12,17 @@ namespace Host
 {
     public static class Scenes
     {
-        // Regions on the campaign map (ids 1..n, three an island) and sub-regions in each.
+        // Regions on the campaign map: ids 1..21, seven islands of three (TutorialCampaign flies a part to region 21);
+        // five sub-regions each (places 1-5 in the names campaign.json gives them).
         const int CampaignRegions = 21;
         const int SubRegionsPerRegion = 5;
+        // The build window's category buttons (BuildWindowScript.CategoryNameToNumber 0..6; wonders have their own).
+        const int BuildCategories = 7;
+        // The tactics window's unit pads (UnitItem.UnitId): the first age's unit types.
+        static readonly int[] TacticsUnits = { 1, 2 };
 
         static readonly Type[] Ui = { typeof(RectTransform) };
+        static readonly Type[] Overlay = { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) };
 
         // Each scene's root objects: name, then the components the object carries.
         static readonly Dictionary<string, (string name, Type[] components)[]> Roots = new Dictionary<string, (string, Type[])[]>
@@ -41,6 +47,8 @@ namespace Host
                 ("GridManager", new[] { typeof(GridManager) }),
                 ("Battles", new[] { typeof(Battles) }),
                 ("QuestSystem", new[] { typeof(QuestSystem) }),
+                ("FacebookLogin", new[] { typeof(FacebookLoginScript) }),
+                ("ServerPush", new[] { typeof(ServerPush) }),
                 ("Clouds", new[] { typeof(RectTransform), typeof(Animator), typeof(CloudsManager) }),
                 ("Sounds", new[] { typeof(VillageSounds), typeof(BuildingsSounds), typeof(UnitsSounds), typeof(WindowsSounds), typeof(BattleSounds) }),
             },
@@ -58,6 +66,16 @@ namespace Host
             ["TestAnimations"] = new[]
             {
                 ("Main Camera", new[] { typeof(Camera), typeof(TestAnimationScene) }),
+            },
+            ["Movie"] = new[]
+            {
+                ("Main Camera", new[] { typeof(Camera) }),
+                ("Movie", new[] { typeof(MovieScript) }),
+            },
+            ["MovieTutorial"] = new[]
+            {
+                ("Main Camera", new[] { typeof(Camera) }),
+                ("MovieTutorial", new[] { typeof(MovieTutorialScript) }),
             },
         };
 
@@ -112,14 +130,33 @@ namespace Host
         {
             (typeof(Campaign), "dirigible", true, new[] { typeof(BoxCollider) }),
             (typeof(FooterManager), "shield/shieldTimer", true, Ui),
-            (typeof(QuestSystem), "particleCamera", true, new Type[0]),
-            (typeof(RadialOverlay), "OverlayWealth", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
-            (typeof(RadialOverlay), "OverlayGoods", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
-            (typeof(RadialOverlay), "OverlayMilitary", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
-            (typeof(RadialOverlay), "OverlayUnits", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
-            (typeof(RadialOverlay), "OverlayWonders", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
-            (typeof(RadialOverlay), "OverlayMachine", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
-            (typeof(RadialOverlay), "OverlayCastle", true, new[] { typeof(RectTransform), typeof(CanvasGroup), typeof(Animator) }),
+            (typeof(QuestSystem), "particleCamera", true, Type.EmptyTypes),
+            (typeof(RadialOverlay), "OverlayWealth", true, Overlay),
+            (typeof(RadialOverlay), "OverlayGoods", true, Overlay),
+            (typeof(RadialOverlay), "OverlayMilitary", true, Overlay),
+            (typeof(RadialOverlay), "OverlayUnits", true, Overlay),
+            (typeof(RadialOverlay), "OverlayWonders", true, Overlay),
+            (typeof(RadialOverlay), "OverlayMachine", true, Overlay),
+            (typeof(RadialOverlay), "OverlayCastle", true, Overlay),
+            (typeof(TechnologyWindowScript), "ScrollContent", true, new[] { typeof(RectTransform), typeof(ScrollerOptimization) }),
+            (typeof(TechnologyWindowScript), "btn1/btnText1", true, Ui),
+            (typeof(TechnologyWindowScript), "btn2/btnText2", true, Ui),
+            (typeof(TechnologyWindowScript), "btn3/btnText3", true, Ui),
+            (typeof(TechnologyWindowScript), "btnUnlock", true, Ui),
+            (typeof(TechnologyWindowScript), "btnUnlock/txtUnlockBtn", true, Ui),
+            (typeof(TechnologyWindowScript), "btnGemsUnlock", true, Ui),
+            (typeof(TechnologyWindowScript), "btnGemsUnlock/txtGemsUnlockBtn", true, Ui),
+            (typeof(TradeWindowScript), "scrollManagerOffers", true, new[] { typeof(RectTransform), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
+            (typeof(TradeWindowScript), "scrollManagerMyOffers", true, new[] { typeof(RectTransform), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
+            (typeof(TechnologyWindowScript), "UnlockItem1", true, Ui),
+            (typeof(TechnologyWindowScript), "UnlockItem2", true, Ui),
+            (typeof(BattleWindow), "reportAttackerInfoGroup", true, new[] { typeof(RectTransform), typeof(AnimateAlphaScript) }),
+            (typeof(BattleWindow), "reportDefenderInfoGroup", true, new[] { typeof(RectTransform), typeof(AnimateAlphaScript) }),
+            (typeof(BattleWindow), "reportProgressGroup", true, new[] { typeof(RectTransform), typeof(AnimateAlphaScript) }),
+            (typeof(BattleWindow), "starNameAlphaTween", true, new[] { typeof(RectTransform), typeof(CanvasGroup) }),
+            (typeof(BattleWindow), "StatusText", true, Ui),
+            (typeof(BattleWindow), "reportHeaderAttackTxt", true, Ui),
+            (typeof(BattleWindow), "reportHeaderDefenderTxt", true, Ui),
             (typeof(GuiManager), "ConfirmDialogWindow", false, Ui),
             (typeof(GuiManager), "ErrorDialogWindow", false, Ui),
             (typeof(GuiManager), "LoadingDialogWindow", false, Ui),
@@ -132,8 +169,41 @@ namespace Host
             (typeof(GuiManager), "unitPopupWindow", false, Ui),
             (typeof(Village), "ConfirmBuildCanvas", false, Ui),
             (typeof(Village), "ConfirmExpansionCanvas", false, Ui),
-            (typeof(Village), "MyOffense", false, new Type[0]),
-            (typeof(Village), "Neighbor", false, new Type[0]),
+            (typeof(Village), "MyOffense", false, Type.EmptyTypes),
+            (typeof(Village), "Neighbor", false, Type.EmptyTypes),
+            (typeof(TacticsWindow), "UnitsHolder", true, Ui),
+            (typeof(Login), "resetPassParent", false, new[] { typeof(RectTransform), typeof(ScaleOutScript) }),
+            (typeof(RankingWindow), "scrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
+            (typeof(RankingWindow), "playerItemPrefab", false, new[] { typeof(RectTransform), typeof(UIRankItem) }),
+            (typeof(RankingWindow), "guildItemPrefab", false, new[] { typeof(RectTransform), typeof(GuildItemScript) }),
+            (typeof(MessagesWindowScript), "mainBadge/unreadMessagesTextMain", true, Ui),
+            (typeof(MessagesWindowScript), "personalBadge/unreadMessagesTextPersonal", true, Ui),
+            (typeof(MessagesWindowScript), "reportsBadge/unreadBattleReportsText", true, Ui),
+            (typeof(MessagesWindowScript), "guildBadge/unreadMessagesTextGuild", true, Ui),
+            (typeof(MessagesWindowScript), "systemBadge/unreadMessagesTextSystem", true, Ui),
+            (typeof(MessagesWindowScript), "scroller", true, Ui),
+            (typeof(MessagesWindowScript), "scroller/scrollerContent", true, new[] { typeof(RectTransform), typeof(UniversalScrollerOptimizaion), typeof(VerticalLayoutGroup), typeof(ContentSizeFitter) }),
+            (typeof(SocialWindowScript), "scrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
+            (typeof(SocialInteractionWindow), "footerTimer/timeHolder", true, Ui),
+            (typeof(OptionsWindowScript), "changePassScaleIn", false, new[] { typeof(RectTransform), typeof(ScaleOutScript) }),
+            (typeof(OptionsWindowScript), "changeLanguageScaleIn", false, new[] { typeof(RectTransform), typeof(ScaleOutScript) }),
+            (typeof(MessagesWindowScript), "scrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
+            (typeof(MessagesWindowScript), "convesationPrefab", false, new[] { typeof(RectTransform), typeof(ConvesationItemScript) }),
+            (typeof(MessagesWindowScript), "battleReportItemPrefab", false, new[] { typeof(RectTransform), typeof(BattleReportItemScript) }),
+            (typeof(MessagesWindowScript), "systemMessagePrefab", false, new[] { typeof(RectTransform), typeof(SystemMessageScript) }),
+            (typeof(TakeSubRegionWindow), "negotiate/negotiateButton", true, Ui),
+            (typeof(TakeSubRegionWindow), "buy/buyButton", true, Ui),
+            (typeof(TakeSubRegionWindow), "buy/buyButton/buyButtonText", true, Ui),
+            (typeof(TakeSubRegionWindow), "attack/attackButton", true, Ui),
+            (typeof(OutpostWindow), "sos/sosButton", true, Ui),
+        };
+
+        // Objects the scene file has between an owner and its parts (a button holding its label): owner type, path, components.
+        static readonly (Type owner, string path, Type[] components)[] Holders =
+        {
+            (typeof(TechnologyWindowScript), "btn1", new[] { typeof(RectTransform), typeof(Button) }),
+            (typeof(TechnologyWindowScript), "btn2", new[] { typeof(RectTransform), typeof(Button) }),
+            (typeof(TechnologyWindowScript), "btn3", new[] { typeof(RectTransform), typeof(Button) }),
         };
 
         // Fields that reference a prefab (an asset, not a scene object): owner type, field.
@@ -147,16 +217,92 @@ namespace Host
             (typeof(GuiManager), "goodsPopup"),
         };
 
+        // Prefab fields whose asset carries a game component of its own (a subclass of the field's type): owner type, field, component.
+        static readonly (Type owner, string field, Type carries)[] PrefabsWith =
+        {
+            (typeof(SocialScrollManager), "cellViewPrefab", typeof(SocialItemsColumn)),
+            (typeof(TradesScrollManager), "cellViewPrefab", typeof(TradeItemRow)),
+        };
+
         // Fields the scene file leaves empty: they hold Unity's null object, which the filling passes by.
         static readonly (Type owner, string field)[] Empty =
         {
             (typeof(GuiManager), "currentWindow"),
         };
 
-        // Array fields the scene file fills: owner type, field, number of elements (each a child object).
+        // Fields the scene file points at a component on another field's object ("" = the owner's own, ".." = its parent): owner type, field, holder field.
+        static readonly (Type owner, string field, string holder)[] Shared =
+        {
+            (typeof(MessagesScrollManager), "scroller", ""),
+            (typeof(RankingScrollManager), "scroller", ""),
+            (typeof(QuestsWindow), "rectTransform", ""),
+            (typeof(RankingWindow), "scroller", "scrollManager"),
+            (typeof(UniversalScrollerOptimizaion), "scrollerRect", ".."),
+            (typeof(TradesScrollManager), "scroller", ""),
+            (typeof(MessagesWindowScript), "scrollManagerScroller", "scrollManager"),
+            (typeof(SocialScrollManager), "scroller", ""),
+            (typeof(AnimateAlphaScript), "canvasGroup", ""),
+            (typeof(SocialWindowScript), "scroller", "scrollManager"),
+            (typeof(OptionsWindowScript), "changePassScaleOut", "changePassScaleIn"),
+            (typeof(OptionsWindowScript), "changeLanguageScaleOut", "changeLanguageScaleIn"),
+            (typeof(MessagesWindowScript), "scrollerRect", "scroller"),
+            (typeof(MessagesWindowScript), "scrollerOptimizationScript", "scrollerContent"),
+            (typeof(MessagesWindowScript), "scrollerVerticalGroup", "scrollerContent"),
+            (typeof(MessagesWindowScript), "contentSizeFilter", "scrollerContent"),
+        };
+
+        // Values the scene file sets on a part: owner type, field, the part's field, value.
+        static readonly (Type owner, string field, string member, object value)[] Values =
+        {
+            (typeof(TradeWindowScript), "scrollManagerMyOffers", "isMyOffer", true),
+        };
+
+        // Tiles the scene file lays under a holder field (set by Parts): owner type, field, tile type, its id field, ids.
+        static readonly (Type owner, string field, Type item, string idField, int[] ids)[] Tiles =
+        {
+            (typeof(TechnologyWindowScript), "ScrollContent", typeof(ResearchItem), "ResearchId", new[] { 57, 58, 59, 60 }),
+        };
+
+        // Objects the scene file gives a field, holding children that carry a component: owner type, field, child type, count.
+        static readonly (Type owner, string field, Type child, int count)[] Children =
+        {
+            (typeof(BattleReportItemScript), "kingdomBanner", typeof(Image), 3),
+            (typeof(UIRankItem), "guildBannerParent", typeof(Image), 3),
+            (typeof(GuildItemScript), "guildBannerParent", typeof(Image), 3),
+            (typeof(BattleWindow), "attackerBanner", typeof(Image), 3),
+            (typeof(BattleWindow), "defenderBanner", typeof(Image), 3),
+        };
+
+        // Array (or list) fields the scene file fills: owner type, field, number of elements (each a child object).
         static readonly (Type owner, string field, int count)[] Arrays =
         {
             (typeof(HeaderManager), "Ranking", 1),
+            (typeof(MessagesWindowScript), "scaleInScripts", 4),
+            (typeof(RankingWindow), "scaleInScripts", 6),
+            (typeof(SocialWindowScript), "scaleInScripts", 3),
+            (typeof(BattleReportItemScript), "goodsStolen", 3),
+            (typeof(TechnologyWindowScript), "headerAgeImages", 4),
+            (typeof(TradeWindowScript), "scaleInScripts", 3),
+            (typeof(BuyResourceWindow), "buyButtonsWorkers", 4),
+            (typeof(BuyResourceWindow), "buyButtonsWealth", 4),
+            (typeof(BuyResourceWindow), "workersAmountTexts", 4),
+            (typeof(BuyResourceWindow), "wealthAmountTexts", 4),
+            (typeof(BuyResourceWindow), "workersPricesTexts", 4),
+            (typeof(BuyResourceWindow), "wealthPricesTexts", 4),
+            (typeof(BuyResourceWindow), "workersDescriptions", 4),
+            (typeof(BuyResourceWindow), "wealthDescriptions", 4),
+            (typeof(MissingResourcesWindow), "resourceItems", 5),
+            (typeof(GemsStore), "scaleItems", 7),
+            (typeof(InventoryWindowScript), "prefabTypes", 4),
+            (typeof(InventoryWindowScript), "scaleInScripts", 4),
+            (typeof(InventoryWindowScript), "footerResources", 2),
+            (typeof(InventoryWindowScript), "shieldButtons", 3),
+            (typeof(TradeGoodsPopup), "bonusFrames", 5),
+            (typeof(TradeGoodsPopup), "GoodsImages", 5),
+            (typeof(TradeGoodsPopup), "GoodsName", 5),
+            (typeof(TradeGoodsPopup), "GoodsAmount", 5),
+            (typeof(ResearchItem), "myPath", 1),
+            (typeof(TechnologyUnlockItem), "ResItems", 2),
             (typeof(HeaderManager), "Culture", 1),
             (typeof(HeaderManager), "Wealth", 1),
             (typeof(HeaderManager), "Workers", 1),
@@ -166,15 +312,78 @@ namespace Host
             (typeof(HeaderManager), "WealthProgress", 1),
             (typeof(HeaderManager), "WorkersProgress", 1),
             (typeof(RadialOverlay), "progressResources", 2),
+            (typeof(BuildWindowScript), "scaleInScripts", BuildCategories),
+            (typeof(BuildWindowScript), "categoriesGlows", BuildCategories),
+            (typeof(BuildWindowScript), "CategoriesImages", BuildCategories),
+            (typeof(BuildWindowScript), "CategoriesTextImages", BuildCategories),
+            (typeof(BuildWindowScript), "Ribons", BuildCategories),
             (typeof(BuildingsSounds), "MillitaryBuildings", 1),
             (typeof(WindowsSounds), "KingdomEvents", 1),
             (typeof(CampaignSounds), "TravelInProgressPopupAmbient", 1),
+            (typeof(BattleWindow), "stars", 5),
+            (typeof(BattleWindow), "resItems", 4),
+            (typeof(BattleWindow), "resItemsText", 4),
+            (typeof(BattleWindow), "resItemsScale", 4),
+            (typeof(Clubman), "UnitAnimator", 3),
+            (typeof(Clubman), "UnitProjectiles", 3),
+            (typeof(Hunter), "UnitAnimator", 2),
+            (typeof(Hunter), "MountAnimator", 2),
+            (typeof(Hunter), "UnitProjectiles", 2),
             (typeof(RegionCanvas), "StarsActive", SubRegionsPerRegion),
             (typeof(RegionCanvas), "StarsInactive", SubRegionsPerRegion),
+            (typeof(CampWindow), "scaleInScripts", 3),
+            (typeof(ChangeBonusWindow), "goodsIcons", 5),
+            (typeof(ChangeBonusWindow), "goodsNames", 5),
+            (typeof(ChangeBonusWindow), "goodsToggles", 5),
+            (typeof(ChangeBonusWindow), "goodsBonusAmountText", 5),
+            (typeof(TutorialCampaign), "TimeMachineParts", 8),
+        };
+
+        // The campaign windows' cost and reward slots: resource items that scale in (owner type, field, count).
+        static readonly (Type owner, string field, int count)[] CampaignItems =
+        {
+            (typeof(VoyageWindow), "resourceItems", 4),
+            (typeof(TakeSubRegionWindow), "rewardResourceItems", 6),
+            (typeof(TakeSubRegionWindow), "costResourceItems", 6),
+            (typeof(OutpostWindow), "rewardsItems", 3),
+            (typeof(OutpostWindow), "costResourceItems", 5),
+        };
+
+        // What the elements of an Arrays field carry besides their own type (a template starts inactive): owner type, field, active, components.
+        static readonly (Type owner, string field, bool active, Type[] components)[] ArrayCarries =
+        {
+            (typeof(InventoryWindowScript), "prefabTypes", false, new[] { typeof(RectTransform), typeof(InventoryItemScript), typeof(ScaleInScript) }),
+            (typeof(BattleWindow), "stars", false, new[] { typeof(RectTransform), typeof(Animator) }),
+            (typeof(BattleWindow), "resItemsText", true, new[] { typeof(RectTransform), typeof(Text) }),
+            (typeof(InventoryWindowScript), "shieldButtons", true, new[] { typeof(RectTransform), typeof(ShieldItemScript), typeof(Button) }),
+        };
+
+        // Missing prefabs (path) that carry a script whose arrays the Arrays table fills.
+        static readonly (string path, Type carries)[] PrefabCarries =
+        {
+            ("GuiManager/goodsPopup", typeof(TradeGoodsPopup)),
+            ("Common/CampaignTutorial", typeof(TutorialCampaign)),
+            ("Units/1_clubman", typeof(Clubman)),
+            ("Units/2_hunter", typeof(Hunter)),
+            ("Units/d1_wall", typeof(DefenseWall)),
+        };
+
+        // Where the canvas lays out the bars GuiManager slides in and out: the header at the top edge, the footer at the
+        // bottom (centres; each 100 px tall).
+        static readonly (string root, float y)[] Edges = { ("HeaderManager", Screen.height - 50f), ("FooterManager", 50f) };
+
+        // What the missing prefabs of a Resources folder carry: their layer, a tap collider about the anchor (within one
+        // iso square) and the children the scripts find by name; "Pads" starts inactive.
+        static readonly (string folder, string[] children)[] PrefabContents =
+        {
+            ("Buildings", new[] { "Image", "Animation", "Pads/Pad" }),
+            ("Units", new[] { "Pads/Pad" }),
         };
 
         public static void Register()
         {
+            Resources.Contents = Contents;
+            Resources.Contents += CampaignContents;
             foreach (string scene in Roots.Keys)
             {
                 SceneManager.RegisterBuilder(scene, () => Build(scene));
@@ -189,6 +398,10 @@ namespace Host
                 roots[name] = new GameObject(name, components);
             }
             roots["Main Camera"].tag = "MainCamera";
+            foreach ((string root, float y) in Edges.Where(e => roots.ContainsKey(e.root)))
+            {
+                roots[root].transform.position = new Vector3(Screen.width / 2f, y, 0f);
+            }
 
             foreach (Component c in Made(roots))
             {
@@ -211,21 +424,30 @@ namespace Host
             if (scene == "Campaign")
             {
                 BuildRegions(roots["Campaign"].GetComponent<Campaign>());
+                GuiManager gui = roots["Canvas"].GetComponent<GuiManager>();
+                foreach ((Type owner, string field, int count) in CampaignItems)
+                {
+                    Component w = gui.allWindows.First(owner.IsInstanceOfType);
+                    Field(w, field).SetValue(w, Enumerable.Range(0, count).Select(i => (ResourceItem)Make(w.gameObject, field + i, typeof(ResourceItem), true, typeof(RectTransform), typeof(ScaleInScript))).ToArray());
+                }
+                // The buy buttons carry their price label.
+                foreach (WindowScript w in gui.allWindows.Where(x => x is OutpostWindow || x is ChangeBonusWindow))
+                {
+                    Field(w, "buyButton").SetValue(w, Child(w.gameObject, "buyButton", typeof(RectTransform), typeof(Text)));
+                }
+                // The attack window's conditions title and separator, which the campaign tutorial hides by name.
+                Child(gui.allWindows[(int)StaticData.Windows.TakeSubRegion].gameObject, "ConditionsTitlelbl", Ui);
+                Child(gui.allWindows[(int)StaticData.Windows.TakeSubRegion].gameObject, "Separator_2", Ui);
             }
 
             List<Component> made = Made(roots);
             HashSet<Type> present = new HashSet<Type>(made.Select(c => c.GetType()));
-            foreach (Component c in made)
+            for (int i = 0; i < made.Count; i++)
             {
-                foreach ((Type owner, string field, int count) in Arrays.Where(a => a.owner.IsInstanceOfType(c)))
+                Component c = made[i];
+                foreach ((Type owner, string path, Type[] components) in Holders.Where(h => h.owner.IsInstanceOfType(c)))
                 {
-                    Type element = Field(c, field).FieldType.GetElementType();
-                    Array items = Array.CreateInstance(element, count);
-                    for (int i = 0; i < count; i++)
-                    {
-                        items.SetValue(Make(c.gameObject, count == 1 ? field : field + i, element, true), i);
-                    }
-                    Field(c, field).SetValue(c, items);
+                    Child(c.gameObject, path, components);
                 }
                 foreach ((Type owner, string path, bool active, Type[] components) in Parts.Where(p => p.owner.IsInstanceOfType(c)))
                 {
@@ -238,6 +460,7 @@ namespace Host
                             parent = parent.transform.Find(holder)?.gameObject ?? Child(parent, holder, Ui);
                         }
                         f.SetValue(c, Make(parent, f.Name, f.FieldType, active, components));
+                        made.AddRange(parent.transform.Find(f.Name).GetComponents<Component>());
                     }
                 }
                 foreach ((Type owner, string field) in Prefabs.Where(p => p.owner.IsInstanceOfType(c)))
@@ -250,32 +473,164 @@ namespace Host
                     Field(c, field).SetValue(c, gone.GetComponent(Field(c, field).FieldType));
                     UnityEngine.Object.DestroyImmediate(gone);
                 }
+                foreach ((Type owner, string field, string member, object value) in Values.Where(v => v.owner.IsInstanceOfType(c)))
+                {
+                    object part = Field(c, field).GetValue(c);
+                    part.GetType().GetField(member).SetValue(part, value);
+                }
+                foreach ((Type owner, string field, Type item, string idField, int[] ids) in Tiles.Where(t => t.owner.IsInstanceOfType(c)))
+                {
+                    foreach (int id in ids)
+                    {
+                        Component tile = (Component)Make((GameObject)Field(c, field).GetValue(c), item.Name + id, item, true, Ui);
+                        Field(tile, idField).SetValue(tile, id);
+                    }
+                }
+                // The tactics window holds a unit pad for each unit type.
+                if (c is TacticsWindow tactics)
+                {
+                    foreach (int id in TacticsUnits)
+                    {
+                        ((UnitItem)Make(tactics.UnitsHolder.gameObject, "UnitItem" + id, typeof(UnitItem), true, Ui)).UnitId = id;
+                    }
+                }
+                // The scene gives the quest guide's camera a render texture, which QuestSystem.Awake releases.
                 if (c is QuestSystem quests)
                 {
                     quests.particleCamera.targetTexture = new RenderTexture(Screen.width, Screen.height, 0);
                 }
+                // The social list scrolls across (SocialScrollManager lays its columns out in a row).
+                if (c is SocialWindowScript social)
+                {
+                    social.scrollManager.GetComponent<EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller>().scrollDirection = EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller.ScrollDirectionEnum.Horizontal;
+                }
+            }
+            foreach (Component c in Made(roots))
+            {
+                foreach ((Type owner, string field, Type carries) in PrefabsWith.Where(p => p.owner.IsInstanceOfType(c)))
+                {
+                    Field(c, field).SetValue(c, Value(((Component)Resources.Load(owner.Name + "/" + field, carries)).gameObject, Field(c, field).FieldType));
+                }
+                FillArrays(c);
+                foreach ((Type owner, string field, Type child, int count) in Children.Where(h => h.owner.IsInstanceOfType(c)))
+                {
+                    GameObject holder = Child(c.gameObject, field, Ui);
+                    for (int i = 0; i < count; i++)
+                    {
+                        Child(holder, field + i, typeof(RectTransform), child);
+                    }
+                    Field(c, field).SetValue(c, Value(holder, Field(c, field).FieldType));
+                }
+                foreach ((Type owner, string field, string holder) in Shared.Where(h => h.owner.IsInstanceOfType(c)))
+                {
+                    GameObject go = holder == "" ? c.gameObject : holder == ".." ? c.transform.parent.gameObject : ((Component)Field(c, holder).GetValue(c)).gameObject;
+                    Field(c, field).SetValue(c, go.GetComponent(Field(c, field).FieldType));
+                }
             }
         }
 
-        // Campaign.Regions is indexed by region id (three regions an island, islands side by side),
+        static void FillArrays(Component c)
+        {
+            foreach ((Type owner, string field, int count) in Arrays.Where(a => a.owner.IsInstanceOfType(c)))
+            {
+                (Type, string, bool active, Type[] components) carries = ArrayCarries.FirstOrDefault(a => a.owner.IsInstanceOfType(c) && a.field == field);
+                Type type = Field(c, field).FieldType;
+                Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                System.Collections.IList items = type.IsArray ? Array.CreateInstance(element, count) : (System.Collections.IList)Activator.CreateInstance(type);
+                for (int i = 0; i < count; i++)
+                {
+                    object item = Make(c.gameObject, count == 1 ? field : field + i, element, carries.components == null || carries.active, carries.components ?? Type.EmptyTypes);
+                    if (type.IsArray) items[i] = item; else items.Add(item);
+                }
+                Field(c, field).SetValue(c, items);
+            }
+        }
+
+        static void Contents(string path, GameObject prefab)
+        {
+            // A social column holds two entries; each keeps its cooldown bars in holders it shows and hides.
+            if (path == "SocialScrollManager/cellViewPrefab")
+            {
+                SocialItemsColumn column = prefab.AddComponent<SocialItemsColumn>();
+                column.First = SocialEntry(prefab, "First");
+                column.Second = SocialEntry(prefab, "Second");
+            }
+            // A building's health bar in battle: Battles finds its fill by name.
+            if (path == "Buildings/HealthBar")
+            {
+                Child(prefab, "progress", typeof(RectTransform), typeof(Image));
+            }
+            foreach ((string prefabPath, Type carries) in PrefabCarries.Where(p => p.path == path))
+            {
+                FillArrays(prefab.AddComponent(carries));
+            }
+            foreach ((string folder, string[] children) in PrefabContents.Where(p => path.StartsWith(p.folder + "/")))
+            {
+                prefab.layer = LayerMask.NameToLayer(folder);
+                prefab.AddComponent<BoxCollider2D>().size = new Vector2(1f, 0.5f);
+                foreach (string child in children)
+                {
+                    GameObject parent = prefab;
+                    foreach (string name in child.Split('/'))
+                    {
+                        parent = parent.transform.Find(name)?.gameObject ?? Child(parent, name, typeof(SpriteRenderer));
+                        parent.GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>(path);
+                    }
+                }
+                prefab.transform.Find("Pads").gameObject.SetActive(false);
+            }
+        }
+
+        // What the campaign's missing prefabs carry: a sub-region's icon is what a tap hits (its tag and collider) and
+        // glows; a fort shows its title and timer.
+        static void CampaignContents(string path, GameObject prefab)
+        {
+            if (path.StartsWith("Campaign/Island"))
+            {
+                prefab.tag = "SubRegion";
+                prefab.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
+                Child(prefab, "Glow");
+            }
+            else if (path == "Campaign/Fort")
+            {
+                Child(prefab, "Title", typeof(RectTransform), typeof(Text));
+                Child(prefab, "TimerBackground", Ui);
+                Child(prefab, "TimerText", typeof(RectTransform), typeof(Text));
+            }
+        }
+
+        static SocialItemScript SocialEntry(GameObject column, string name)
+        {
+            SocialItemScript entry = (SocialItemScript)Make(column, name, typeof(SocialItemScript), true, Ui);
+            entry.actionCooldownProgress = (Image)Make(Child(entry.gameObject, "actionCooldown", Ui), "actionCooldownProgress", typeof(Image), true, Ui);
+            entry.attackCooldownProgress = (Image)Make(Child(entry.gameObject, "attackCooldown", Ui), "attackCooldownProgress", typeof(Image), true, Ui);
+            return entry;
+        }
+
+        // Campaign.Regions is indexed by region id (in a row, three an island),
         // each region's SubRegions by the sub-region's place; sub-regions show when the region opens.
         static void BuildRegions(Campaign campaign)
         {
             campaign.Regions = new CampaignRegion[CampaignRegions + 1];
+            // Element 0 is left empty in the scene file: Unity's null object, which the filling passes by.
+            GameObject none = new GameObject("Region0", typeof(CampaignRegion));
+            campaign.Regions[0] = none.GetComponent<CampaignRegion>();
+            UnityEngine.Object.DestroyImmediate(none);
             for (int r = 1; r <= CampaignRegions; r++)
             {
                 CampaignRegion region = (CampaignRegion)Make(campaign.gameObject, "Region" + r, typeof(CampaignRegion), true, typeof(PolygonCollider2D));
                 region.tag = "Region";
-                region.transform.position = new Vector3(-18f + (r - 1) / 3 * 12f, -12f + (r - 1) % 3 * 12f, 0f);
-                region.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-5f, -5f), new Vector2(5f, -5f), new Vector2(5f, 5f), new Vector2(-5f, 5f) };
+                region.transform.position = new Vector3(-21.8f + (r - 1) * 3.4f, -1f, 0f);
+                region.CameraPosition = region.transform.position;
+                region.CameraZoom = 2f;
+                region.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-1.6f, -1.6f), new Vector2(1.6f, -1.6f), new Vector2(1.6f, 1.6f), new Vector2(-1.6f, 1.6f) };
                 region.SubRegionsParent = (GameObject)Make(region.gameObject, "SubRegionsParent", typeof(GameObject), false);
                 region.RegionCanvasScript = (RegionCanvas)Make(region.gameObject, "RegionCanvasScript", typeof(RegionCanvas), true, Ui);
                 region.SubRegions = new CampaignSubRegion[SubRegionsPerRegion];
                 for (int s = 0; s < SubRegionsPerRegion; s++)
                 {
-                    region.SubRegions[s] = (CampaignSubRegion)Make(region.SubRegionsParent, "SubRegion" + (s + 1), typeof(CampaignSubRegion), true, typeof(PolygonCollider2D));
-                    region.SubRegions[s].tag = "SubRegion";
-                    region.SubRegions[s].transform.localPosition = new Vector3(-4f + 2f * s, 0f, 0f);
+                    region.SubRegions[s] = (CampaignSubRegion)Make(region.SubRegionsParent, "SubRegion" + (s + 1), typeof(CampaignSubRegion), true);
+                    region.SubRegions[s].transform.localPosition = new Vector3(-1.4f + 0.7f * s, 0f, 0f);
                 }
                 campaign.Regions[r] = region;
             }

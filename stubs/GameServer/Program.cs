@@ -21,6 +21,7 @@ namespace GameServerStandIn
         HttpListener listener;
         string repliesDir;
         readonly List<Request> requests = new List<Request>();
+        readonly Dictionary<string, string> replies = new Dictionary<string, string>();
 
         public int Port { get; private set; }
         public string Url => "http://127.0.0.1:" + Port;
@@ -29,6 +30,12 @@ namespace GameServerStandIn
         public List<Request> Requests
         {
             get { lock (requests) return new List<Request>(requests); }
+        }
+
+        // A reply for the route, answered instead of its file (a test's server error).
+        public void SetReply(string route, string json)
+        {
+            lock (replies) replies[route] = json;
         }
 
         // Port 0 picks a free loopback port; returns the port listened on.
@@ -90,8 +97,10 @@ namespace GameServerStandIn
             Console.WriteLine(line);
 
             string file = Path.Combine(repliesDir, route);
-            byte[] body = route.Length > 0 && File.Exists(file)
-                ? File.ReadAllBytes(file)
+            string reply;
+            lock (replies) replies.TryGetValue(route, out reply);
+            byte[] body = reply != null ? Encoding.UTF8.GetBytes(reply)
+                : route.Length > 0 && File.Exists(file) ? File.ReadAllBytes(file)
                 : Encoding.UTF8.GetBytes("{\"error\":\"no reply for " + route.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"}");
             context.Response.ContentType = "application/json; charset=utf-8";
             context.Response.ContentLength64 = body.Length;
