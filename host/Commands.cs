@@ -56,6 +56,8 @@ namespace Host
                     case "drag": return Drag(rest);
                     case "wait": return Wait(rest);
                     case "show": return Show(rest);
+                    case "pause":
+                    case "resume": Frames.Pause(parts[0] == "pause"); Step(FramesBetweenCommands); return string.Empty;
                     case "quit": Quit = true; return string.Empty;
                     default: return "error: unknown command " + parts[0] + "\n";
                 }

@@ -221,6 +221,8 @@ namespace Host
         static readonly (Type owner, string field, Type carries)[] PrefabsWith =
         {
             (typeof(SocialScrollManager), "cellViewPrefab", typeof(SocialItemsColumn)),
+            (typeof(GuildsScrollManager), "cellViewPrefab", typeof(GuildItemScript)),
+            (typeof(GuildMembersScrollManager), "cellViewPrefab", typeof(GuildPlayerItemScript)),
             (typeof(TradesScrollManager), "cellViewPrefab", typeof(TradeItemRow)),
         };
 
@@ -241,6 +243,10 @@ namespace Host
             (typeof(TradesScrollManager), "scroller", ""),
             (typeof(MessagesWindowScript), "scrollManagerScroller", "scrollManager"),
             (typeof(SocialScrollManager), "scroller", ""),
+            (typeof(GuildsScrollManager), "scroller", ""),
+            (typeof(GuildsScrollManager), "guildWindow", ".."),
+            (typeof(GuildMembersScrollManager), "scroller", ""),
+            (typeof(GuildMembersScrollManager), "guildWindow", ".."),
             (typeof(AnimateAlphaScript), "canvasGroup", ""),
             (typeof(SocialWindowScript), "scroller", "scrollManager"),
             (typeof(OptionsWindowScript), "changePassScaleOut", "changePassScaleIn"),
@@ -271,6 +277,9 @@ namespace Host
             (typeof(GuildItemScript), "guildBannerParent", typeof(Image), 3),
             (typeof(BattleWindow), "attackerBanner", typeof(Image), 3),
             (typeof(BattleWindow), "defenderBanner", typeof(Image), 3),
+            (typeof(GuildWindowScript), "joinGuildBannerParent", typeof(Image), 3),
+            (typeof(GuildWindowScript), "createGuildFlagParent", typeof(Image), 3),
+            (typeof(GuildWindowScript), "editGuildFlagParent", typeof(Image), 3),
         };
 
         // Array (or list) fields the scene file fills: owner type, field, number of elements (each a child object).
@@ -317,6 +326,10 @@ namespace Host
             (typeof(BuildWindowScript), "CategoriesImages", BuildCategories),
             (typeof(BuildWindowScript), "CategoriesTextImages", BuildCategories),
             (typeof(BuildWindowScript), "Ribons", BuildCategories),
+            (typeof(BuildWindowScript), "WonderScreenPicture", 9),
+            (typeof(BuildWindowScript), "UpdateScreenPicture", 9),
+            (typeof(BuildWindowScript), "WonderScreenResources", 3),
+            (typeof(BuildWindowScript), "UpdateScreenResources", 3),
             (typeof(BuildingsSounds), "MillitaryBuildings", 1),
             (typeof(WindowsSounds), "KingdomEvents", 1),
             (typeof(CampaignSounds), "TravelInProgressPopupAmbient", 1),
@@ -337,6 +350,16 @@ namespace Host
             (typeof(ChangeBonusWindow), "goodsToggles", 5),
             (typeof(ChangeBonusWindow), "goodsBonusAmountText", 5),
             (typeof(TutorialCampaign), "TimeMachineParts", 8),
+            (typeof(GuildWindowScript), "featuresButtons", 4),
+            (typeof(SkillsWindowScript), "skillsItemsParents", 3),
+            (typeof(SkillsWindowScript), "skillsInfoParents", 3),
+            (typeof(SkillsWindowScript), "maxLevelNotReachedParents", 3),
+            (typeof(SkillsWindowScript), "levelTexts", 3),
+            (typeof(SkillsWindowScript), "skillImages", 3),
+            (typeof(EventsWindowScript), "eventItemsParents", 6),
+            (typeof(EventsWindowScript), "eventInfoParents", 6),
+            (typeof(EventsWindowScript), "eventImages", 6),
+            (typeof(TreasuryScript), "playerSelection", 3),
         };
 
         // The campaign windows' cost and reward slots: resource items that scale in (owner type, field, count).
@@ -358,10 +381,30 @@ namespace Host
             (typeof(InventoryWindowScript), "shieldButtons", true, new[] { typeof(RectTransform), typeof(ShieldItemScript), typeof(Button) }),
         };
 
+        // Array fields whose elements (tabs) each hold children the code shows and hides by index: owner type, field, children.
+        static readonly (Type owner, string field, int children)[] ArrayChildren =
+        {
+            (typeof(SkillsWindowScript), "skillsItemsParents", 4),
+            (typeof(EventsWindowScript), "eventItemsParents", 4),
+        };
+
+        // Objects a prefab's script (PrefabCarries) has for a field, as Parts: owner type, field, active at start, components.
+        static readonly (Type owner, string field, bool active, Type[] components)[] PrefabParts =
+        {
+            (typeof(GuildWindowScript), "treasuryScreen", false, new[] { typeof(RectTransform), typeof(TreasuryScript) }),
+            (typeof(GuildWindowScript), "skillsScreen", false, new[] { typeof(RectTransform), typeof(SkillsWindowScript) }),
+            (typeof(GuildWindowScript), "eventsScreen", false, new[] { typeof(RectTransform), typeof(EventsWindowScript) }),
+            (typeof(GuildWindowScript), "guildsScrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
+            (typeof(GuildWindowScript), "membersScrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
+        };
+
         // Missing prefabs (path) that carry a script whose arrays the Arrays table fills.
         static readonly (string path, Type carries)[] PrefabCarries =
         {
             ("GuiManager/goodsPopup", typeof(TradeGoodsPopup)),
+            ("GuiManager/guildWindow", typeof(GuildWindowScript)),
+            ("GuildsScrollManager/cellViewPrefab", typeof(GuildItemScript)),
+            ("GuildMembersScrollManager/cellViewPrefab", typeof(GuildPlayerItemScript)),
             ("Common/CampaignTutorial", typeof(TutorialCampaign)),
             ("Units/1_clubman", typeof(Clubman)),
             ("Units/2_hunter", typeof(Hunter)),
@@ -370,7 +413,7 @@ namespace Host
 
         // Where the canvas lays out the bars GuiManager slides in and out: the header at the top edge, the footer at the
         // bottom (centres; each 100 px tall).
-        static readonly (string root, float y)[] Edges = { ("HeaderManager", Screen.height - 50f), ("FooterManager", 50f) };
+        static readonly (string root, float y)[] Edges = { };
 
         // What the missing prefabs of a Resources folder carry: their layer, a tap collider about the anchor (within one
         // iso square) and the children the scripts find by name; "Pads" starts inactive.
@@ -507,25 +550,23 @@ namespace Host
             }
             foreach (Component c in Made(roots))
             {
-                foreach ((Type owner, string field, Type carries) in PrefabsWith.Where(p => p.owner.IsInstanceOfType(c)))
-                {
-                    Field(c, field).SetValue(c, Value(((Component)Resources.Load(owner.Name + "/" + field, carries)).gameObject, Field(c, field).FieldType));
-                }
-                FillArrays(c);
-                foreach ((Type owner, string field, Type child, int count) in Children.Where(h => h.owner.IsInstanceOfType(c)))
-                {
-                    GameObject holder = Child(c.gameObject, field, Ui);
-                    for (int i = 0; i < count; i++)
-                    {
-                        Child(holder, field + i, typeof(RectTransform), child);
-                    }
-                    Field(c, field).SetValue(c, Value(holder, Field(c, field).FieldType));
-                }
-                foreach ((Type owner, string field, string holder) in Shared.Where(h => h.owner.IsInstanceOfType(c)))
-                {
-                    GameObject go = holder == "" ? c.gameObject : holder == ".." ? c.transform.parent.gameObject : ((Component)Field(c, holder).GetValue(c)).gameObject;
-                    Field(c, field).SetValue(c, go.GetComponent(Field(c, field).FieldType));
-                }
+                Dress(c);
+            }
+        }
+
+        // What the tables give a component once the objects are made: its prefabs with their scripts, arrays, children, shared parts.
+        static void Dress(Component c)
+        {
+            foreach ((Type owner, string field, Type carries) in PrefabsWith.Where(p => p.owner.IsInstanceOfType(c)))
+            {
+                Field(c, field).SetValue(c, Value(((Component)Resources.Load(owner.Name + "/" + field, carries)).gameObject, Field(c, field).FieldType));
+            }
+            FillArrays(c);
+            FillChildren(c);
+            foreach ((Type owner, string field, string holder) in Shared.Where(h => h.owner.IsInstanceOfType(c)))
+            {
+                GameObject go = holder == "" ? c.gameObject : holder == ".." ? c.transform.parent.gameObject : ((Component)Field(c, holder).GetValue(c)).gameObject;
+                Field(c, field).SetValue(c, go.GetComponent(Field(c, field).FieldType));
             }
         }
 
@@ -540,9 +581,26 @@ namespace Host
                 for (int i = 0; i < count; i++)
                 {
                     object item = Make(c.gameObject, count == 1 ? field : field + i, element, carries.components == null || carries.active, carries.components ?? Type.EmptyTypes);
+                    for (int k = 0; k < ArrayChildren.FirstOrDefault(a => a.owner.IsInstanceOfType(c) && a.field == field).children; k++)
+                    {
+                        Child(((Component)item).gameObject, field + i + "_" + k, Ui);
+                    }
                     if (type.IsArray) items[i] = item; else items.Add(item);
                 }
                 Field(c, field).SetValue(c, items);
+            }
+        }
+
+        static void FillChildren(Component c)
+        {
+            foreach ((Type owner, string field, Type child, int count) in Children.Where(h => h.owner.IsInstanceOfType(c)))
+            {
+                GameObject holder = Child(c.gameObject, field, Ui);
+                for (int i = 0; i < count; i++)
+                {
+                    Child(holder, field + i, typeof(RectTransform), child);
+                }
+                Field(c, field).SetValue(c, Value(holder, Field(c, field).FieldType));
             }
         }
 
@@ -562,9 +620,15 @@ namespace Host
             }
             foreach ((string prefabPath, Type carries) in PrefabCarries.Where(p => p.path == path))
             {
-                FillArrays(prefab.AddComponent(carries));
+                Component carried = prefab.AddComponent(carries);
+                foreach ((Type owner, string field, bool active, Type[] components) in PrefabParts.Where(p => p.owner == carries))
+                {
+                    Field(carried, field).SetValue(carried, Make(prefab, field, Field(carried, field).FieldType, active, components));
+                    Array.ForEach(prefab.transform.Find(field).GetComponents<Component>(), Dress);
+                }
+                Dress(carried);
             }
-            foreach ((string folder, string[] children) in PrefabContents.Where(p => path.StartsWith(p.folder + "/")))
+            foreach ((string folder, string[] children) in PrefabContents.Where(p => path.Substring(0, path.LastIndexOf('/') + 1) == p.folder + "/"))
             {
                 prefab.layer = LayerMask.NameToLayer(folder);
                 prefab.AddComponent<BoxCollider2D>().size = new Vector2(1f, 0.5f);

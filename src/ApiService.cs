@@ -217,7 +217,7 @@ public class ApiService : MonoBehaviour
 
         GetParams = GetParams.TrimEnd('&');
 
-        string URL = StaticData.API_URL + "/" + Route + "?" + GetParams;
+        string URL = StaticData.API_URL + "/" + Route + (Route.Contains("?") ? "&" : "?") + GetParams;
 
         WWW www = new WWW(URL, null, Headers);
 

@@ -174,6 +174,8 @@ public class GridManager : MonoBehaviour
             }
 
             GameObject expansion = NewChild("Expansion", transform);
+            // Village.OnTapOrClick looks for expansions among the taps on the buildings layer.
+            expansion.layer = LayerMask.NameToLayer("Buildings");
             expansion.transform.position = Isometric.IsoToScreen(new Vector2(terr.x * 3 + 1.5f, terr.y * 3 + 1.5f));
             expansion.AddComponent<BoxCollider2D>().size = new Vector2(4.5f, 2.25f);
             NewChild("Image", expansion.transform).AddComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("Grid/expansion");

@@ -209,8 +209,10 @@ public class GuiManager : MonoBehaviour {
         if (Village.instance != null) {
             Village.instance.deSelectEverything();
             
-            // If this is a village view window dont save state
+            // If this is a village view window dont save state (the visit window shows the neighbour's village, tactics places units on it)
             if (window != (int)StaticData.Windows.Inventory 
+                && window != (int)StaticData.Windows.NeighborCastle
+                && window != (int)StaticData.Windows.Tactics
                 && window != (int)StaticData.Windows.Rituals 
                 && window != (int)StaticData.Windows.Buildings
                 && window != (int)StaticData.Windows.Quests

@@ -16,7 +16,7 @@ public static class Isometric
 {
     public static int GridWidth = 1;
     public static int GridHeight = 1;
-	public static Vector3 GridDefaultPosition = new Vector3();
+	public static Vector3 GridDefaultPosition = new Vector3(51.19f, 44.22f, 0f);
 
     public static Vector2 DefenseGridCoords = new Vector2(0, 0);
 

@@ -1405,7 +1405,7 @@ public class MessagesWindowScript : WindowScript {
         }
         else if(scrollManager.isSystemMessage) //system messages
         {
-            ApiService.instance.Call("players/system/messages/delete", parameters, DeleteAllMessagesDone, true);
+            ApiService.instance.Call("players/system/messages/delete.json", parameters, DeleteAllMessagesDone, true);
         }
 	}
 
@@ -1563,7 +1563,7 @@ public class MessagesWindowScript : WindowScript {
         parameters.Add("delete_all", false.ToString().ToLower());
         parameters.Add ("id", message.id.ToString());
 
-        ApiService.instance.Call ("players/system/messages/delete.json", null, DeleteSystemMessageDone, true);
+        ApiService.instance.Call ("players/system/messages/delete.json", parameters, DeleteSystemMessageDone, true);
     }
     
     private void DeleteSystemMessageDone(string response)

@@ -209,6 +209,10 @@ public static class StaticData
 			PlayerPlayedResearches = ((List<object>)v).ConvertAll(Convert.ToInt32);
 		if (data.TryGetValue("neighbors", out v))
 			Neighbors = ParseTable(v, Neighbors, update, "id", d => new Neighbor { id = Int(d, "id"), user = Str(d, "user"), avatarLink = Str(d, "avatar"), age = Int(d, "age"), lockedUntil = Int(d, "locked_until"), nextAction = Int(d, "next_action") });
+		if (data.TryGetValue("guild_price", out v))
+			GuildWindowScript.newGuildPrice = parseAsGameResource(v);
+		if (data.TryGetValue("guild_skills_prices", out v))
+			GuildWindowScript.skillsPrices = ((List<object>)v).ConvertAll(o => parseAsGameResource(o)).ToArray();
 		if (data.TryGetValue("event_machine", out v))
 		{
 			Dictionary<string, object> d = (Dictionary<string, object>)v;

@@ -329,17 +329,21 @@ public class Village : MonoBehaviour
     }
 
     /// <summary>
-    /// On pause the wall-clock time is stored. On resume, a sleep at least reloginThreshold seconds
-    /// long sends the player back to Login.
+    /// On pause the wall-clock time is stored and the local notifications are scheduled; on resume
+    /// they are cancelled, and a sleep at least reloginThreshold seconds long sends the player back
+    /// to Login.
     /// </summary>
     void OnApplicationPause(bool isPaused)
     {
         if (isPaused)
         {
             StaticData.lastSleepTime = StaticData.ToUnixTime(System.DateTime.Now);
+            NotificationManager.CheckBuildings();
+            NotificationManager.CheckPlayer();
         }
         else
         {
+            NotificationManager.ClearAllNotifications();
             if (StaticData.ToUnixTime(System.DateTime.Now) - StaticData.lastSleepTime >= StaticData.reloginThreshold)
             {
                 // Reset so a later resume does not compare against this old sleep.

@@ -49,7 +49,17 @@ namespace EnhancedUI.CustomEnhancedScroller
         private readonly List<float> cellOffsets = new List<float>();
         private float contentSize;
 
-        public ICustomEnhancedScrollerDelegate Delegate { get; set; }
+        private ICustomEnhancedScrollerDelegate scrollerDelegate;
+        private bool reloadData;
+
+        /// <summary>
+        /// Setting the delegate reloads the data on the next Update, as the plugin does.
+        /// </summary>
+        public ICustomEnhancedScrollerDelegate Delegate
+        {
+            get { return scrollerDelegate; }
+            set { scrollerDelegate = value; reloadData = true; }
+        }
 
         public int NumberOfCells
         {
@@ -113,8 +123,17 @@ namespace EnhancedUI.CustomEnhancedScroller
             scrollRect.content = container;
         }
 
+        void Update()
+        {
+            if (reloadData)
+            {
+                ReloadData();
+            }
+        }
+
         public void ReloadData()
         {
+            reloadData = false;
             Build();
             ScrollPosition = 0f;
         }
@@ -142,7 +161,7 @@ namespace EnhancedUI.CustomEnhancedScroller
         }
 
         /// <summary>
-        /// A cleared cell made from the same prefab, or a new copy of the prefab.
+        /// A cleared cell made from the same prefab, or a new copy of the prefab; active either way.
         /// </summary>
         public CustomEnhancedScrollerCellView GetCellView(CustomEnhancedScrollerCellView cellPrefab)
         {
@@ -150,13 +169,13 @@ namespace EnhancedUI.CustomEnhancedScroller
             if (cell != null)
             {
                 recycledCells.Remove(cell);
-                cell.gameObject.SetActive(true);
             }
             else
             {
                 cell = Instantiate(cellPrefab);
                 cell.prefab = cellPrefab;
             }
+            cell.gameObject.SetActive(true);
             cell.transform.SetParent(container, false);
             return cell;
         }

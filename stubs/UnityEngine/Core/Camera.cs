@@ -93,7 +93,7 @@ namespace UnityEngine
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance)
         {
-            Collider2D hit = Object.FindObjectsOfType<Collider2D>().FirstOrDefault(c => c.OverlapPoint(origin));
+            Collider2D hit = Object.FindObjectsOfType<Collider2D>().FirstOrDefault(c => c.enabled && c.OverlapPoint(origin));
             return new RaycastHit2D { collider = hit, point = origin };
         }
     }

@@ -61,6 +61,19 @@ namespace UnityEngine
                     {
                         f.SetValue(c, Value(c, f.FieldType, f.Name));
                     }
+                    else if (f.GetValue(c) is Array a && typeof(Component).IsAssignableFrom(f.FieldType.GetElementType()))
+                    {
+                        // An array the code sizes (new T[3]) gets from the scene file a child object for each element.
+                        for (int i = 0; i < a.Length; i++)
+                        {
+                            if (a.GetValue(i) == null)
+                            {
+                                Component made = Child(c, f.Name + i, f.FieldType.GetElementType().Namespace == "UnityEngine.UI").Attach(f.FieldType.GetElementType());
+                                Fill(made);
+                                a.SetValue(made, i);
+                            }
+                        }
+                    }
                 }
             }
             finally
@@ -79,6 +92,11 @@ namespace UnityEngine
             {
                 return Child(owner, name, false);
             }
+            // Unity's serializer never leaves an array or list null: one the scene file doesn't fill is empty.
+            if (t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)))
+            {
+                return t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Activator.CreateInstance(t);
+            }
             if (t.IsAbstract || !typeof(Object).IsAssignableFrom(t))
             {
                 return null;
@@ -93,8 +111,9 @@ namespace UnityEngine
             }
             if (IsGame(t))
             {
+                // Two fields of one object (an OK and a Cancel label) are two parts, never one.
                 Component existing = Frames.objects.SelectMany(g => g.components).FirstOrDefault(t.IsInstanceOfType);
-                if (existing != null)
+                if (existing != null && !Fields(owner.GetType(), true).Any(x => ReferenceEquals(x.GetValue(owner), existing)))
                 {
                     return existing;
                 }

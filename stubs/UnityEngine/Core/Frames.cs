@@ -97,6 +97,19 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The app goes to the background (true) or comes back (false): OnApplicationPause on each live behaviour, as Unity sends it.</summary>
+        public static void Pause(bool paused)
+        {
+            foreach (MonoBehaviour b in behaviours.ToArray())
+            {
+                MethodInfo m = b.GetType().GetMethod("OnApplicationPause", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(bool) }, null);
+                if (m != null && b.live && !b.destroyed)
+                {
+                    m.Invoke(b, new object[] { paused });
+                }
+            }
+        }
+
         /// <summary>Drops every object (they count as destroyed; no callbacks run), the scene, timers and requests.</summary>
         public static void Reset()
         {

@@ -146,7 +146,8 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive)
         {
-            T found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            // The object itself is searched whether active or not, as Unity documents.
+            T found = components.OfType<T>().Concat(GetComponentsInChildren<T>(includeInactive)).FirstOrDefault();
             return found != null || !placeholder || !(includeInactive || activeInHierarchy) ? found : GetComponent<T>();
         }
 

@@ -12,6 +12,9 @@ namespace UnityEngine
         /// <summary>How many blank assets LoadAll answers for any folder.</summary>
         const int LoadAllCount = 32;
 
+        /// <summary>Set by the host: puts in a missing prefab (path, blank asset) what it carries; what it adds becomes the asset's.</summary>
+        public static Action<string, GameObject> Contents;
+
         /// <summary>What a placeholder GameObject adds on GetComponent, as the missing prefab would have carried it.</summary>
         internal static bool Answers(Type t)
         {
@@ -44,6 +47,12 @@ namespace UnityEngine
                 {
                     GameObject go = new GameObject(name, true, false);
                     go.asset = go.placeholder = true;
+                    Contents?.Invoke(path, go);
+                    foreach (Transform t in go.GetComponentsInChildren<Transform>(true))
+                    {
+                        Frames.objects.Remove(t.go);
+                        t.go.asset = t.go.placeholder = true;
+                    }
                     o = go;
                 }
                 else

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine (UnityEngine): WWW and WWWForm over real HTTP.
+// Stand-in for Unity's engine (UnityEngine): WWW and WWWForm over real HTTP, to this machine only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,6 +42,10 @@ namespace UnityEngine
             try
             {
                 request.RequestUri = new Uri(url);
+                if (!request.RequestUri.IsLoopback)
+                {
+                    throw new HttpRequestException("no network beyond this machine: " + request.RequestUri.Host);
+                }
                 if (postData != null)
                 {
                     request.Method = HttpMethod.Post;

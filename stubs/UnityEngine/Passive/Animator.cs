@@ -1,4 +1,5 @@
-// Stand-in for Unity's engine (UnityEngine.Animator): keeps its parameters and the state last played; animates nothing.
+// Stand-in for Unity's engine (UnityEngine.Animator): keeps its parameters and the state last played; animates nothing,
+// but ends a trigger's clip after ClipLength and fires its end event (the clips are missing; see SetTrigger).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -17,8 +18,11 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public float speed = 1f;
+        // The clouds' clips: the game waits 0.6 s for them (SocialInteractionWindow.GoHome, BattleWindow.VisitOpponent).
+        const float ClipLength = 0.6f;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
+        static readonly Dictionary<int, string> names = new Dictionary<int, string>();
         AnimatorStateInfo state;
 
         // CRC-32 of the name, as Unity hashes state and parameter names.
@@ -31,11 +35,26 @@ namespace UnityEngine
                 for (int k = 0; k < 8; k++)
                     crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
             }
+            names[(int)~crc] = name;
             return (int)~crc;
         }
 
-        public void SetTrigger(string name) { parameters[StringToHash(name)] = true; }
-        public void SetTrigger(int id) { parameters[id] = true; }
+        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+
+        // The trigger's state is taken to bear its name and its clip to last ClipLength; the clip's end event calls
+        // On<State>Callback on the object's scripts then, as the game names those receivers (CloudsManager).
+        public void SetTrigger(int id)
+        {
+            parameters[id] = true;
+            string state;
+            if (names.TryGetValue(id, out state))
+            {
+                foreach (MonoBehaviour b in GetComponents<MonoBehaviour>())
+                {
+                    Frames.AddTimer(b, "On" + state + "Callback", ClipLength, -1f);
+                }
+            }
+        }
         public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
         public void SetBool(int id, bool value) { parameters[id] = value; }
         public bool GetBool(string name) { object v; return parameters.TryGetValue(StringToHash(name), out v) && (bool)v; }

@@ -1,0 +1,216 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GameServerStandIn;
+using Host;
+using Xunit;
+
+// The campaign jobs (C1-C7) as a player runs them: the footer's campaign button, taps on the map (screen points
+// from the host's layout: regions 1-6 at x 42, 348, 654, 960, 1266, 1572; an opened region's sub-regions 1-5 at
+// x 582, 771, 960, 1149, 1338, region 1's at 0, 189, 378, 567, 756), the windows' handlers.
+public class CampaignJobTests
+{
+    static GameRun Campaign()
+    {
+        GameRun run = GameRun.Start();
+        run.Run("call FooterManager.OnCampaignClick", "wait");
+        return run;
+    }
+
+    static bool Saw(GameRun run, string route)
+    {
+        return run.Server.Requests.Any(r => r.Route == route);
+    }
+
+    static Dictionary<string, string> Sent(GameRun run, string route)
+    {
+        return run.Server.Requests.Last(r => r.Route == route).Variables;
+    }
+
+    [Fact]
+    public void C1_MapShowsRegionsAndOwnTerritoryThenBackToVillage()
+    {
+        using (GameRun run = Campaign())
+        {
+            string screen = run.Run("show");
+            Assert.Contains("scene: Campaign", screen);
+            Assert.Contains("Region1/RegionCanvasScript/Title: campaign_holy_greenvale-5", screen);
+            Assert.Contains("Region4/RegionCanvasScript/Title: campaign_city_ironhold-5", screen);
+            Assert.DoesNotContain("Region5/RegionCanvasScript", screen);
+            Assert.True(global::Campaign.instance.Regions[5].locked && global::Campaign.instance.Regions[5].canTravel);
+            Assert.False(global::Campaign.instance.Regions[6].canTravel);
+            Assert.Equal(new List<int> { 1, 2 }, StaticData.GoodsWithBonus);
+
+            screen = run.Run("click 42 540", "wait", "show");
+            Assert.NotNull(global::Campaign.instance.Regions[1].SubRegions[2].transform.Find("Camp(Clone)"));
+            Assert.Contains("Region1/SubRegionsParent/SubRegion5 CampaignSubRegion @ 756,540", screen);
+
+            Assert.Contains("scene: Village", run.Run("call GuiManager.SwitchScene Village", "wait", "show"));
+        }
+    }
+
+    [Fact]
+    public void C2_TravelToARegionAndCutItShort()
+    {
+        using (GameRun run = Campaign())
+        {
+            string screen = run.Run("click 1266 540", "wait", "show VoyageWindow");
+            Assert.Contains("window: VoyageWindow", screen);
+            Assert.Contains("resourceItems0/ResourceText: 800/1,200", screen);
+
+            screen = run.Run("call VoyageWindow.OnTravelClicked", "wait", "show TravellingWindow");
+            Assert.True(Saw(run, "campaign/observe_region/1005.json"));
+            Assert.Contains("window: TravellingWindow", screen);
+
+            screen = run.Run("call TravellingWindow.OnCutTravelClicked", "wait", "show");
+            Assert.Equal("1", Sent(run, "campaign/arrive/1005.json")["gems"]);
+            Assert.True(Saw(run, "campaign/check_arrive/1005.json"));
+            Assert.Equal(249, StaticData.Player.credits);
+            Assert.Contains("Region5/RegionCanvasScript/Title: campaign_city_saltmarsh-5", screen);
+        }
+    }
+
+    [Fact]
+    public void TravelRules_WhileTravellingAFreeSubRegionShowsTheTravelAndTheTripEndsByItself()
+    {
+        using (GameRun run = Campaign())
+        {
+            run.Run("click 1266 540", "wait", "call VoyageWindow.OnTravelClicked", "wait", "call TravellingWindow.OnCloseClick", "wait");
+            Assert.Contains("window: TravellingWindow", run.Run("click 960 540", "wait", "click 960 540", "wait", "show"));
+            Assert.False(Saw(run, "campaign/check_sub_region_price/2018.json"));
+
+            run.Run("call TravellingWindow.OnCloseClick", "wait 35");
+            Assert.True(Saw(run, "campaign/check_arrive/1005.json"));
+            Assert.False(Saw(run, "campaign/arrive/1005.json"));
+            Assert.False(global::Campaign.instance.Regions[5].locked);
+        }
+    }
+
+    [Fact]
+    public void C3_TakeASubRegionWithResources()
+    {
+        using (GameRun run = Campaign())
+        {
+            string screen = run.Run("click 960 540", "wait", "click 960 540", "wait", "show TakeSubRegionWindow");
+            Assert.Contains("costResourceItems0/ResourceText: 300/1,200 Wealth", screen);
+            Assert.Contains("costResourceItems2/ResourceText: 10/25 spices", screen);
+            Assert.True(Saw(run, "campaign/check_sub_region_price/2018.json"));
+
+            run.Run("call TakeSubRegionWindow.OnBuySubRegionClicked 0", "wait 4");
+            Assert.False(Sent(run, "campaign/buy_sub_region/2018.json").ContainsKey("gems"));
+            Assert.True(global::Campaign.instance.Regions[4].SubRegions[2].captured);
+            Assert.Equal(1100, StaticData.MyCastle.wealth);
+            Assert.Contains("window: none", run.Run("show"));
+        }
+    }
+
+    [Fact]
+    public void PriceRules_ShortOfResourcesAndAServerPremiumBuyWithGemsThroughTheMissingResources()
+    {
+        using (GameRun run = Campaign())
+        {
+            run.Run("click 960 540", "wait", "click 960 540", "wait", "call TakeSubRegionWindow.OnBuySubRegionClicked 0", "wait 4");
+            string screen = run.Run("click 1149 540", "wait", "show TakeSubRegionWindow");
+            Assert.Contains("costResourceItems0/ResourceText: <color=red>2,500/1,100</color> Wealth", screen);
+            Assert.Contains("costResourceItems1/ResourceText: <color=red>20/0</color> marble", screen);
+            Assert.Contains("buy/buyButton/buyButtonText", screen);
+
+            screen = run.Run("call TakeSubRegionWindow.OnBuySubRegionClicked 1", "wait", "show");
+            Assert.Contains("missingResourceWindow/gemsPriceText: 38", screen);
+            Assert.False(Saw(run, "campaign/buy_sub_region/2019.json"));
+
+            run.Run("call MissingResourcesWindow.OnBuyClick", "wait");
+            Assert.Equal("45", Sent(run, "campaign/buy_sub_region/2019.json")["gems"]);
+            Assert.Equal(205, StaticData.Player.credits);
+        }
+    }
+
+    [Fact]
+    public void C4_OutpostsNegotiateAnInvadedCityAndSendSOS()
+    {
+        using (GameRun run = Campaign())
+        {
+            string screen = run.Run("click 654 540", "wait", "click 1338 540", "wait", "show OutpostWindow");
+            Assert.Contains("costResourceItems0/ResourceText: 400/1,200 Wealth", screen);
+            Assert.Contains("outpost_description_invaded", screen);
+            Assert.True(Saw(run, "campaign/check_outpost_price/501.json"));
+
+            screen = run.Run("call OutpostWindow.OnNegotiateClicked", "wait", "show");
+            Assert.False(Sent(run, "campaign/outpost/buy/501.json").ContainsKey("gems"));
+            Assert.Contains("window: ChangeBonusWindow", screen);
+            Assert.Null(global::Campaign.instance.Regions[3].SubRegions[4].outPost);
+            Assert.Equal(800, StaticData.MyCastle.wealth);
+
+            run.Run("call ChangeBonusWindow.OnChangeGoodClicked false", "wait", "call Campaign.OnBackRegionClicked", "wait");
+            screen = run.Run("click 42 540", "wait", "click 756 540", "wait", "show OutpostWindow");
+            Assert.Contains("timerSOSParentText: 1h 59m", screen);
+            screen = run.Run("call OutpostWindow.OnSOSClicked", "wait", "show");
+            Assert.True(Saw(run, "campaign/outpost/sos/502.json"));
+            Assert.Contains("fading: outpost_sendsos", screen);
+            Assert.True(global::Campaign.instance.Regions[1].SubRegions[4].outPost.hadSendSOS);
+        }
+    }
+
+    [Fact]
+    public void C5_AttackACampFromTheVillage()
+    {
+        using (GameRun run = Campaign())
+        {
+            Assert.Contains("window: CampWindow", run.Run("click 42 540", "wait", "click 378 540", "wait", "show"));
+            string screen = run.Run("call CampWindow.OnAttackClicked", "wait", "show");
+            Assert.Contains("scene: Village", screen);
+            Assert.Contains("window: CampInteractionWindow", screen);
+            Assert.True(Saw(run, "campaign/battlefield/2003.json"));
+            Assert.Equal(3, StaticData.NeighborBuildings.Count);
+
+            run.Run("call CampInteractionWindow.OnHealAll", "call ConfirmDialog.OKClicked", "wait");
+            Assert.True(Saw(run, "castle_units/heal_all/offense.json"));
+            run.Run("call CampInteractionWindow.OnMirrorOffense", "call CampInteractionWindow.OnAttackClick", "wait");
+            Assert.Equal("True", Sent(run, "campaign/attack/2003.json")["mirror"]);
+        }
+    }
+
+    [Fact]
+    public void C6_ChangeTheGoodBonusOfAConqueredCity()
+    {
+        using (GameRun run = Campaign())
+        {
+            Assert.Contains("window: ChangeBonusWindow", run.Run("click 348 540", "wait", "click 1338 540", "wait", "show"));
+            Assert.True(Saw(run, "campaign/set_good_bonus/2010/0.json"));
+
+            run.Run("call Toggle[2].set_isOn true", "call ChangeBonusWindow.OnBonusChoosed 3", "call ChangeBonusWindow.OnChangeGoodClicked true", "wait");
+            Assert.True(Saw(run, "campaign/set_good_bonus/2010/3.json"));
+            Assert.Equal(3, global::Campaign.instance.Regions[2].SubRegions[4].bonusGoodId);
+            Assert.Contains("window: none", run.Run("show"));
+        }
+    }
+
+    [Fact]
+    public void C7_LockedRegionShowsTheForbiddenIsland()
+    {
+        using (GameRun run = Campaign())
+        {
+            Assert.Contains("window: ForbiddenIsland", run.Run("click 1572 540", "wait", "show"));
+        }
+    }
+
+    [Fact]
+    public void C7_CampaignTutorialSkipped()
+    {
+        GameRun run = new GameRun();
+        using (run)
+        {
+            run.Server.Start(0);
+            run.Server.SetReply("api/startup.json", File.ReadAllText(Path.Combine(Server.DefaultRepliesDir, "api", "startup.json")).Replace("\"tutorial_campaign_step\":0", "\"tutorial_campaign_step\":1"));
+            run.Game = Session.Start(run.Server.Url, run.PrefsFile);
+            run.Run("call FooterManager.OnCampaignClick", "wait");
+            Assert.NotNull(TutorialCampaign.instance);
+
+            string screen = run.Run("call TutorialCampaign.OnSkipClick", "wait", "show");
+            Assert.True(Saw(run, "tutorial/campaign_skip.json"));
+            Assert.Equal(0, StaticData.MyCastle.tutorial_campaign_step);
+            Assert.Equal(2, run.Server.Requests.Count(r => r.Route == "campaign.json"));
+            Assert.Contains("Region1/RegionCanvasScript/Title", screen);
+        }
+    }
+}

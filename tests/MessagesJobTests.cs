@@ -1,0 +1,192 @@
+using System.Linq;
+using GameServerStandIn;
+using Xunit;
+
+public class MessagesJobTests
+{
+    static Request Last(GameRun run, string route)
+    {
+        return run.Server.Requests.Last(r => r.Route == route);
+    }
+
+    static string Open(GameRun run, int category)
+    {
+        return run.Run("call GuiManager.OpenWindow 7", "wait", "call MessagesWindowScript.OnCategoryClicked " + category, "wait", "show MessagesWindowScript");
+    }
+
+    [Fact]
+    public void ConversationOpensSendsAndIsDeleted()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            string list = Open(run, 0);
+            Assert.True(list.IndexOf("partnerNameText: Berta") < list.IndexOf("partnerNameText: Cedric"));
+
+            run.Run("call ConvesationItemScript.OnItemClicked", "wait");
+            Assert.Contains("chateItemPartnerPrefab(Clone)/messageText: Sent by caravan.\n", run.Run("show MessagesWindowScript"));
+            string chat = run.Run("call MessagesWindowScript.OnMessageBoxEndEdit Hello Berta", "wait", "show MessagesWindowScript");
+            Assert.Contains("scrollerContent/1/messageText: Hello Berta\n", chat);
+            Request sent = Last(run, "players/conversations/messages/add.json");
+            Assert.Equal(("102", "Hello Berta"), (sent.Variables["partner_id"], sent.Variables["message_body"]));
+
+            string back = run.Run("call MessagesWindowScript.OnBackClicked", "wait", "call ConvesationItemScript[1].DeleteConversation", "wait", "show MessagesWindowScript");
+            Assert.Equal("103", Last(run, "players/conversations/delete.json").Variables["partners_ids[]"]);
+            Assert.DoesNotContain("Cedric", back);
+            Assert.DoesNotContain("Hello Berta", back);
+            Assert.Contains("partnerNameText: Berta\n", back);
+        }
+    }
+
+    [Fact]
+    public void PartnerWhoIgnoresThePlayerLocksTheInput()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            Open(run, 0);
+            string chat = run.Run("call ConvesationItemScript[1].OnItemClicked", "wait", "show MessagesWindowScript");
+            Assert.Contains("inputField/Placeholder: messages_ignored\n", chat);
+            Assert.False(UnityEngine.Object.FindObjectOfType<MessagesWindowScript>().sendButton.interactable);
+        }
+    }
+
+    [Fact]
+    public void BattleReportsListFilterDeleteAndDeleteAll()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            string list = Open(run, 2);
+            Assert.Contains("opponentName: Berta\n", list);
+            Assert.Contains("resultText: battle_report_victory_total\n", list);
+            Assert.Contains("kingdomName: Stone Crows\n", list);
+            Assert.Contains("opponentName: battle_camp\n", list);
+
+            string left = run.Run("call BattleReportItemScript.OnDeleteReport", "wait", "show MessagesWindowScript");
+            Assert.Contains(run.Server.Requests, r => r.Route == "battle_reports/901/destroy.json");
+            Assert.DoesNotContain("Berta", left);
+
+            string attacks = run.Run("call MessagesWindowScript.OnFilterBattleReports 1", "wait", "show MessagesWindowScript");
+            Assert.Equal("1", Last(run, "battle/reports/filter/update.json").Variables["filter_id"]);
+            Assert.DoesNotContain("Dagna", attacks);
+            Assert.Contains("opponentName: battle_camp\n", attacks);
+            Assert.Contains("Dagna", run.Run("call MessagesWindowScript.OnFilterBattleReports 1", "wait", "show MessagesWindowScript"));
+            Assert.Equal("0", Last(run, "battle/reports/filter/update.json").Variables["filter_id"]);
+
+            string main = run.Run("call MessagesWindowScript.OnDeleteAllBattleReports", "call ConfirmDialog.OKClicked", "wait", "show MessagesWindowScript");
+            Assert.Contains(run.Server.Requests, r => r.Route == "battle_reports/destroy_all.json");
+            Assert.Contains("Messages/title: messages_main\n", main);
+            Assert.DoesNotContain("battleReportItemPrefab", main);
+        }
+    }
+
+    [Fact]
+    public void SystemMessagesListAndDelete()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            string list = Open(run, 3);
+            Assert.Contains("txtGemsAmount: 300\n", list);
+            Assert.Contains("txtBigSysMessage: Servers rest on Sunday at noon.\n", list);
+
+            string left = run.Run("call SystemMessageScript[1].DeleteMessage", "wait", "show MessagesWindowScript");
+            Request delete = Last(run, "players/system/messages/delete.json");
+            Assert.Equal(("false", "602"), (delete.Variables["delete_all"], delete.Variables["id"]));
+            Assert.DoesNotContain("Servers rest", left);
+
+            run.Run("call MessagesWindowScript.DeleteAllConversations", "call ConfirmDialog.OKClicked", "wait");
+            Assert.Equal("true", Last(run, "players/system/messages/delete.json").Variables["delete_all"]);
+        }
+    }
+
+    [Fact]
+    public void KingdomChatAcceptsAndCancelsAMembershipRequest()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            string chat = Open(run, 1);
+            Assert.Contains("Messages/title: messages_clan Iron Wolves\n", chat);
+            Assert.Contains("chateItemPartnerPrefab(Clone)/messageText: Donate to the treasury, please.\n", chat);
+            Assert.Contains("guilMemberRequest(Clone)/playerNameText: Dagna\n", chat);
+
+            run.Run("call MessageItemScript[2].OnCancelMemberRequestClicked", "wait");
+            Assert.Contains(run.Server.Requests, r => r.Route == "guilds/cancel_request/801.json");
+            Assert.DoesNotContain("guilMemberRequest", run.Run("show MessagesWindowScript"));
+
+            run.Run("call MessagesWindowScript.OnBackClicked", "wait", "call MessagesWindowScript.OnCategoryClicked 1", "wait");
+            string accepted = run.Run("call MessageItemScript[2].OnAcceptMemberClicked", "wait", "show MessagesWindowScript");
+            Assert.Contains(run.Server.Requests, r => r.Route == "guilds/accept_member/801.json");
+            Assert.DoesNotContain("guilMemberRequest", accepted);
+            Assert.Contains("chateItemMePrefab(Clone)/messageText: Dagna joined the kingdom.\n", accepted);
+        }
+    }
+
+    [Fact]
+    public void NewMessageCheckRunsPeriodicallyAndFillsTheBadges()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            Request check = Last(run, "api/get_updates.json");
+            Assert.Equal(("21", "csrf-101"), (check.Variables["guild_id"], check.Variables["authenticity_token"]));
+            int checks = run.Server.Requests.Count(r => r.Route == "api/get_updates.json");
+            run.Run("wait 11");
+            Assert.True(run.Server.Requests.Count(r => r.Route == "api/get_updates.json") > checks);
+
+            string badges = run.Run("call GuiManager.OpenWindow 7", "wait", "show MessagesWindowScript");
+            Assert.Contains("mainBadge/unreadMessagesTextMain: 6\n", badges);
+            Assert.Contains("personalBadge/unreadMessagesTextPersonal: 2\n", badges);
+            Assert.Contains("guildBadge/unreadMessagesTextGuild: 2\n", badges);
+        }
+    }
+
+    [Fact]
+    public void RankingsOverallMilitaryEconomyAndFriends()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            string overall = run.Run("call HeaderManager.OnRankingClick", "wait", "call RankingWindow.OnCategoryClicked 0", "wait", "show RankingWindow");
+            Assert.Contains("Ranking item 1/playerNamelbl: Aldric\n", overall);
+            Assert.Contains("Ranking item 1/rankIndexlbl: 42\n", overall);
+            Assert.Contains("Ranking item 0/guildNamelbl: Iron Wolves\n", overall);
+            Assert.Equal(("1", "false"), (Last(run, "players_ranking/overall_ranking.json").Variables["page"], Last(run, "players_ranking/overall_ranking.json").Variables["local"]));
+
+            Assert.Contains("Ranking item 0/rankValuelbl: 820\n", run.Run("call RankingWindow.OnCategoryClicked 1", "wait", "show RankingWindow"));
+            Assert.Contains("Ranking item 1/rankValuelbl: 1980\n", run.Run("call RankingWindow.OnCategoryClicked 2", "wait", "show RankingWindow"));
+            run.Run("call RankingWindow.OnLocalClicked", "wait");
+            Assert.Equal("true", Last(run, "players_ranking/economy_ranking.json").Variables["local"]);
+
+            string friends = run.Run("call RankingWindow.OnCategoryClicked 4", "wait", "show RankingWindow");
+            Assert.Contains("Ranking item 2/playerNamelbl: Edwin\n", friends);
+            Assert.Contains("title: rankingwindow_title_friends\n", friends);
+        }
+    }
+
+    [Fact]
+    public void KingdomsRankingAndSearch()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            string kingdoms = run.Run("call HeaderManager.OnRankingClick", "wait", "call RankingWindow.OnCategoryClicked 3", "wait", "show RankingWindow");
+            Assert.Contains("Ranking item 0/guildNameText: Stone Crows\n", kingdoms);
+            Assert.Contains("Ranking item 2/guildNameText: Iron Wolves\n", kingdoms);
+            Assert.Contains("Ranking item 2/membersText: 3/20\n", kingdoms);
+
+            run.Run("set RankingWindow.searchField Gold Hawks", "call RankingWindow.OnSearchRankingClicked", "wait");
+            Assert.Equal("Gold Hawks", Last(run, "guilds.json").Variables["search"]);
+        }
+    }
+
+    [Fact]
+    public void RankingSearchRefusesNamesShorterThanThree()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            run.Run("call HeaderManager.OnRankingClick", "wait", "call RankingWindow.OnCategoryClicked 0", "wait");
+            int seen = run.Server.Requests.Count;
+            string screen = run.Run("set RankingWindow.searchField Al", "call RankingWindow.OnSearchRankingClicked", "show");
+            Assert.Contains("dialog: ErrorDialog: rankingwindow_search_min_char", screen);
+            Assert.DoesNotContain(run.Server.Requests.Skip(seen), r => r.Route.StartsWith("players_ranking"));
+
+            run.Run("call ErrorDialog.OKClicked", "set RankingWindow.searchField Aldric", "call RankingWindow.OnSearchRankingClicked", "wait");
+            Assert.Equal("Aldric", Last(run, "players_ranking/overall_ranking.json").Variables["username"]);
+        }
+    }
+}
