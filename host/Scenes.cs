@@ -50,6 +50,7 @@ namespace Host
                 ("FacebookLogin", new[] { typeof(FacebookLoginScript) }),
                 ("ServerPush", new[] { typeof(ServerPush) }),
                 ("Clouds", new[] { typeof(RectTransform), typeof(Animator), typeof(CloudsManager) }),
+                ("KingdomChat", new[] { typeof(RectTransform), typeof(ChatScript) }),
                 ("Sounds", new[] { typeof(VillageSounds), typeof(BuildingsSounds), typeof(UnitsSounds), typeof(WindowsSounds), typeof(BattleSounds) }),
             },
             ["Campaign"] = new[]
@@ -185,6 +186,10 @@ namespace Host
             (typeof(MessagesWindowScript), "scroller/scrollerContent", true, new[] { typeof(RectTransform), typeof(UniversalScrollerOptimizaion), typeof(VerticalLayoutGroup), typeof(ContentSizeFitter) }),
             (typeof(SocialWindowScript), "scrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
             (typeof(SocialInteractionWindow), "footerTimer/timeHolder", true, Ui),
+            (typeof(PlayerProfileWindow), "guildRanking/guildRankingText", true, Ui),
+            (typeof(PlayerProfileWindow), "guildRanking/guildRankingArrowUp", true, Ui),
+            (typeof(PlayerProfileWindow), "playerNameInput", false, Ui),
+            (typeof(PlayerProfileWindow), "avatarScroll/scrollerContent", true, Ui),
             (typeof(OptionsWindowScript), "changePassScaleIn", false, new[] { typeof(RectTransform), typeof(ScaleOutScript) }),
             (typeof(OptionsWindowScript), "changeLanguageScaleIn", false, new[] { typeof(RectTransform), typeof(ScaleOutScript) }),
             (typeof(MessagesWindowScript), "scrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
@@ -196,6 +201,10 @@ namespace Host
             (typeof(TakeSubRegionWindow), "buy/buyButton/buyButtonText", true, Ui),
             (typeof(TakeSubRegionWindow), "attack/attackButton", true, Ui),
             (typeof(OutpostWindow), "sos/sosButton", true, Ui),
+            (typeof(QuestsWindow), "dailyQuests", false, new[] { typeof(RectTransform), typeof(DailyQuestTimer) }),
+            (typeof(QuestsWindow), "economyRewardButton", true, new[] { typeof(RectTransform), typeof(Animator), typeof(SectionRewardAnimationEnd) }),
+            (typeof(QuestsWindow), "militaryRewardButton", true, new[] { typeof(RectTransform), typeof(Animator), typeof(SectionRewardAnimationEnd) }),
+            (typeof(QuestsWindow), "overallRewardButton", true, Ui),
         };
 
         // Objects the scene file has between an owner and its parts (a button holding its label): owner type, path, components.
@@ -204,6 +213,7 @@ namespace Host
             (typeof(TechnologyWindowScript), "btn1", new[] { typeof(RectTransform), typeof(Button) }),
             (typeof(TechnologyWindowScript), "btn2", new[] { typeof(RectTransform), typeof(Button) }),
             (typeof(TechnologyWindowScript), "btn3", new[] { typeof(RectTransform), typeof(Button) }),
+            (typeof(PlayerProfileWindow), "avatarScroll", new[] { typeof(RectTransform), typeof(ScrollRect) }),
         };
 
         // Fields that reference a prefab (an asset, not a scene object): owner type, field.
@@ -215,6 +225,7 @@ namespace Host
             (typeof(GuiManager), "ritualsWindow"),
             (typeof(GuiManager), "loginRegisterWindow"),
             (typeof(GuiManager), "goodsPopup"),
+            (typeof(ChatScript), "singleMessagePrefab"),
         };
 
         // Prefab fields whose asset carries a game component of its own (a subclass of the field's type): owner type, field, component.
@@ -230,6 +241,7 @@ namespace Host
         static readonly (Type owner, string field)[] Empty =
         {
             (typeof(GuiManager), "currentWindow"),
+            (typeof(Battles), "WindowInstace"),
         };
 
         // Fields the scene file points at a component on another field's object ("" = the owner's own, ".." = its parent): owner type, field, holder field.
@@ -245,6 +257,7 @@ namespace Host
             (typeof(SocialScrollManager), "scroller", ""),
             (typeof(GuildsScrollManager), "scroller", ""),
             (typeof(GuildsScrollManager), "guildWindow", ".."),
+            (typeof(ChooseBannerWindowScript), "guildWindow", ".."),
             (typeof(GuildMembersScrollManager), "scroller", ""),
             (typeof(GuildMembersScrollManager), "guildWindow", ".."),
             (typeof(AnimateAlphaScript), "canvasGroup", ""),
@@ -277,7 +290,11 @@ namespace Host
             (typeof(GuildItemScript), "guildBannerParent", typeof(Image), 3),
             (typeof(BattleWindow), "attackerBanner", typeof(Image), 3),
             (typeof(BattleWindow), "defenderBanner", typeof(Image), 3),
+            (typeof(QuestsWindow), "economyRewardButton", typeof(Image), 2),
+            (typeof(QuestsWindow), "militaryRewardButton", typeof(Image), 2),
+            (typeof(QuestsWindow), "overallRewardButton", typeof(Image), 2),
             (typeof(GuildWindowScript), "joinGuildBannerParent", typeof(Image), 3),
+            (typeof(PlayerProfileWindow), "kingdomFlag", typeof(Image), 3),
             (typeof(GuildWindowScript), "createGuildFlagParent", typeof(Image), 3),
             (typeof(GuildWindowScript), "editGuildFlagParent", typeof(Image), 3),
         };
@@ -326,6 +343,7 @@ namespace Host
             (typeof(BuildWindowScript), "CategoriesImages", BuildCategories),
             (typeof(BuildWindowScript), "CategoriesTextImages", BuildCategories),
             (typeof(BuildWindowScript), "Ribons", BuildCategories),
+            (typeof(UnitInfoWindow), "TypeIcons", 4),
             (typeof(BuildWindowScript), "WonderScreenPicture", 9),
             (typeof(BuildWindowScript), "UpdateScreenPicture", 9),
             (typeof(BuildWindowScript), "WonderScreenResources", 3),
@@ -351,6 +369,14 @@ namespace Host
             (typeof(ChangeBonusWindow), "goodsBonusAmountText", 5),
             (typeof(TutorialCampaign), "TimeMachineParts", 8),
             (typeof(GuildWindowScript), "featuresButtons", 4),
+            (typeof(QuestsWindow), "scaleInScripts", 6),
+            (typeof(QuestsWindow), "CategoriesNumbers", 6),
+            (typeof(QuestsWindow), "CategoriesNew", 6),
+            (typeof(QuestsWindow), "CategoriesGlows", 6),
+            (typeof(QuestsWindow), "CategoriesPulse", 6),
+            (typeof(QuestsWindow), "NewQuestMaterials", 6),
+            (typeof(QuestsWindow), "Requirements", 3),
+            (typeof(QuestsWindow), "dailyQuestsItems", 8),
             (typeof(SkillsWindowScript), "skillsItemsParents", 3),
             (typeof(SkillsWindowScript), "skillsInfoParents", 3),
             (typeof(SkillsWindowScript), "maxLevelNotReachedParents", 3),
@@ -381,6 +407,13 @@ namespace Host
             (typeof(InventoryWindowScript), "shieldButtons", true, new[] { typeof(RectTransform), typeof(ShieldItemScript), typeof(Button) }),
         };
 
+        // Arrays whose elements each sit in a holder of their own (a badge the code hides, a button): owner type, field, the holder's components.
+        static readonly (Type owner, string field, Type[] components)[] ArrayHolders =
+        {
+            (typeof(QuestsWindow), "CategoriesNumbers", Ui),
+            (typeof(QuestsWindow), "CategoriesNew", new[] { typeof(RectTransform), typeof(Button) }),
+        };
+
         // Array fields whose elements (tabs) each hold children the code shows and hides by index: owner type, field, children.
         static readonly (Type owner, string field, int children)[] ArrayChildren =
         {
@@ -388,12 +421,18 @@ namespace Host
             (typeof(EventsWindowScript), "eventItemsParents", 4),
         };
 
-        // Objects a prefab's script (PrefabCarries) has for a field, as Parts: owner type, field, active at start, components.
+        // Objects a prefab's script (PrefabCarries) has for a field, as Parts (a prefab's number fields are its own, never the
+        // scene's the filling would link): owner type, [holder/]field, active at start, components.
         static readonly (Type owner, string field, bool active, Type[] components)[] PrefabParts =
         {
             (typeof(GuildWindowScript), "treasuryScreen", false, new[] { typeof(RectTransform), typeof(TreasuryScript) }),
             (typeof(GuildWindowScript), "skillsScreen", false, new[] { typeof(RectTransform), typeof(SkillsWindowScript) }),
             (typeof(GuildWindowScript), "eventsScreen", false, new[] { typeof(RectTransform), typeof(EventsWindowScript) }),
+            (typeof(GuildWindowScript), "bannerWindow", false, Ui),
+            (typeof(EventsWindowScript), "costs/cost/costWorkers", true, Ui),
+            (typeof(TreasuryScript), "guildWorkersText", true, Ui),
+            (typeof(SkillsWindowScript), "guildWorkersText", true, Ui),
+            (typeof(EventsWindowScript), "guildWorkersText", true, Ui),
             (typeof(GuildWindowScript), "guildsScrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
             (typeof(GuildWindowScript), "membersScrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
         };
@@ -413,7 +452,7 @@ namespace Host
 
         // Where the canvas lays out the bars GuiManager slides in and out: the header at the top edge, the footer at the
         // bottom (centres; each 100 px tall).
-        static readonly (string root, float y)[] Edges = { };
+        static readonly (string root, float y)[] Edges = { ("HeaderManager", Screen.height - 50f), ("FooterManager", 50f) };
 
         // What the missing prefabs of a Resources folder carry: their layer, a tap collider about the anchor (within one
         // iso square) and the children the scripts find by name; "Pads" starts inactive.
@@ -580,7 +619,11 @@ namespace Host
                 System.Collections.IList items = type.IsArray ? Array.CreateInstance(element, count) : (System.Collections.IList)Activator.CreateInstance(type);
                 for (int i = 0; i < count; i++)
                 {
-                    object item = Make(c.gameObject, count == 1 ? field : field + i, element, carries.components == null || carries.active, carries.components ?? Type.EmptyTypes);
+                    string name = count == 1 ? field : field + i;
+                    Type[] holder = ArrayHolders.FirstOrDefault(a => a.owner.IsInstanceOfType(c) && a.field == field).components;
+                    // An asset element (a Material) is a blank asset, not a scene object.
+                    object item = !typeof(Component).IsAssignableFrom(element) && element != typeof(GameObject) ? Resources.Load(owner.Name + "/" + name, element)
+                        : Make(holder == null ? c.gameObject : Child(c.gameObject, name + "Holder", holder), name, element, carries.components == null || carries.active, carries.components ?? Type.EmptyTypes);
                     for (int k = 0; k < ArrayChildren.FirstOrDefault(a => a.owner.IsInstanceOfType(c) && a.field == field).children; k++)
                     {
                         Child(((Component)item).gameObject, field + i + "_" + k, Ui);
@@ -591,11 +634,28 @@ namespace Host
             }
         }
 
+        // A prefab's script gets its PrefabParts ([holder/]field), theirs in turn, then Dress.
+        static void AddParts(Component c)
+        {
+            foreach ((Type owner, string path, bool active, Type[] components) in PrefabParts.Where(p => p.owner.IsInstanceOfType(c)))
+            {
+                GameObject parent = c.gameObject;
+                foreach (string holder in path.Split('/').SkipLast(1))
+                {
+                    parent = parent.transform.Find(holder)?.gameObject ?? Child(parent, holder, Ui);
+                }
+                FieldInfo f = Field(c, path.Substring(path.LastIndexOf('/') + 1));
+                f.SetValue(c, Make(parent, f.Name, f.FieldType, active, components));
+                Array.ForEach(parent.transform.Find(f.Name).GetComponents<Component>(), AddParts);
+            }
+            Dress(c);
+        }
+
         static void FillChildren(Component c)
         {
             foreach ((Type owner, string field, Type child, int count) in Children.Where(h => h.owner.IsInstanceOfType(c)))
             {
-                GameObject holder = Child(c.gameObject, field, Ui);
+                GameObject holder = c.transform.Find(field)?.gameObject ?? Child(c.gameObject, field, Ui);
                 for (int i = 0; i < count; i++)
                 {
                     Child(holder, field + i, typeof(RectTransform), child);
@@ -613,6 +673,26 @@ namespace Host
                 column.First = SocialEntry(prefab, "First");
                 column.Second = SocialEntry(prefab, "Second");
             }
+            // The rituals window shows and hides the badge holding the reward amount.
+            if (path == "GuiManager/ritualsWindow")
+            {
+                prefab.AddComponent<RitualsWindow>().rewardAmountText = (Text)Make(Child(prefab, "rewardBadge", Ui), "rewardAmountText", typeof(Text), true, Ui);
+            }
+            // The tutorial: each text and the clubman card in the panel the steps show and hide; its own pulses.
+            if (path == "Common/Tutorial")
+            {
+                Tutorial tutorial = prefab.AddComponent<Tutorial>();
+                tutorial.Leonadro = Child(prefab, "Leonadro", Ui);
+                tutorial.LeonardoDescription = (TextAnimation)Make(tutorial.Leonadro, "LeonardoDescription", typeof(TextAnimation), true, Ui);
+                tutorial.Baloon = (RectTransform)Child(prefab, "Baloon", typeof(RectTransform), typeof(Image)).transform;
+                tutorial.txtBaloon = (TextAnimation)Make(tutorial.Baloon.gameObject, "txtBaloon", typeof(TextAnimation), true, Ui);
+                tutorial.Tactics = Child(prefab, "Tactics", Ui);
+                tutorial.clubman = (UnitItem)Make(tutorial.Tactics, "clubman", typeof(UnitItem), true, Ui);
+                tutorial.TutorialUserInput = Child(prefab, "TutorialUserInput", Ui);
+                tutorial.TutorialUsername = (InputField)Make(tutorial.TutorialUserInput, "TutorialUsername", typeof(InputField), true, Ui);
+                tutorial.LeonardoContinuePulse = (PulseEffect)Make(prefab, "LeonardoContinuePulse", typeof(PulseEffect), true, Ui);
+                tutorial.AttackPulseEffect = (PulseEffect)Make(prefab, "AttackPulseEffect", typeof(PulseEffect), true, Ui);
+            }
             // A building's health bar in battle: Battles finds its fill by name.
             if (path == "Buildings/HealthBar")
             {
@@ -620,13 +700,7 @@ namespace Host
             }
             foreach ((string prefabPath, Type carries) in PrefabCarries.Where(p => p.path == path))
             {
-                Component carried = prefab.AddComponent(carries);
-                foreach ((Type owner, string field, bool active, Type[] components) in PrefabParts.Where(p => p.owner == carries))
-                {
-                    Field(carried, field).SetValue(carried, Make(prefab, field, Field(carried, field).FieldType, active, components));
-                    Array.ForEach(prefab.transform.Find(field).GetComponents<Component>(), Dress);
-                }
-                Dress(carried);
+                AddParts(prefab.AddComponent(carries));
             }
             foreach ((string folder, string[] children) in PrefabContents.Where(p => path.Substring(0, path.LastIndexOf('/') + 1) == p.folder + "/"))
             {

@@ -35,7 +35,8 @@ public class DailyQuestTimer : MonoBehaviour {
 				questWindow.timeLeftDailyQuest.text = StaticData.SecToTime ((int)timeLeft, false);
 			}
 		} else {
-			//Get daily quests for today
+			//Get daily quests for today, once; the reply sets the timer again
+			isRunning = false;
 			ApiService.instance.Call ("players/quests/list/normal.json", null, OnQuestsRequestDone, false);
 		}
 	}
@@ -50,6 +51,7 @@ public class DailyQuestTimer : MonoBehaviour {
 		}
 
 		StaticData.ParseJsonData(N, true);
+		Start();
 		
 		//If daily quests are not shown in the Quest window, update header instead
 		if(questWindow.dailyQuests.activeInHierarchy) {

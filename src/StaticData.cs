@@ -583,7 +583,10 @@ public static class StaticData
 
 	static InventoryItem ParseInventoryItem(Dictionary<string, object> d)
 	{
-		InventoryItem item = new InventoryItem();
+		// A known item is refreshed in place: the inventory rows hold it.
+		InventoryItem item;
+		if (!PlayerInventoryItems.TryGetValue(Int(d, "id"), out item))
+			item = new InventoryItem();
 		item.id = Int(d, "id");
 		item.type = (InventoryItemTypes)Enum.Parse(typeof(InventoryItemTypes), Str(d, "type"));
 		item.amount = Int(d, "amount");

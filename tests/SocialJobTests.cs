@@ -35,6 +35,17 @@ public class SocialJobTests
     }
 
     [Fact]
+    public void KingdomMatesSosOpensTheirBattlefield()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            run.Run("call HeaderManager.OnSocialClick", "wait", "call SocialWindowScript.OnCategoryClicked 1", "wait");
+            Assert.Contains("window: CampInteractionWindow", run.Run("call SocialItemScript.OnSOSClicked", "wait", "show"));
+            Assert.Contains(run.Server.Requests, r => r.Route == "campaign/sos/battlefield/2020.json");
+        }
+    }
+
+    [Fact]
     public void FriendsLeaveOutThePlayerAndOneIsRemoved()
     {
         using (GameRun run = GameRun.Start())

@@ -198,11 +198,14 @@ public class VillageJobTests
             Request move = Last(run, "castle_units/move/204.json");
             Assert.Equal(("defense", "1", "18"), (move.Variables["place"], move.Variables["x"], move.Variables["y"]));
 
-            run.Run("call TacticsWindow.OnShowOffenseClick", "wait", "click " + At(StaticData.MyCastleUnits[202].UnitOnScreenScript));
+            run.Run("call TacticsWindow.OnShowOffenseClick", "wait");
+            run.Run("click " + At(StaticData.MyCastleUnits[202].UnitOnScreenScript));
             Assert.True(BottomButtonsManager.instance.btnHealUnit.activeSelf);
             run.Run("call BottomButtonsManager.OnInfoClick", "wait");
-            Assert.Contains("1_clubman", run.Run("show UnitInfoWindow"));
-            Assert.Contains("HeaderManager/HealingPoints/pointsText: 15/100", run.Run("call BottomButtonsManager.OnHealClick", "wait", "show"));
+            Assert.Contains("unitPopupWindow/unitNameText: Clubman", run.Run("show UnitInfoWindow"));
+            run.Run("call BottomButtonsManager.OnHealClick", "wait");
+            Assert.Contains(run.Server.Requests, r => r.Route == "castle_units/heal/202.json");
+            Assert.Equal(15, StaticData.MyCastle.healing_points);
             Assert.Equal(0f, StaticData.MyCastleUnits[202].damage);
 
             run.Run("call TacticsWindow.OnDamageAllClicked", "wait", "call TacticsWindow.OnHealAll", "call ConfirmDialog.OKClicked", "wait");

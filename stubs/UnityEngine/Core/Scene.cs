@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -98,6 +99,19 @@ namespace UnityEngine.SceneManagement
             foreach (GameObject go in Frames.objects.Where(g => g.transform.parent == null).ToArray())
             {
                 Frames.Activate(go);
+            }
+            // Then OnLevelWasLoaded(build index: the order the scenes were registered in) on each active script.
+            int level = builders.Keys.ToList().IndexOf(sceneName);
+            foreach (MonoBehaviour b in Frames.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<MonoBehaviour>().ToArray())
+            {
+                try
+                {
+                    b.GetType().GetMethod("OnLevelWasLoaded", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(int) }, null)?.Invoke(b, new object[] { level });
+                }
+                catch (TargetInvocationException ex)
+                {
+                    Debug.LogException(ex.InnerException);
+                }
             }
         }
     }
