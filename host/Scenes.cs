@@ -139,6 +139,7 @@ namespace Host
             (typeof(RadialOverlay), "OverlayWonders", true, Overlay),
             (typeof(RadialOverlay), "OverlayMachine", true, Overlay),
             (typeof(RadialOverlay), "OverlayCastle", true, Overlay),
+            (typeof(Village), "TimeMachine", true, new[] { typeof(TimeMachine) }),
             (typeof(TechnologyWindowScript), "ScrollContent", true, new[] { typeof(RectTransform), typeof(ScrollerOptimization) }),
             (typeof(TechnologyWindowScript), "btn1/btnText1", true, Ui),
             (typeof(TechnologyWindowScript), "btn2/btnText2", true, Ui),
@@ -368,6 +369,7 @@ namespace Host
             (typeof(ChangeBonusWindow), "goodsToggles", 5),
             (typeof(ChangeBonusWindow), "goodsBonusAmountText", 5),
             (typeof(TutorialCampaign), "TimeMachineParts", 8),
+            (typeof(TimeMachine), "LevelObject", 3),
             (typeof(GuildWindowScript), "featuresButtons", 4),
             (typeof(QuestsWindow), "scaleInScripts", 6),
             (typeof(QuestsWindow), "CategoriesNumbers", 6),
@@ -403,6 +405,7 @@ namespace Host
         {
             (typeof(InventoryWindowScript), "prefabTypes", false, new[] { typeof(RectTransform), typeof(InventoryItemScript), typeof(ScaleInScript) }),
             (typeof(BattleWindow), "stars", false, new[] { typeof(RectTransform), typeof(Animator) }),
+            (typeof(TimeMachine), "LevelObject", true, new[] { typeof(Animator) }),
             (typeof(BattleWindow), "resItemsText", true, new[] { typeof(RectTransform), typeof(Text) }),
             (typeof(InventoryWindowScript), "shieldButtons", true, new[] { typeof(RectTransform), typeof(ShieldItemScript), typeof(Button) }),
         };
@@ -577,6 +580,13 @@ namespace Host
                     }
                 }
                 // The scene gives the quest guide's camera a render texture, which QuestSystem.Awake releases.
+                // The time machine stands beside the castle; a tap on it is a tap on a building of db id -1.
+                if (c is TimeMachine)
+                {
+                    GameObject machine = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Buildings/time_machine"), c.transform);
+                    machine.transform.position = Isometric.IsoToScreen(new Vector2(14f, 0f), true);
+                    machine.AddComponent<BuildingOnScreen>().db_id = -1;
+                }
                 if (c is QuestSystem quests)
                 {
                     quests.particleCamera.targetTexture = new RenderTexture(Screen.width, Screen.height, 0);

@@ -5,15 +5,11 @@ using GameServerStandIn;
 using Host;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 // V24 the tutorial from a new castle (a startup whose castle has a tutorial step), and the campaign's battles
 // (the camp of C5, the campaign tutorial's attack of C7) played to their report.
 public class TutorialJobTests
 {
-    readonly ITestOutputHelper output;
-    public TutorialJobTests(ITestOutputHelper o) { output = o; }
-
     static string Reply(string route)
     {
         return File.ReadAllText(Path.Combine(Server.DefaultRepliesDir, route));
@@ -43,21 +39,134 @@ public class TutorialJobTests
         return "{\"castle_units\":[{\"id\":201,\"unit_id\":1,\"place\":\"offense\",\"slot\":1,\"x\":2,\"y\":0},{\"id\":202,\"unit_id\":1,\"place\":\"offense\",\"slot\":2,\"x\":" + x202 + ",\"y\":0},{\"id\":203,\"unit_id\":2,\"place\":\"defense\",\"slot\":1,\"x\":20,\"y\":2},{\"id\":204,\"unit_id\":1,\"place\":\"offense\",\"slot\":3,\"x\":3,\"y\":" + y204 + "}]}";
     }
 
-    [Fact]
-    public void Scratch()
+    static bool Saw(GameRun run, string route)
     {
-        using (GameRun run = Start(("api/startup.json", NewCastle(Reply("api/startup.json"))),
-            ("castle_units/place/204.json", Units(4, 0)), ("castle_units/move/202.json", Units(5, 0)), ("castle_units/move/204.json", Units(5, 3))))
+        return run.Server.Requests.Any(r => r.Route == route);
+    }
+
+    [Fact]
+    public void V24_NewCastleTutorialShowsTheBarbariansThenPlaysItsBattle()
+    {
+        // Every clubman already stands on the pads: step 3 goes straight to the attack prompt (step 5).
+        string startup = NewCastle(Reply("api/startup.json")).Replace("\"slot\":2,\"x\":4", "\"slot\":2,\"x\":5")
+            .Replace("\"place\":\"none\",\"castle_building_id\":1006", "\"place\":\"offense\",\"slot\":3,\"x\":3,\"y\":3");
+        using (GameRun run = Start(("api/startup.json", startup)))
         {
-            foreach (string c in new[] { "call Tutorial.OnContinueClick", "call Tutorial.OnContinueClick", "wait", "show Tutorial", "call UnitItem.OnUnitClick", "wait", "show" })
-                output.WriteLine("> " + c + "\n" + run.Run(c));
-            output.WriteLine(string.Join(" ", StaticData.MyCastleUnits.Values.Select(u => u.db_id + ":" + u.place + "@" + u.x + "," + u.y)));
-            output.WriteLine(string.Join(" ", run.Server.Requests.Where(r => r.Route.StartsWith("castle_units")).Select(r => r.Route + " " + string.Join("&", r.Variables.Select(k => k.Key + "=" + k.Value)))));
-            foreach (int id in new[] { 201, 202 }) output.WriteLine(id + " " + Camera.main.WorldToScreenPoint(StaticData.MyCastleUnits[id].UnitOnScreenScript.transform.position));
-            Vector3 at = Camera.main.WorldToScreenPoint(StaticData.MyCastleUnits[202].UnitOnScreenScript.transform.position);
-            Vector2 off = GridManager.instance.GetOffensePosition();
-            Vector3 to = Camera.main.WorldToScreenPoint(Isometric.IsoToScreen(new Vector2(5, off.y), true, false));
-            output.WriteLine(at + " " + to + " " + Camera.main.WorldToScreenPoint(Isometric.IsoToScreen(new Vector2(4, off.y), true, false)) + " " + Camera.main.WorldToScreenPoint(Isometric.IsoToScreen(new Vector2(3, off.y+3), true, false)));
+            string screen = run.Run("show");
+            Assert.Contains("Tutorial(Clone)/Leonadro/LeonardoDescription: tutorial_step_1", screen);
+            Assert.Contains("map: Village/Neighbor/townhall_1(Clone)", screen);
+            Assert.Equal(3, StaticData.NeighborBuildings.Count);
+
+            Assert.Contains("Baloon/txtBaloon: tutorial_step_2", run.Run("call Tutorial.OnContinueClick", "wait", "show Tutorial"));
+            Assert.Contains("Baloon/txtBaloon: tutorial_step_5", run.Run("call Tutorial.OnContinueClick", "wait", "show Tutorial"));
+            Assert.Equal(5, Tutorial.instance.CurrentStep);
+
+            // The battle (10 s of events) plays at double speed, then the tutorial moves on instead of the report.
+            screen = run.Run("call Tutorial.OnAttackClick", "wait 8", "wait", "show");
+            Assert.True(Saw(run, "tutorial/attack_battlefield.json"));
+            Assert.Equal(7, Tutorial.instance.CurrentStep);
+            Assert.Contains("window: none", screen);
+            Assert.Contains("Leonadro/LeonardoDescription: tutorial_step_7", screen);
+            Assert.False(Battles.instance.inBattle);
+            Assert.True(Village.instance.MyCastle.activeSelf);
+        }
+    }
+
+    // The offense after a placement or a move, as the server echoes it: clubmen 201 (2,0), 202 (5,0), 204 (3,y).
+    static string Units(int y204)
+    {
+        return "{\"castle_units\":[{\"id\":201,\"unit_id\":1,\"place\":\"offense\",\"slot\":1,\"x\":2,\"y\":0},{\"id\":202,\"unit_id\":1,\"place\":\"offense\",\"slot\":2,\"x\":5,\"y\":0},"
+            + "{\"id\":203,\"unit_id\":2,\"place\":\"defense\",\"slot\":1,\"x\":20,\"y\":2},{\"id\":204,\"unit_id\":1,\"place\":\"offense\",\"slot\":3,\"x\":3,\"y\":" + y204 + "}]}";
+    }
+
+    [Fact]
+    public void V24_PlacingMovesOnOnceEveryClubmanIsOutThenOnceTheyStandOnThePads()
+    {
+        string startup = NewCastle(Reply("api/startup.json")).Replace("\"slot\":2,\"x\":4", "\"slot\":2,\"x\":5");
+        using (GameRun run = Start(("api/startup.json", startup), ("castle_units/place/204.json", Units(0)), ("castle_units/move/204.json", Units(3))))
+        {
+            Assert.Contains("Baloon/txtBaloon: tutorial_step_3", run.Run("call Tutorial.OnContinueClick", "call Tutorial.OnContinueClick", "wait", "show Tutorial"));
+
+            // The card puts the last clubman out at the first free cell (3,0): all are out, but not on the pads.
+            string screen = run.Run("call UnitItem.OnUnitClick", "wait", "show Tutorial");
+            Assert.Equal("3", run.Server.Requests.Last(r => r.Route == "castle_units/place/204.json").Variables["x"]);
+            Assert.Contains("Baloon/txtBaloon: tutorial_step_4", screen);
+            Assert.Contains("clubman/txtQuantity: 0", screen);
+
+            // Dragged from (3,0) onto the pad (3,3).
+            screen = run.Run("click 640 391", "drag 640 391 471 273", "wait", "show Tutorial");
+            Assert.Equal("3", run.Server.Requests.Last(r => r.Route == "castle_units/move/204.json").Variables["y"]);
+            Assert.Contains("Baloon/txtBaloon: tutorial_step_5", screen);
+        }
+    }
+
+    [Fact]
+    public void V24_SkipGoesToTheNameWhichMustNotBeEmptyThenFinishes()
+    {
+        using (GameRun run = Start(("api/startup.json", NewCastle(Reply("api/startup.json")))))
+        {
+            run.Run("call Tutorial.OnContinueClick", "wait", "call Tutorial.OnSkipClick", "wait");
+            Assert.Equal(17, Tutorial.instance.CurrentStep);
+            Assert.True(Tutorial.instance.TutorialUserInput.activeSelf);
+            Assert.False(Tutorial.instance.btnSkip.activeSelf);
+
+            string screen = run.Run("call Tutorial.OnUsernameDone", "wait", "show");
+            Assert.Contains("dialog: ErrorDialog: tutorial_empty_username", screen);
+            Assert.False(Saw(run, "players/user/change.json"));
+            Assert.Equal(17, Tutorial.instance.CurrentStep);
+
+            screen = run.Run("call ErrorDialog.OKClicked", "set Tutorial.TutorialUsername Lord Aldo", "call Tutorial.OnUsernameDone", "wait", "show Tutorial");
+            Assert.Equal("Lord Aldo", run.Server.Requests.Last(r => r.Route == "players/user/change.json").Variables["user"]);
+            Assert.Contains("Leonadro/LeonardoDescription: tutorial_step_16", screen);
+
+            Assert.Contains("Baloon/txtBaloon: tutorial_step_17", run.Run("call Tutorial.OnContinueClick", "wait", "show Tutorial"));
+            screen = run.Run("call Tutorial.OnDisableUIClick", "wait", "show");
+            Assert.True(Saw(run, "tutorial/skip.json"));
+            Assert.Equal(0, StaticData.MyCastle.tutorial_step);
+            Assert.Equal(60, StaticData.reloginThreshold);
+            Assert.True(Tutorial.instance == null);
+            Assert.Contains("window: QuestsWindow", screen);
+        }
+    }
+
+    [Fact]
+    public void C5_CampBattlePlaysToTheReportThenBackToTheCampaign()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            run.Run("call FooterManager.OnCampaignClick", "wait", "click 42 540", "wait", "click 378 540", "wait", "call CampWindow.OnAttackClicked", "wait");
+            string screen = run.Run("call CampInteractionWindow.OnMirrorOffense", "call CampInteractionWindow.OnAttackClick", "wait", "show BattleWindow");
+            Assert.Equal("True", run.Server.Requests.Last(r => r.Route == "campaign/attack/2003.json").Variables["mirror"]);
+            Assert.True(Battles.instance.Mirrored);
+            Assert.Contains("txtRibon: battle_report_victory", screen);
+            Assert.Contains("DefenderUsername: battle_camp", screen);
+            Assert.Contains("resItems0/ResourceText: 200", screen);
+            Assert.Equal(28, StaticData.MyGoods[1]);
+
+            // A won camp battle goes back to the campaign.
+            screen = run.Run("call BattleWindow.OnXClick", "wait", "show");
+            Assert.Contains("scene: Campaign", screen);
+            Assert.Contains("HeaderManager/Wealth: 1,400", screen);
+        }
+    }
+
+    [Fact]
+    public void C7_CampaignTutorialAttackPlaysItsBattle()
+    {
+        // The walls (sub-region 1) not yet taken: the campaign tutorial's step 3 offers to attack them.
+        using (GameRun run = Start(("api/startup.json", Reply("api/startup.json").Replace("\"tutorial_campaign_step\":0", "\"tutorial_campaign_step\":1")),
+            ("campaign.json", Reply("campaign.json").Replace("\"campaign_sub_region_id\":1,\"captured\":true", "\"campaign_sub_region_id\":1,\"captured\":false"))))
+        {
+            string screen = run.Run("call FooterManager.OnCampaignClick", "wait", "call TutorialCampaign.OnContinueClick", "wait", "call TutorialCampaign.OnTapAnimationClick", "wait", "show");
+            Assert.Contains("window: TakeSubRegionWindow", screen);
+            Assert.DoesNotContain("dialog:", screen);
+
+            screen = run.Run("call TakeSubRegionWindow.OnAttackConfirm", "wait", "show BattleWindow");
+            Assert.True(Saw(run, "tutorial/attack_campaign_battlefield.json"));
+            Assert.Contains("window: BattleWindow", screen);
+            Assert.Contains("txtRibon: battle_report_victory", screen);
+            Assert.Contains("resItems0/ResourceText: 150", screen);
+            Assert.Contains("scene: Campaign", run.Run("call BattleWindow.OnXClick", "wait", "show"));
         }
     }
 }
