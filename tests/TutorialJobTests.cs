@@ -33,10 +33,22 @@ public class TutorialJobTests
         return startup.Replace("\"tutorial_step\":0", "\"tutorial_step\":1");
     }
 
-    // The offense after a placement or a move, as the server echoes it: clubmen 201 (2,0), 202 (x,0), 204 (3,y).
-    static string Units(int x202, int y204)
+    static string At(Component c)
     {
-        return "{\"castle_units\":[{\"id\":201,\"unit_id\":1,\"place\":\"offense\",\"slot\":1,\"x\":2,\"y\":0},{\"id\":202,\"unit_id\":1,\"place\":\"offense\",\"slot\":2,\"x\":" + x202 + ",\"y\":0},{\"id\":203,\"unit_id\":2,\"place\":\"defense\",\"slot\":1,\"x\":20,\"y\":2},{\"id\":204,\"unit_id\":1,\"place\":\"offense\",\"slot\":3,\"x\":3,\"y\":" + y204 + "}]}";
+        Vector3 p = Camera.main.WorldToScreenPoint(c.transform.position);
+        return (int)p.x + " " + (int)p.y;
+    }
+
+    // The screen point of the middle of an iso square.
+    static string At(int x, int y)
+    {
+        return At(x + 0.5f, y + 0.5f, false);
+    }
+
+    static string At(float x, float y, bool unit)
+    {
+        Vector3 p = Camera.main.WorldToScreenPoint(Isometric.IsoToScreen(new Vector2(x, y), unit));
+        return (int)p.x + " " + (int)p.y;
     }
 
     static bool Saw(GameRun run, string route)
@@ -44,31 +56,65 @@ public class TutorialJobTests
         return run.Server.Requests.Any(r => r.Route == route);
     }
 
-    [Fact]
-    public void V24_NewCastleTutorialShowsTheBarbariansThenPlaysItsBattle()
+    // A new castle: the clubmen already on the pads (step 3 goes straight to the attack prompt, step 5) and the
+    // monument out of the way of the tutorial's market at (7,4).
+    static string NewCastleReady(string reply)
     {
-        // Every clubman already stands on the pads: step 3 goes straight to the attack prompt (step 5).
-        string startup = NewCastle(Reply("api/startup.json")).Replace("\"slot\":2,\"x\":4", "\"slot\":2,\"x\":5")
-            .Replace("\"place\":\"none\",\"castle_building_id\":1006", "\"place\":\"offense\",\"slot\":3,\"x\":3,\"y\":3");
-        using (GameRun run = Start(("api/startup.json", startup)))
+        return NewCastle(reply).Replace("\"slot\":2,\"x\":4", "\"slot\":2,\"x\":5")
+            .Replace("\"place\":\"none\",\"castle_building_id\":1006", "\"place\":\"offense\",\"slot\":3,\"x\":3,\"y\":3")
+            .Replace("\"building_id\":3,\"x\":6,\"y\":5", "\"building_id\":3,\"x\":14,\"y\":2");
+    }
+
+    [Fact]
+    public void V24_NewCastleTutorialBattleBuildAndProduceUpToTheName()
+    {
+        string market = ",{\"id\":1031,\"building_id\":2,\"x\":7,\"y\":4,\"status\":1,\"connected\":true,\"action_start\":1700000000,\"action_end\":1700000120}]}";
+        string buy = NewCastleReady(Reply("buildings/buy.json")).Replace(",{\"id\":1030,\"building_id\":5,\"x\":6,\"y\":4,\"status\":2,\"connected\":true}]}", market);
+        using (GameRun run = Start(("api/startup.json", NewCastleReady(Reply("api/startup.json"))), ("buildings/buy.json", buy),
+            ("buildings/1031/finish.json", buy.Replace("\"status\":1,\"connected\":true,\"action_start\":1700000000,\"action_end\":1700000120", "\"status\":2,\"connected\":true")),
+            ("buildings/1031/start/1.json", "{\"castle_buildings\":[{\"id\":1031,\"building_id\":2,\"x\":7,\"y\":4,\"status\":2,\"connected\":true,\"current_package\":1,\"action_start\":1700000000,\"action_end\":1700000300}]}")))
         {
             string screen = run.Run("show");
             Assert.Contains("Tutorial(Clone)/Leonadro/LeonardoDescription: tutorial_step_1", screen);
             Assert.Contains("map: Village/Neighbor/townhall_1(Clone)", screen);
             Assert.Equal(3, StaticData.NeighborBuildings.Count);
-
             Assert.Contains("Baloon/txtBaloon: tutorial_step_2", run.Run("call Tutorial.OnContinueClick", "wait", "show Tutorial"));
             Assert.Contains("Baloon/txtBaloon: tutorial_step_5", run.Run("call Tutorial.OnContinueClick", "wait", "show Tutorial"));
-            Assert.Equal(5, Tutorial.instance.CurrentStep);
 
             // The battle (10 s of events) plays at double speed, then the tutorial moves on instead of the report.
             screen = run.Run("call Tutorial.OnAttackClick", "wait 8", "wait", "show");
             Assert.True(Saw(run, "tutorial/attack_battlefield.json"));
-            Assert.Equal(7, Tutorial.instance.CurrentStep);
             Assert.Contains("window: none", screen);
             Assert.Contains("Leonadro/LeonardoDescription: tutorial_step_7", screen);
             Assert.False(Battles.instance.inBattle);
             Assert.True(Village.instance.MyCastle.activeSelf);
+
+            // Collect the workers of a house, build a market on the pad, then start its production.
+            run.Run("call Tutorial.OnContinueClick", "wait");
+            Assert.Contains("Baloon/txtBaloon: tutorial_step_9", run.Run("click " + At(StaticData.MyCastleBuildings[1002].BuildingOnScreenScript), "wait", "show Tutorial"));
+            Assert.True(Saw(run, "buildings/collect/1002.json"));
+            // Only the wealth buildings are open in the build window.
+            run.Run("call FooterManager.OnBuildClick", "wait", "call BuildWindowScript.OnCategoryClick Road");
+            Assert.Equal(10, Tutorial.instance.CurrentStep);
+            run.Run("call BuildWindowScript.OnCategoryClick WealthBuilding", "wait");
+            Assert.Equal(11, Tutorial.instance.CurrentStep);
+            run.Run("call BuildingElement.OnBuildClick", "wait");
+            Assert.Equal(12, Tutorial.instance.CurrentStep);
+            run.Run("drag " + At(StaticData.MyCastleBuildings[0].BuildingOnScreenScript) + " " + At(7, 4));
+            Assert.True(Village.instance.ConfirmBuildCanvas.activeSelf);
+            screen = run.Run("call Village.OnConfirmNewBuilding", "wait", "show Tutorial");
+            Request bought = run.Server.Requests.Last(r => r.Route == "buildings/buy.json");
+            Assert.Equal(("7", "4", "2"), (bought.Variables["x"], bought.Variables["y"], bought.Variables["building_id"]));
+            Assert.True(Saw(run, "buildings/1031/finish.json"));
+            Assert.Contains("Leonadro/LeonardoDescription: tutorial_step_12", screen);
+
+            run.Run("call Tutorial.OnContinueClick", "wait", "click " + At(StaticData.MyCastleBuildings[1031].BuildingOnScreenScript), "wait");
+            Assert.Equal(15, Tutorial.instance.CurrentStep);
+            Assert.Contains("Leonadro/LeonardoDescription: tutorial_step_15", run.Run("call RadialOverlay.OnPackageClick 1", "wait", "show Tutorial"));
+            Assert.True(Saw(run, "buildings/1031/start/1.json"));
+            run.Run("call Tutorial.OnContinueClick", "wait");
+            Assert.Equal(17, Tutorial.instance.CurrentStep);
+            Assert.True(Tutorial.instance.TutorialUserInput.activeSelf);
         }
     }
 
@@ -94,7 +140,8 @@ public class TutorialJobTests
             Assert.Contains("clubman/txtQuantity: 0", screen);
 
             // Dragged from (3,0) onto the pad (3,3).
-            screen = run.Run("click 640 391", "drag 640 391 471 273", "wait", "show Tutorial");
+            float row = GridManager.instance.GetOffensePosition().y;
+            screen = run.Run("click " + At(3, row, true), "drag " + At(3, row, true) + " " + At(3.5f, row + 3, true), "wait", "show Tutorial");
             Assert.Equal("3", run.Server.Requests.Last(r => r.Route == "castle_units/move/204.json").Variables["y"]);
             Assert.Contains("Baloon/txtBaloon: tutorial_step_5", screen);
         }
@@ -161,7 +208,7 @@ public class TutorialJobTests
             Assert.Contains("window: TakeSubRegionWindow", screen);
             Assert.DoesNotContain("dialog:", screen);
 
-            screen = run.Run("call TakeSubRegionWindow.OnAttackConfirm", "wait", "show BattleWindow");
+            screen = run.Run("call TakeSubRegionWindow.OnAttackClicked", "wait", "show BattleWindow");
             Assert.True(Saw(run, "tutorial/attack_campaign_battlefield.json"));
             Assert.Contains("window: BattleWindow", screen);
             Assert.Contains("txtRibon: battle_report_victory", screen);

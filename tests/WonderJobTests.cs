@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using GameServerStandIn;
+using UnityEngine;
 using Xunit;
 
 // Issue 9's V20 wonders, V21 rituals and V22 the time machine, as a player runs them. The wonder 1001 (level 1)
@@ -100,10 +101,12 @@ public class WonderJobTests
             Assert.Contains("rewardBadge/rewardAmountText: 300\n", run.Run("show RitualsWindow"));
             Assert.Equal(230, StaticData.Player.credits);
 
-            string screen = run.Run("call RitualsWindow.ClaimReward", "show");
+            string screen = run.Run("call RitualsWindow.ClaimReward", "wait", "show RitualsWindow");
             Assert.True(Saw(run, "campaign/claim_ritual_reward/2005.json"));
             Assert.Equal(1500, StaticData.MyCastle.wealth);
-            Assert.Contains("ritualsWindow(Clone)/rollPriceText: 25\n", run.Run("wait", "show RitualsWindow"));
+            // The next roll at the price the claim sent.
+            Assert.Contains("ritualsWindow(Clone)/rollPriceText: 25\n", screen);
+            Assert.DoesNotContain("rewardAmountText", screen);
         }
     }
 
@@ -150,6 +153,45 @@ public class WonderJobTests
             Assert.Equal("1", Sent(run, "campaign/claim_ritual_reward/0.json")["daily_roll"]);
             Assert.Equal(3, StaticData.PlayerInventoryItems[2].amount);
             Assert.Null(GuiManager.gui.currentWindow);
+        }
+    }
+
+    [Fact]
+    public void V22_TheTimeMachineShowsItsRankAndItsEventsWindowTheGoodsToPutIn()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            // Rank 2 with the event still ahead (2 h): two levels stand, animated.
+            GameObject[] levels = TimeMachine.instance.LevelObject;
+            Assert.Equal(new[] { true, true, false }, levels.Select(l => l.activeSelf));
+            Assert.True(levels[1].GetComponent<Animator>().enabled);
+            Assert.Contains("RadialOverlay/buildingName: Coming soon\n", run.Run("click 1877 267", "wait", "show RadialOverlay"));
+
+            // Nothing in the game opens the events window yet: it opens here as a screen window.
+            EventsWindow events = UnityEngine.Object.Instantiate(Resources.Load<EventsWindow>("EventsWindow"), GuiManager.gui.cameraCanvas.transform);
+            StaticData.MyEventMachine.MachineEvent.eventAddons[1] = new MachineEventAddon { id = 1, name = "Double spices" };
+            GuiManager.gui.OpenScreenWindow(events);
+            string screen = run.Run("wait", "show EventsWindow");
+            Assert.Contains("EventsWindow(Clone)/eventTimeText: 1h 59m\n", screen);
+            // The first age's goods two to a column: 25 spices are enough, 3 wine are not.
+            Assert.Contains("goodsColumnPrefab(Clone)/First/goodAmount: 5/25\n", screen);
+            EventGoodItem[] goods = events.goodsParent.GetComponentsInChildren<EventGoodItem>(true);
+            Assert.Equal((6, false), (goods.Length, goods[5].gameObject.activeSelf));
+            Assert.Equal(Color.red, goods[3].goodAmount.color);
+
+            goods[3].toggle.isOn = true;
+            goods[3].OnItemSelected();
+            Assert.Equal(new List<int> { 4 }, events.selectedGoods);
+            goods[3].toggle.isOn = false;
+            goods[3].OnItemSelected();
+            Assert.Empty(events.selectedGoods);
+
+            // An add-on in the list opens the popup with it; confirming there closes the popup.
+            events.addonsParent.GetComponentInChildren<EventAddonItem>().OnItemClicked();
+            Assert.Contains("popupAddon/description: Double spices\n", run.Run("show EventsWindow"));
+            events.popupAddon.OnItemClicked();
+            Assert.False(events.popup.activeSelf);
+            Assert.Equal("Double spices", events.selectedAddon.name);
         }
     }
 
