@@ -174,6 +174,7 @@ namespace Host
             (typeof(Village), "MyOffense", false, Type.EmptyTypes),
             (typeof(Village), "Neighbor", false, Type.EmptyTypes),
             (typeof(TacticsWindow), "UnitsHolder", true, Ui),
+            (typeof(CampInteractionWindow), "UnitsHolder", true, Ui),
             (typeof(Login), "resetPassParent", false, new[] { typeof(RectTransform), typeof(ScaleOutScript) }),
             (typeof(RankingWindow), "scrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
             (typeof(RankingWindow), "playerItemPrefab", false, new[] { typeof(RectTransform), typeof(UIRankItem) }),
@@ -571,12 +572,12 @@ namespace Host
                         Field(tile, idField).SetValue(tile, id);
                     }
                 }
-                // The tactics window holds a unit pad for each unit type.
-                if (c is TacticsWindow tactics)
+                // The tactics and camp windows hold a unit pad for each unit type.
+                if (c is TacticsWindow || c is CampInteractionWindow)
                 {
                     foreach (int id in TacticsUnits)
                     {
-                        ((UnitItem)Make(tactics.UnitsHolder.gameObject, "UnitItem" + id, typeof(UnitItem), true, Ui)).UnitId = id;
+                        ((UnitItem)Make(((Transform)Field(c, "UnitsHolder").GetValue(c)).gameObject, "UnitItem" + id, typeof(UnitItem), true, Ui)).UnitId = id;
                     }
                 }
                 // The scene gives the quest guide's camera a render texture, which QuestSystem.Awake releases.

@@ -213,4 +213,39 @@ public class CampaignJobTests
             Assert.Contains("Region1/RegionCanvasScript/Title", screen);
         }
     }
+
+    [Fact]
+    public void C5_CampPlacesAUnitFromItsPadThenRecallsTheWholeOffense()
+    {
+        using (GameRun run = Campaign())
+        {
+            run.Server.SetReply("castle_units/place/204.json", "{\"castle_units\":[{\"id\":201,\"unit_id\":1,\"place\":\"offense\",\"x\":2,\"y\":0},{\"id\":202,\"unit_id\":1,\"place\":\"offense\",\"x\":4,\"y\":0},{\"id\":204,\"unit_id\":1,\"place\":\"offense\",\"x\":0,\"y\":0}]}");
+            run.Run("click 42 540", "wait", "click 378 540", "wait", "call CampWindow.OnAttackClicked", "wait");
+            Assert.Contains("UnitItem1/txtQuantity: 0", run.Run("call UnitItem.OnUnitClick", "wait", "show CampInteractionWindow"));
+            Assert.Equal("offense", Sent(run, "castle_units/place/204.json")["place"]);
+
+            run.Run("call CampInteractionWindow.OnRecallAllClick", "call ConfirmDialog.OKClicked", "wait");
+            Assert.Equal(new[] { "201", "202", "204" }, run.Server.Requests.Where(r => r.Route.StartsWith("castle_units/place/") && r.Variables["place"] == "none").Select(r => r.Route.Split('/')[2].Replace(".json", "")));
+        }
+    }
+
+    [Fact]
+    public void C5_SosAttackOnAKingdomMatesCampEndsAtHome()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            run.Run("call HeaderManager.OnSocialClick", "wait", "call SocialWindowScript.OnCategoryClicked 1", "wait", "call SocialItemScript.OnSOSClicked", "wait");
+            string screen = run.Run("call CampInteractionWindow.OnAttackClick", "wait", "show BattleWindow");
+            Assert.Equal("False", Sent(run, "campaign/sos/attack/2020.json")["mirror"]);
+            Assert.False(Saw(run, "campaign/attack/2020.json"));
+            Assert.Contains("txtRibon: battle_report_victory", screen);
+            Assert.Contains("resItems0/ResourceText: 100", screen);
+
+            screen = run.Run("call BattleWindow.OnXClick", "wait", "show");
+            Assert.Contains("scene: Village", screen);
+            Assert.Contains("window: none", screen);
+            Assert.Contains("HeaderManager/Wealth: 1,300", screen);
+            Assert.False(StaticData.isSOSCampaignAttack);
+        }
+    }
 }
