@@ -7,10 +7,7 @@ public class CastleUnit
 	public string place;
 	public int slot;
 	public int unit_id;
-
 	public int x;
-
 	public int y;
-
 	public UnitOnScreen UnitOnScreenScript;
 }

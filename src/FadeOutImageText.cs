@@ -13,7 +13,7 @@ public class FadeOutImageText : MonoBehaviour
     public bool isMoving = false;
     public float speed;
 
-    public void ShowText(string amount, Sprite icon, string text, float timer = 2, float speed = 0.2f, Transform parent = null, float startPosition = 0)
+    public void ShowText(string amount, Sprite icon, string text, float timer, float speed, Transform parent, float startPosition)
     {
         this.speed = speed;
         amountText.text = amount;

@@ -4,10 +4,7 @@ public class NeighborBuilding
 	public bool canIDonate;
 	public int status;
 	public bool support_active;
-
 	public int x;
-
 	public int y;
-
 	public NeighborBuildingOnScreen NeighborBuildingOnScreenScript;
 }

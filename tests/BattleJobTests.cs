@@ -28,18 +28,13 @@ public class BattleJobTests
         return all.Single(e => e.id == id);
     }
 
-    static Request Last(GameRun run, string route)
-    {
-        return run.Server.Requests.LastOrDefault(r => r.Route == route);
-    }
-
     [Fact]
     public void AttackOnNeighbourPlaysOutToTheReport()
     {
         using (GameRun run = GameRun.Start())
         {
             Attack(run);
-            Request attack = Last(run, "battles/attack_player.json");
+            Request attack = run.Last("battles/attack_player.json");
             Assert.Equal(("102", "False"), (attack.Variables["id"], attack.Variables["mirror"]));
             Assert.Equal("event Battles PvP Player battle 0", GoogleAnalyticsV3.Logged.Last());
             string fight = run.Run("show BattleWindow");
@@ -58,7 +53,7 @@ public class BattleJobTests
             Assert.Contains("window: none\n", home);
             Assert.Contains("HeaderManager/Workers: 320\n", home);
             Assert.Equal(Mode.View, Village.instance.GameMode);
-            Assert.Null(Last(run, "battle_reports/904/destroy.json"));
+            Assert.Null(run.Last("battle_reports/904/destroy.json"));
         }
     }
 
@@ -75,10 +70,10 @@ public class BattleJobTests
             Assert.Contains("txtRibon: battle_report_victory\n", run.Run("call BattleWindow.OnSkipClick", "wait", "wait 3", "show BattleWindow"));
 
             run.Run("call BattleWindow.OnReplayClick", "wait 1");
-            Assert.NotNull(Last(run, "battle_reports/904.json"));
+            Assert.NotNull(run.Last("battle_reports/904.json"));
             Assert.True(Battles.instance.inBattle);
             run.Run("wait 20", "wait 3", "call BattleWindow.ToggleCheckBox", "call BattleWindow.OnXClick", "wait");
-            Assert.NotNull(Last(run, "battle_reports/904/destroy.json"));
+            Assert.NotNull(run.Last("battle_reports/904/destroy.json"));
         }
     }
 
@@ -89,14 +84,14 @@ public class BattleJobTests
         {
             run.Run("call GuiManager.OpenWindow 7", "wait", "call MessagesWindowScript.OnCategoryClicked 2", "wait",
                 "call BattleReportItemScript.ReplayBattle", "wait 1");
-            Assert.NotNull(Last(run, "battle_reports/901.json"));
+            Assert.NotNull(run.Last("battle_reports/901.json"));
             Assert.Contains("txtHeadDefenderName: Berta\n", run.Run("show BattleWindow"));
 
             string report = run.Run("wait 20", "wait 3", "show BattleWindow");
             Assert.Contains("txtRibon: battle_report_victory\n", report);
             Assert.False(UnityEngine.Object.FindObjectOfType<BattleWindow>().boxSaveReport.activeSelf);
             run.Run("call BattleWindow.OnXClick", "wait");
-            Assert.Null(Last(run, "battle_reports/901/destroy.json"));
+            Assert.Null(run.Last("battle_reports/901/destroy.json"));
             Assert.False(Battles.instance.inBattle);
         }
     }

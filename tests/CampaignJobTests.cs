@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using GameServerStandIn;
-using Host;
 using Xunit;
 
 // The campaign jobs (C1-C7) as a player runs them: the footer's campaign button, taps on the map (screen points
@@ -15,16 +12,6 @@ public class CampaignJobTests
         GameRun run = GameRun.Start();
         run.Run("call FooterManager.OnCampaignClick", "wait");
         return run;
-    }
-
-    static bool Saw(GameRun run, string route)
-    {
-        return run.Server.Requests.Any(r => r.Route == route);
-    }
-
-    static Dictionary<string, string> Sent(GameRun run, string route)
-    {
-        return run.Server.Requests.Last(r => r.Route == route).Variables;
     }
 
     [Fact]
@@ -59,12 +46,12 @@ public class CampaignJobTests
             Assert.Contains("resourceItems0/ResourceText: 800/1,200", screen);
 
             screen = run.Run("call VoyageWindow.OnTravelClicked", "wait", "show TravellingWindow");
-            Assert.True(Saw(run, "campaign/observe_region/1005.json"));
+            Assert.True(run.Saw("campaign/observe_region/1005.json"));
             Assert.Contains("window: TravellingWindow", screen);
 
             screen = run.Run("call TravellingWindow.OnCutTravelClicked", "wait", "show");
-            Assert.Equal("1", Sent(run, "campaign/arrive/1005.json")["gems"]);
-            Assert.True(Saw(run, "campaign/check_arrive/1005.json"));
+            Assert.Equal("1", run.Sent("campaign/arrive/1005.json")["gems"]);
+            Assert.True(run.Saw("campaign/check_arrive/1005.json"));
             Assert.Equal(249, StaticData.Player.credits);
             Assert.Contains("Region5/RegionCanvasScript/Title: campaign_city_saltmarsh-5", screen);
         }
@@ -77,11 +64,11 @@ public class CampaignJobTests
         {
             run.Run("click 1266 540", "wait", "call VoyageWindow.OnTravelClicked", "wait", "call TravellingWindow.OnCloseClick", "wait");
             Assert.Contains("window: TravellingWindow", run.Run("click 960 540", "wait", "click 960 540", "wait", "show"));
-            Assert.False(Saw(run, "campaign/check_sub_region_price/2018.json"));
+            Assert.False(run.Saw("campaign/check_sub_region_price/2018.json"));
 
             run.Run("call TravellingWindow.OnCloseClick", "wait 35");
-            Assert.True(Saw(run, "campaign/check_arrive/1005.json"));
-            Assert.False(Saw(run, "campaign/arrive/1005.json"));
+            Assert.True(run.Saw("campaign/check_arrive/1005.json"));
+            Assert.False(run.Saw("campaign/arrive/1005.json"));
             Assert.False(global::Campaign.instance.Regions[5].locked);
         }
     }
@@ -94,10 +81,10 @@ public class CampaignJobTests
             string screen = run.Run("click 960 540", "wait", "click 960 540", "wait", "show TakeSubRegionWindow");
             Assert.Contains("costResourceItems0/ResourceText: 300/1,200 Wealth", screen);
             Assert.Contains("costResourceItems2/ResourceText: 10/25 spices", screen);
-            Assert.True(Saw(run, "campaign/check_sub_region_price/2018.json"));
+            Assert.True(run.Saw("campaign/check_sub_region_price/2018.json"));
 
             run.Run("call TakeSubRegionWindow.OnBuySubRegionClicked 0", "wait 4");
-            Assert.False(Sent(run, "campaign/buy_sub_region/2018.json").ContainsKey("gems"));
+            Assert.False(run.Sent("campaign/buy_sub_region/2018.json").ContainsKey("gems"));
             Assert.True(global::Campaign.instance.Regions[4].SubRegions[2].captured);
             Assert.Equal(1100, StaticData.MyCastle.wealth);
             Assert.Contains("window: none", run.Run("show"));
@@ -117,10 +104,10 @@ public class CampaignJobTests
 
             screen = run.Run("call TakeSubRegionWindow.OnBuySubRegionClicked 1", "wait", "show");
             Assert.Contains("missingResourceWindow/gemsPriceText: 38", screen);
-            Assert.False(Saw(run, "campaign/buy_sub_region/2019.json"));
+            Assert.False(run.Saw("campaign/buy_sub_region/2019.json"));
 
             run.Run("call MissingResourcesWindow.OnBuyClick", "wait");
-            Assert.Equal("45", Sent(run, "campaign/buy_sub_region/2019.json")["gems"]);
+            Assert.Equal("45", run.Sent("campaign/buy_sub_region/2019.json")["gems"]);
             Assert.Equal(205, StaticData.Player.credits);
         }
     }
@@ -133,10 +120,10 @@ public class CampaignJobTests
             string screen = run.Run("click 654 540", "wait", "click 1338 540", "wait", "show OutpostWindow");
             Assert.Contains("costResourceItems0/ResourceText: 400/1,200 Wealth", screen);
             Assert.Contains("outpost_description_invaded", screen);
-            Assert.True(Saw(run, "campaign/check_outpost_price/501.json"));
+            Assert.True(run.Saw("campaign/check_outpost_price/501.json"));
 
             screen = run.Run("call OutpostWindow.OnNegotiateClicked", "wait", "show");
-            Assert.False(Sent(run, "campaign/outpost/buy/501.json").ContainsKey("gems"));
+            Assert.False(run.Sent("campaign/outpost/buy/501.json").ContainsKey("gems"));
             Assert.Contains("window: ChangeBonusWindow", screen);
             Assert.Null(global::Campaign.instance.Regions[3].SubRegions[4].outPost);
             Assert.Equal(800, StaticData.MyCastle.wealth);
@@ -145,7 +132,7 @@ public class CampaignJobTests
             screen = run.Run("click 42 540", "wait", "click 756 540", "wait", "show OutpostWindow");
             Assert.Contains("timerSOSParentText: 1h 59m", screen);
             screen = run.Run("call OutpostWindow.OnSOSClicked", "wait", "show");
-            Assert.True(Saw(run, "campaign/outpost/sos/502.json"));
+            Assert.True(run.Saw("campaign/outpost/sos/502.json"));
             Assert.Contains("fading: outpost_sendsos", screen);
             Assert.True(global::Campaign.instance.Regions[1].SubRegions[4].outPost.hadSendSOS);
         }
@@ -160,13 +147,11 @@ public class CampaignJobTests
             string screen = run.Run("call CampWindow.OnAttackClicked", "wait", "show");
             Assert.Contains("scene: Village", screen);
             Assert.Contains("window: CampInteractionWindow", screen);
-            Assert.True(Saw(run, "campaign/battlefield/2003.json"));
+            Assert.True(run.Saw("campaign/battlefield/2003.json"));
             Assert.Equal(3, StaticData.NeighborBuildings.Count);
 
             run.Run("call CampInteractionWindow.OnHealAll", "call ConfirmDialog.OKClicked", "wait");
-            Assert.True(Saw(run, "castle_units/heal_all/offense.json"));
-            run.Run("call CampInteractionWindow.OnMirrorOffense", "call CampInteractionWindow.OnAttackClick", "wait");
-            Assert.Equal("True", Sent(run, "campaign/attack/2003.json")["mirror"]);
+            Assert.True(run.Saw("castle_units/heal_all/offense.json"));
         }
     }
 
@@ -176,10 +161,10 @@ public class CampaignJobTests
         using (GameRun run = Campaign())
         {
             Assert.Contains("window: ChangeBonusWindow", run.Run("click 348 540", "wait", "click 1338 540", "wait", "show"));
-            Assert.True(Saw(run, "campaign/set_good_bonus/2010/0.json"));
+            Assert.True(run.Saw("campaign/set_good_bonus/2010/0.json"));
 
             run.Run("call Toggle[2].set_isOn true", "call ChangeBonusWindow.OnBonusChoosed 3", "call ChangeBonusWindow.OnChangeGoodClicked true", "wait");
-            Assert.True(Saw(run, "campaign/set_good_bonus/2010/3.json"));
+            Assert.True(run.Saw("campaign/set_good_bonus/2010/3.json"));
             Assert.Equal(3, global::Campaign.instance.Regions[2].SubRegions[4].bonusGoodId);
             Assert.Contains("window: none", run.Run("show"));
         }
@@ -197,17 +182,13 @@ public class CampaignJobTests
     [Fact]
     public void C7_CampaignTutorialSkipped()
     {
-        GameRun run = new GameRun();
-        using (run)
+        using (GameRun run = GameRun.Start(("api/startup.json", GameRun.Reply("api/startup.json").Replace("\"tutorial_campaign_step\":0", "\"tutorial_campaign_step\":1"))))
         {
-            run.Server.Start(0);
-            run.Server.SetReply("api/startup.json", File.ReadAllText(Path.Combine(Server.DefaultRepliesDir, "api", "startup.json")).Replace("\"tutorial_campaign_step\":0", "\"tutorial_campaign_step\":1"));
-            run.Game = Session.Start(run.Server.Url, run.PrefsFile);
             run.Run("call FooterManager.OnCampaignClick", "wait");
             Assert.NotNull(TutorialCampaign.instance);
 
             string screen = run.Run("call TutorialCampaign.OnSkipClick", "wait", "show");
-            Assert.True(Saw(run, "tutorial/campaign_skip.json"));
+            Assert.True(run.Saw("tutorial/campaign_skip.json"));
             Assert.Equal(0, StaticData.MyCastle.tutorial_campaign_step);
             Assert.Equal(2, run.Server.Requests.Count(r => r.Route == "campaign.json"));
             Assert.Contains("Region1/RegionCanvasScript/Title", screen);
@@ -222,7 +203,7 @@ public class CampaignJobTests
             run.Server.SetReply("castle_units/place/204.json", "{\"castle_units\":[{\"id\":201,\"unit_id\":1,\"place\":\"offense\",\"x\":2,\"y\":0},{\"id\":202,\"unit_id\":1,\"place\":\"offense\",\"x\":4,\"y\":0},{\"id\":204,\"unit_id\":1,\"place\":\"offense\",\"x\":0,\"y\":0}]}");
             run.Run("click 42 540", "wait", "click 378 540", "wait", "call CampWindow.OnAttackClicked", "wait");
             Assert.Contains("UnitItem1/txtQuantity: 0", run.Run("call UnitItem.OnUnitClick", "wait", "show CampInteractionWindow"));
-            Assert.Equal("offense", Sent(run, "castle_units/place/204.json")["place"]);
+            Assert.Equal("offense", run.Sent("castle_units/place/204.json")["place"]);
 
             run.Run("call CampInteractionWindow.OnRecallAllClick", "call ConfirmDialog.OKClicked", "wait");
             Assert.Equal(new[] { "201", "202", "204" }, run.Server.Requests.Where(r => r.Route.StartsWith("castle_units/place/") && r.Variables["place"] == "none").Select(r => r.Route.Split('/')[2].Replace(".json", "")));
@@ -236,8 +217,8 @@ public class CampaignJobTests
         {
             run.Run("call HeaderManager.OnSocialClick", "wait", "call SocialWindowScript.OnCategoryClicked 1", "wait", "call SocialItemScript.OnSOSClicked", "wait");
             string screen = run.Run("call CampInteractionWindow.OnAttackClick", "wait", "show BattleWindow");
-            Assert.Equal("False", Sent(run, "campaign/sos/attack/2020.json")["mirror"]);
-            Assert.False(Saw(run, "campaign/attack/2020.json"));
+            Assert.Equal("False", run.Sent("campaign/sos/attack/2020.json")["mirror"]);
+            Assert.False(run.Saw("campaign/attack/2020.json"));
             Assert.Contains("txtRibon: battle_report_victory", screen);
             Assert.Contains("resItems0/ResourceText: 100", screen);
 

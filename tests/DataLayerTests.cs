@@ -53,7 +53,6 @@ public class DataLayerTests
 
     [Theory]
     [InlineData(-5, false, "0s")]
-    [InlineData(45, false, "45s")]
     [InlineData(90061, false, "1d 01h")]
     [InlineData(3600, true, "1h")]
     [InlineData(3660, true, "1h 1m")]

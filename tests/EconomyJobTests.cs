@@ -5,11 +5,6 @@ using Xunit;
 
 public class EconomyJobTests
 {
-    static List<string> Routes(GameRun run, int from)
-    {
-        return run.Server.Requests.Skip(from).Select(r => r.Route).ToList();
-    }
-
     [Fact]
     public void TechnologyAddsAPointThenUnlocksWithGems()
     {
@@ -18,7 +13,7 @@ public class EconomyJobTests
             run.Run("call GuiManager.OpenWindow 1", "wait", "call ResearchItem[1].OnPointerClick", "wait");
             Assert.Contains("Canvas/Science/DiscoveryPointsText: 2/5\n", run.Run("show TechnologyWindowScript"));
             run.Run("call TechnologyWindowScript.OnBuyClick 1", "wait");
-            Assert.Contains("researches/add_points/58/1.json", Routes(run, 0));
+            Assert.Contains("researches/add_points/58/1.json", run.Routes(0));
             Assert.Contains("Canvas/Science/DiscoveryPointsText: 3/5\n", run.Run("show TechnologyWindowScript"));
             Assert.Equal((2, 3), (StaticData.Player.discovery_points, StaticData.PlayerResearches[58].discovery_points_spend));
 
@@ -31,7 +26,7 @@ public class EconomyJobTests
             // 300 wealth * 0.02 + 5 spices * 0.5 = 8.5 gems, shown rounded up.
             Assert.Contains("gemsPriceText: 9\n", run.Run("show MissingResourcesWindow"));
             run.Run("call MissingResourcesWindow.OnBuyClick", "wait");
-            Request unlock = run.Server.Requests.Last(r => r.Route == "researches/research/59.json");
+            Request unlock = run.Last("researches/research/59.json");
             Assert.Equal("40", unlock.Variables["gems"]);
             Assert.True(StaticData.PlayerResearches[59].researched);
             Assert.True(StaticData.PlayerResearches[60].active);
@@ -48,7 +43,7 @@ public class EconomyJobTests
             StaticData.Player.credits = 8;
             int seen = run.Server.Requests.Count;
             run.Run("call TechnologyWindowScript.OnUnlockClick true", "call MissingResourcesWindow.OnBuyClick", "wait");
-            Assert.DoesNotContain("researches/research/59.json", Routes(run, seen));
+            Assert.DoesNotContain("researches/research/59.json", run.Routes(seen));
             Assert.True(GuiManager.gui.gemsStoreWindow.gameObject.activeSelf);
         }
     }
@@ -80,13 +75,13 @@ public class EconomyJobTests
             Assert.DoesNotContain("Dagna", offers);
 
             run.Run("call TradeWindowScript.OnLeftFilterClick", "wait", "call TradeGoodsPopup.OnChooseGoods 2", "wait");
-            Assert.Equal("3", run.Server.Requests.Last(r => r.Route == "trades.json").Variables["offer_good_id"]);
+            Assert.Equal("3", run.Last("trades.json").Variables["offer_good_id"]);
 
             run.Run("call TradeItemRow[0].OnRowClick", "wait");
-            Assert.Contains("trades/accept/501.json", Routes(run, 0));
+            Assert.Contains("trades/accept/501.json", run.Routes(0));
             Assert.Equal((5, 6), (StaticData.MyGoods[2], StaticData.MyGoods[3]));
             run.Run("call TradeItemRow[1].OnRowClick", "wait");
-            Assert.Contains("trades/npc_trade/1/3.json", Routes(run, 0));
+            Assert.Contains("trades/npc_trade/1/3.json", run.Routes(0));
             Assert.Equal(17, StaticData.MyGoods[1]);
         }
     }
@@ -100,14 +95,14 @@ public class EconomyJobTests
             run.Run("call TradeWindowScript.OnRightCreateTradeClick", "wait", "call TradeGoodsPopup.OnChooseGoods 1", "wait");
             run.Run("call TradeWindowScript.OnLeftCreateTradeClick", "wait", "call TradeGoodsPopup.OnChooseGoods 0", "wait");
             run.Run("call TradeWindowScript.OnCreateOfferClick", "wait");
-            Assert.Contains("trades/create/2/10/1/10/false.json", Routes(run, 0));
+            Assert.Contains("trades/create/2/10/1/10/false.json", run.Routes(0));
             Assert.False(StaticData.MyGoods.ContainsKey(2));
             string mine = run.Run("show TradeWindowScript");
             Assert.Contains("Canvas/Trade/Title: trade_myoffers_title\n", mine);
             Assert.Contains("rightResourceText: -3 Wine\n", mine);
 
             run.Run("call TradeItemRow.OnRowClick", "wait");
-            Assert.Contains("trades/cancel/601.json", Routes(run, 0));
+            Assert.Contains("trades/cancel/601.json", run.Routes(0));
             Assert.DoesNotContain("Wine", run.Run("show TradeWindowScript"));
         }
     }
@@ -138,7 +133,7 @@ public class EconomyJobTests
             Assert.Contains("wealthAmountTexts1: +1,500\n", packages);
             Assert.Contains("wealthPricesTexts1: 25\n", packages);
             run.Run("call BuyResourceWindow.OnBuyPackage 1", "wait");
-            Request fill = run.Server.Requests.Last(r => r.Route == "players/storages/fill.json");
+            Request fill = run.Last("players/storages/fill.json");
             Assert.Equal(("wealth", "package_1"), (fill.Variables["type"], fill.Variables["package"]));
             Assert.Equal(1700, StaticData.MyCastle.wealth);
         }
@@ -178,13 +173,14 @@ public class EconomyJobTests
             run.Run("call FooterManager.OnInventoryClick", "wait", "call InventoryWindowScript.OnCategoryClicked 0", "wait");
             Assert.Contains("Canvas/Inventory/title: inventory_menu_discovery\n", run.Run("show InventoryWindowScript"));
             run.Run("call InventoryItemScript.OnUseClicked", "wait");
-            Assert.Contains("inventory/use/2.json", Routes(run, 0));
+            Assert.Contains("/amount: 1\n", run.Run("show InventoryWindowScript"));
+            Assert.Contains("inventory/use/2.json", run.Routes(0));
             Assert.Equal((6, 1), (StaticData.Player.discovery_points, StaticData.PlayerInventoryItems[2].amount));
 
             run.Run("call InventoryWindowScript.CloseInventoryWindow", "wait", "call FooterManager.OnShieldClick", "wait");
             Assert.Contains("Canvas/Inventory/shieldButtons2/title: 7 days shield\n", run.Run("show InventoryWindowScript"));
             run.Run("call ShieldItemScript.UseShield", "wait");
-            Assert.Equal("true", run.Server.Requests.Last(r => r.Route == "inventory/use/4.json").Variables["buy"]);
+            Assert.Equal("true", run.Last("inventory/use/4.json").Variables["buy"]);
             Assert.Contains("Canvas/Inventory/shieldButtons0/txtTimer: ", run.Run("show InventoryWindowScript"));
             Assert.Equal(150, StaticData.Player.credits);
         }

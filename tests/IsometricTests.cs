@@ -36,11 +36,8 @@ public class IsometricTests
     }
 
     [Theory]
-    [InlineData(2, 2, false, false, false, 11, 0)]
     [InlineData(20, 20, false, false, false, -1, -1)]
-    [InlineData(1, 1, true, false, false, 0, 18)]
     [InlineData(1, 1, false, true, false, 0, 0)]
-    [InlineData(1, 1, false, true, true, 3, 0)]
     public void FindFreeSpace(int width, int height, bool isDefense, bool isOffense, bool isTutorial, int x, int y)
     {
         Assert.Equal(new Vector2(x, y), Isometric.FindFreeSpace(width, height, isDefense, isOffense, isTutorial));

@@ -59,10 +59,7 @@ public class KingdomJobTests
         using (GameRun run = GameRun.Start())
         {
             run.Run(Window, "wait", "call GuildWindowScript.GoToCreateGuild");
-            foreach ((string field, string text) in new[] { ("inputFieldCreateGuildName", name), ("inputFieldCreateGuildDescription", description) }.Where(f => f.Item2 != ""))
-            {
-                run.Run("set GuildWindowScript." + field + " " + text);
-            }
+            run.SetFields("GuildWindowScript", ("inputFieldCreateGuildName", name), ("inputFieldCreateGuildDescription", description));
             Assert.Contains("dialog: ErrorDialog: " + message, run.Run("call GuildWindowScript.OnCreateGuildClicked false", "wait", "show"));
             Assert.DoesNotContain(run.Server.Requests, r => r.Route == "guilds/create.json");
         }

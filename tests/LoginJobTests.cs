@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using GameServerStandIn;
 using Host;
@@ -9,16 +8,6 @@ using Xunit;
 public class LoginJobTests
 {
     const string FacebookAccount = "id=555;name=Aldric Stone;email=aldric@example.com;token=fb-555";
-
-    static List<string> Routes(GameRun run, int from = 0)
-    {
-        return run.Server.Requests.Skip(from).Select(r => r.Route).ToList();
-    }
-
-    static Request Last(GameRun run, string route)
-    {
-        return run.Server.Requests.Last(r => r.Route == route);
-    }
 
     // From the village to the Login scene's forms, as the options' log-out does.
     static void LogOut(GameRun run)
@@ -31,7 +20,7 @@ public class LoginJobTests
     {
         using (GameRun run = GameRun.Start())
         {
-            Assert.Equal(new[] { "translations/get_login_form_translations.json", "api/guest.json", "language.json", "api/startup.json", "guilds/21.json" }, Routes(run).Take(5));
+            Assert.Equal(new[] { "translations/get_login_form_translations.json", "api/guest.json", "language.json", "api/startup.json", "guilds/21.json" }, run.Routes().Take(5));
             string screen = run.Run("show");
             Assert.Contains("scene: Village\n", screen);
             Assert.Contains("HeaderManager/Wealth: 1,200\n", screen);
@@ -48,8 +37,8 @@ public class LoginJobTests
         {
             int seen = run.Server.Requests.Count;
             run.Game = Session.Start(run.Server.Url, run.PrefsFile);
-            Assert.Equal(new[] { "translations/get_login_form_translations.json", "api/login.json", "language.json", "api/startup.json", "guilds/21.json" }, Routes(run, seen).Take(5));
-            Request login = Last(run, "api/login.json");
+            Assert.Equal(new[] { "translations/get_login_form_translations.json", "api/login.json", "language.json", "api/startup.json", "guilds/21.json" }, run.Routes(seen).Take(5));
+            Request login = run.Last("api/login.json");
             Assert.Equal(("POST", "guest101@guest.local", "guest-101"), (login.Method, login.Variables["player[email]"], login.Variables["player[password]"]));
             Assert.Contains("HeaderManager/Wealth: 1,200\n", run.Run("show HeaderManager"));
         }
@@ -78,15 +67,15 @@ public class LoginJobTests
             int seen = run.Server.Requests.Count;
             run.Run("set LoginRegisterWindow.txtEmail aldric@example.com", "set LoginRegisterWindow.txtPassword s3cret", "call LoginRegisterWindow.OnLoginClick", "wait");
             // The window's log-in saves the credentials and restarts Login, which logs in with them.
-            Assert.Equal(new[] { "api/login.json", "translations/get_login_form_translations.json", "api/login.json", "language.json" }, Routes(run, seen).Take(4));
-            Assert.Equal("aldric@example.com", Last(run, "api/login.json").Variables["player[email]"]);
+            Assert.Equal(new[] { "api/login.json", "translations/get_login_form_translations.json", "api/login.json", "language.json" }, run.Routes(seen).Take(4));
+            Assert.Equal("aldric@example.com", run.Last("api/login.json").Variables["player[email]"]);
 
             LogOut(run);
             seen = run.Server.Requests.Count;
             run.Run("set Login.txtEmail aldric@example.com", "set Login.txtPassword s3cret", "call Login.OnEnterClicked", "wait");
-            Request login = Last(run, "api/login.json");
+            Request login = run.Last("api/login.json");
             Assert.Equal(("POST", "s3cret"), (login.Method, login.Variables["player[password]"]));
-            Assert.Equal(new[] { "api/login.json", "language.json", "api/startup.json", "guilds/21.json" }, Routes(run, seen).Take(4));
+            Assert.Equal(new[] { "api/login.json", "language.json", "api/startup.json", "guilds/21.json" }, run.Routes(seen).Take(4));
             Assert.Contains("HeaderManager/Wealth: 1,200\n", run.Run("show HeaderManager"));
 
             // A reply with an error: its text in the error dialog, and the player stays in Login.
@@ -106,7 +95,7 @@ public class LoginJobTests
             LogOut(run);
             run.Run("call Login.SwapForms false", "set Login.txtEmailRegister new@example.com", "set Login.txtPasswordRegister pw1", "set Login.txtConfirmPasswordRegister pw1");
             run.Run("call Login.OnRegisterClicked", "wait");
-            Request register = Last(run, "api/register.json");
+            Request register = run.Last("api/register.json");
             Assert.Equal(("POST", "new@example.com", "pw1"), (register.Method, register.Variables["player[email]"], register.Variables["player[password]"]));
             Assert.Contains("HeaderManager/Wealth: 1,200\n", run.Run("show HeaderManager"));
             Assert.Equal("new@example.com", PlayerPrefs.GetString("login_email"));
@@ -148,7 +137,7 @@ public class LoginJobTests
         {
             LogOut(run);
             string screen = run.Run("set Login.resetPassInput aldric@example.com", "call Login.OnForgottenPasswordClick", "wait 0.5", "show");
-            Assert.Equal("aldric@example.com", Last(run, "players/forgotten/password.json").Variables["email"]);
+            Assert.Equal("aldric@example.com", run.Last("players/forgotten/password.json").Variables["email"]);
             Assert.Contains("fading: A new password is on its way to your email.\n", screen);
         }
     }
@@ -164,8 +153,8 @@ public class LoginJobTests
                 int seen = run.Server.Requests.Count;
                 Assert.Contains("dialog: ConfirmDialog: Use your Facebook name Aldric instead of Aldric?", run.Run("call FacebookLoginScript.FBLogin", "show"));
                 run.Run("call ConfirmDialog.OKClicked", "wait");
-                Assert.Equal(new[] { "players/user/change.json", "api/facebook_login.json", "translations/get_login_form_translations.json", "api/facebook_login.json", "language.json", "api/startup.json" }, Routes(run, seen).Take(6));
-                Request login = Last(run, "api/facebook_login.json");
+                Assert.Equal(new[] { "players/user/change.json", "api/facebook_login.json", "translations/get_login_form_translations.json", "api/facebook_login.json", "language.json", "api/startup.json" }, run.Routes(seen).Take(6));
+                Request login = run.Last("api/facebook_login.json");
                 Assert.Equal(("555", "aldric@example.com", "fb-555"), (login.Variables["uid"], login.Variables["email"], login.Variables["token"]));
                 Assert.Contains("HeaderManager/Wealth: 1,200\n", run.Run("show HeaderManager"));
             }
@@ -190,7 +179,7 @@ public class LoginJobTests
         {
             run.Server.Start(0);
             run.Game = Session.Start(run.Server.Url, run.PrefsFile, "Movie");
-            Assert.Equal("translations/get_login_form_translations.json", Routes(run)[0]);
+            Assert.Equal("translations/get_login_form_translations.json", run.Routes()[0]);
             Assert.Contains("scene: Village\n", run.Run("show HeaderManager"));
 
             LogOut(run);

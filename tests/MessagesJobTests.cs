@@ -4,11 +4,6 @@ using Xunit;
 
 public class MessagesJobTests
 {
-    static Request Last(GameRun run, string route)
-    {
-        return run.Server.Requests.Last(r => r.Route == route);
-    }
-
     static string Open(GameRun run, int category)
     {
         return run.Run("call GuiManager.OpenWindow 7", "wait", "call MessagesWindowScript.OnCategoryClicked " + category, "wait", "show MessagesWindowScript");
@@ -26,11 +21,11 @@ public class MessagesJobTests
             Assert.Contains("chateItemPartnerPrefab(Clone)/messageText: Sent by caravan.\n", run.Run("show MessagesWindowScript"));
             string chat = run.Run("call MessagesWindowScript.OnMessageBoxEndEdit Hello Berta", "wait", "show MessagesWindowScript");
             Assert.Contains("scrollerContent/1/messageText: Hello Berta\n", chat);
-            Request sent = Last(run, "players/conversations/messages/add.json");
+            Request sent = run.Last("players/conversations/messages/add.json");
             Assert.Equal(("102", "Hello Berta"), (sent.Variables["partner_id"], sent.Variables["message_body"]));
 
             string back = run.Run("call MessagesWindowScript.OnBackClicked", "wait", "call ConvesationItemScript[1].DeleteConversation", "wait", "show MessagesWindowScript");
-            Assert.Equal("103", Last(run, "players/conversations/delete.json").Variables["partners_ids[]"]);
+            Assert.Equal("103", run.Last("players/conversations/delete.json").Variables["partners_ids[]"]);
             Assert.DoesNotContain("Cedric", back);
             Assert.DoesNotContain("Hello Berta", back);
             Assert.Contains("partnerNameText: Berta\n", back);
@@ -65,11 +60,11 @@ public class MessagesJobTests
             Assert.DoesNotContain("Berta", left);
 
             string attacks = run.Run("call MessagesWindowScript.OnFilterBattleReports 1", "wait", "show MessagesWindowScript");
-            Assert.Equal("1", Last(run, "battle/reports/filter/update.json").Variables["filter_id"]);
+            Assert.Equal("1", run.Last("battle/reports/filter/update.json").Variables["filter_id"]);
             Assert.DoesNotContain("Dagna", attacks);
             Assert.Contains("opponentName: battle_camp\n", attacks);
             Assert.Contains("Dagna", run.Run("call MessagesWindowScript.OnFilterBattleReports 1", "wait", "show MessagesWindowScript"));
-            Assert.Equal("0", Last(run, "battle/reports/filter/update.json").Variables["filter_id"]);
+            Assert.Equal("0", run.Last("battle/reports/filter/update.json").Variables["filter_id"]);
 
             string main = run.Run("call MessagesWindowScript.OnDeleteAllBattleReports", "call ConfirmDialog.OKClicked", "wait", "show MessagesWindowScript");
             Assert.Contains(run.Server.Requests, r => r.Route == "battle_reports/destroy_all.json");
@@ -88,12 +83,12 @@ public class MessagesJobTests
             Assert.Contains("txtBigSysMessage: Servers rest on Sunday at noon.\n", list);
 
             string left = run.Run("call SystemMessageScript[1].DeleteMessage", "wait", "show MessagesWindowScript");
-            Request delete = Last(run, "players/system/messages/delete.json");
+            Request delete = run.Last("players/system/messages/delete.json");
             Assert.Equal(("false", "602"), (delete.Variables["delete_all"], delete.Variables["id"]));
             Assert.DoesNotContain("Servers rest", left);
 
             run.Run("call MessagesWindowScript.DeleteAllConversations", "call ConfirmDialog.OKClicked", "wait");
-            Assert.Equal("true", Last(run, "players/system/messages/delete.json").Variables["delete_all"]);
+            Assert.Equal("true", run.Last("players/system/messages/delete.json").Variables["delete_all"]);
         }
     }
 
@@ -124,7 +119,7 @@ public class MessagesJobTests
     {
         using (GameRun run = GameRun.Start())
         {
-            Request check = Last(run, "api/get_updates.json");
+            Request check = run.Last("api/get_updates.json");
             Assert.Equal(("21", "csrf-101"), (check.Variables["guild_id"], check.Variables["authenticity_token"]));
             int checks = run.Server.Requests.Count(r => r.Route == "api/get_updates.json");
             run.Run("wait 11");
@@ -146,12 +141,12 @@ public class MessagesJobTests
             Assert.Contains("Ranking item 1/playerNamelbl: Aldric\n", overall);
             Assert.Contains("Ranking item 1/rankIndexlbl: 42\n", overall);
             Assert.Contains("Ranking item 0/guildNamelbl: Iron Wolves\n", overall);
-            Assert.Equal(("1", "false"), (Last(run, "players_ranking/overall_ranking.json").Variables["page"], Last(run, "players_ranking/overall_ranking.json").Variables["local"]));
+            Assert.Equal(("1", "false"), (run.Last("players_ranking/overall_ranking.json").Variables["page"], run.Last("players_ranking/overall_ranking.json").Variables["local"]));
 
             Assert.Contains("Ranking item 0/rankValuelbl: 820\n", run.Run("call RankingWindow.OnCategoryClicked 1", "wait", "show RankingWindow"));
             Assert.Contains("Ranking item 1/rankValuelbl: 1980\n", run.Run("call RankingWindow.OnCategoryClicked 2", "wait", "show RankingWindow"));
             run.Run("call RankingWindow.OnLocalClicked", "wait");
-            Assert.Equal("true", Last(run, "players_ranking/economy_ranking.json").Variables["local"]);
+            Assert.Equal("true", run.Last("players_ranking/economy_ranking.json").Variables["local"]);
 
             string friends = run.Run("call RankingWindow.OnCategoryClicked 4", "wait", "show RankingWindow");
             Assert.Contains("Ranking item 2/playerNamelbl: Edwin\n", friends);
@@ -170,7 +165,7 @@ public class MessagesJobTests
             Assert.Contains("Ranking item 2/membersText: 3/20\n", kingdoms);
 
             run.Run("set RankingWindow.searchField Gold Hawks", "call RankingWindow.OnSearchRankingClicked", "wait");
-            Assert.Equal("Gold Hawks", Last(run, "guilds.json").Variables["search"]);
+            Assert.Equal("Gold Hawks", run.Last("guilds.json").Variables["search"]);
         }
     }
 
@@ -186,7 +181,7 @@ public class MessagesJobTests
             Assert.DoesNotContain(run.Server.Requests.Skip(seen), r => r.Route.StartsWith("players_ranking"));
 
             run.Run("call ErrorDialog.OKClicked", "set RankingWindow.searchField Aldric", "call RankingWindow.OnSearchRankingClicked", "wait");
-            Assert.Equal("Aldric", Last(run, "players_ranking/overall_ranking.json").Variables["username"]);
+            Assert.Equal("Aldric", run.Last("players_ranking/overall_ranking.json").Variables["username"]);
         }
     }
 }

@@ -1,6 +1,4 @@
-using System.IO;
 using System.Linq;
-using GameServerStandIn;
 using Xunit;
 
 public class QuestJobTests
@@ -18,7 +16,7 @@ public class QuestJobTests
     // The quest list as the server sends it, with the day of the last daily reset.
     static string List(int lastReset)
     {
-        string file = File.ReadAllText(Path.Combine(Server.DefaultRepliesDir, "players/quests/list/normal.json"));
+        string file = GameRun.Reply("players/quests/list/normal.json");
         return file.Replace("\"daily_quests_last_reset\":1699964000", "\"daily_quests_last_reset\":" + lastReset);
     }
 

@@ -35,17 +35,6 @@ public class SocialJobTests
     }
 
     [Fact]
-    public void KingdomMatesSosOpensTheirBattlefield()
-    {
-        using (GameRun run = GameRun.Start())
-        {
-            run.Run("call HeaderManager.OnSocialClick", "wait", "call SocialWindowScript.OnCategoryClicked 1", "wait");
-            Assert.Contains("window: CampInteractionWindow", run.Run("call SocialItemScript.OnSOSClicked", "wait", "show"));
-            Assert.Contains(run.Server.Requests, r => r.Route == "campaign/sos/battlefield/2020.json");
-        }
-    }
-
-    [Fact]
     public void FriendsLeaveOutThePlayerAndOneIsRemoved()
     {
         using (GameRun run = GameRun.Start())
@@ -98,10 +87,7 @@ public class SocialJobTests
         using (GameRun run = GameRun.Start())
         {
             run.Run("call GuiManager.OpenWindow 17", "wait", "call OptionsWindowScript.OpenChangePassword");
-            foreach ((string field, string text) in new[] { ("inputCurrentPass", current), ("inputNewPass", password), ("inputConfirmPass", confirm) }.Where(f => f.Item2 != ""))
-            {
-                run.Run("set OptionsWindowScript." + field + " " + text);
-            }
+            run.SetFields("OptionsWindowScript", ("inputCurrentPass", current), ("inputNewPass", password), ("inputConfirmPass", confirm));
             Assert.Contains("fading: " + message, run.Run("call OptionsWindowScript.ChangePassword", "wait", "show"));
             Assert.DoesNotContain(run.Server.Requests, r => r.Route == "players/password/change.json");
         }

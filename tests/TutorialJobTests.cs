@@ -1,59 +1,15 @@
-using System;
-using System.IO;
 using System.Linq;
 using GameServerStandIn;
-using Host;
-using UnityEngine;
 using Xunit;
+using static GameRun;
 
 // V24 the tutorial from a new castle (a startup whose castle has a tutorial step), and the campaign's battles
 // (the camp of C5, the campaign tutorial's attack of C7) played to their report.
 public class TutorialJobTests
 {
-    static string Reply(string route)
-    {
-        return File.ReadAllText(Path.Combine(Server.DefaultRepliesDir, route));
-    }
-
-    // The server stand-in with changed replies (route, json), then the game from Login.
-    static GameRun Start(params (string route, string json)[] replies)
-    {
-        GameRun run = new GameRun();
-        run.Server.Start(0);
-        foreach ((string route, string json) in replies)
-        {
-            run.Server.SetReply(route, json);
-        }
-        run.Game = Session.Start(run.Server.Url, run.PrefsFile);
-        return run;
-    }
-
     static string NewCastle(string startup)
     {
         return startup.Replace("\"tutorial_step\":0", "\"tutorial_step\":1");
-    }
-
-    static string At(Component c)
-    {
-        Vector3 p = Camera.main.WorldToScreenPoint(c.transform.position);
-        return (int)p.x + " " + (int)p.y;
-    }
-
-    // The screen point of the middle of an iso square.
-    static string At(int x, int y)
-    {
-        return At(x + 0.5f, y + 0.5f, false);
-    }
-
-    static string At(float x, float y, bool unit)
-    {
-        Vector3 p = Camera.main.WorldToScreenPoint(Isometric.IsoToScreen(new Vector2(x, y), unit));
-        return (int)p.x + " " + (int)p.y;
-    }
-
-    static bool Saw(GameRun run, string route)
-    {
-        return run.Server.Requests.Any(r => r.Route == route);
     }
 
     // A new castle: the clubmen already on the pads (step 3 goes straight to the attack prompt, step 5) and the
@@ -70,7 +26,7 @@ public class TutorialJobTests
     {
         string market = ",{\"id\":1031,\"building_id\":2,\"x\":7,\"y\":4,\"status\":1,\"connected\":true,\"action_start\":1700000000,\"action_end\":1700000120}]}";
         string buy = NewCastleReady(Reply("buildings/buy.json")).Replace(",{\"id\":1030,\"building_id\":5,\"x\":6,\"y\":4,\"status\":2,\"connected\":true}]}", market);
-        using (GameRun run = Start(("api/startup.json", NewCastleReady(Reply("api/startup.json"))), ("buildings/buy.json", buy),
+        using (GameRun run = GameRun.Start(("api/startup.json", NewCastleReady(Reply("api/startup.json"))), ("buildings/buy.json", buy),
             ("buildings/1031/finish.json", buy.Replace("\"status\":1,\"connected\":true,\"action_start\":1700000000,\"action_end\":1700000120", "\"status\":2,\"connected\":true")),
             ("buildings/1031/start/1.json", "{\"castle_buildings\":[{\"id\":1031,\"building_id\":2,\"x\":7,\"y\":4,\"status\":2,\"connected\":true,\"current_package\":1,\"action_start\":1700000000,\"action_end\":1700000300}]}")))
         {
@@ -83,7 +39,7 @@ public class TutorialJobTests
 
             // The battle (10 s of events) plays at double speed, then the tutorial moves on instead of the report.
             screen = run.Run("call Tutorial.OnAttackClick", "wait 8", "wait", "show");
-            Assert.True(Saw(run, "tutorial/attack_battlefield.json"));
+            Assert.True(run.Saw("tutorial/attack_battlefield.json"));
             Assert.Contains("window: none", screen);
             Assert.Contains("Leonadro/LeonardoDescription: tutorial_step_7", screen);
             Assert.False(Battles.instance.inBattle);
@@ -92,7 +48,7 @@ public class TutorialJobTests
             // Collect the workers of a house, build a market on the pad, then start its production.
             run.Run("call Tutorial.OnContinueClick", "wait");
             Assert.Contains("Baloon/txtBaloon: tutorial_step_9", run.Run("click " + At(StaticData.MyCastleBuildings[1002].BuildingOnScreenScript), "wait", "show Tutorial"));
-            Assert.True(Saw(run, "buildings/collect/1002.json"));
+            Assert.True(run.Saw("buildings/collect/1002.json"));
             // Only the wealth buildings are open in the build window.
             run.Run("call FooterManager.OnBuildClick", "wait", "call BuildWindowScript.OnCategoryClick Road");
             Assert.Equal(10, Tutorial.instance.CurrentStep);
@@ -103,15 +59,15 @@ public class TutorialJobTests
             run.Run("drag " + At(StaticData.MyCastleBuildings[0].BuildingOnScreenScript) + " " + At(7, 4));
             Assert.True(Village.instance.ConfirmBuildCanvas.activeSelf);
             screen = run.Run("call Village.OnConfirmNewBuilding", "wait", "show Tutorial");
-            Request bought = run.Server.Requests.Last(r => r.Route == "buildings/buy.json");
+            Request bought = run.Last("buildings/buy.json");
             Assert.Equal(("7", "4", "2"), (bought.Variables["x"], bought.Variables["y"], bought.Variables["building_id"]));
-            Assert.True(Saw(run, "buildings/1031/finish.json"));
+            Assert.True(run.Saw("buildings/1031/finish.json"));
             Assert.Contains("Leonadro/LeonardoDescription: tutorial_step_12", screen);
 
             run.Run("call Tutorial.OnContinueClick", "wait", "click " + At(StaticData.MyCastleBuildings[1031].BuildingOnScreenScript), "wait");
             Assert.Equal(15, Tutorial.instance.CurrentStep);
             Assert.Contains("Leonadro/LeonardoDescription: tutorial_step_15", run.Run("call RadialOverlay.OnPackageClick 1", "wait", "show Tutorial"));
-            Assert.True(Saw(run, "buildings/1031/start/1.json"));
+            Assert.True(run.Saw("buildings/1031/start/1.json"));
             run.Run("call Tutorial.OnContinueClick", "wait");
             Assert.Equal(17, Tutorial.instance.CurrentStep);
             Assert.True(Tutorial.instance.TutorialUserInput.activeSelf);
@@ -129,20 +85,20 @@ public class TutorialJobTests
     public void V24_PlacingMovesOnOnceEveryClubmanIsOutThenOnceTheyStandOnThePads()
     {
         string startup = NewCastle(Reply("api/startup.json")).Replace("\"slot\":2,\"x\":4", "\"slot\":2,\"x\":5");
-        using (GameRun run = Start(("api/startup.json", startup), ("castle_units/place/204.json", Units(0)), ("castle_units/move/204.json", Units(3))))
+        using (GameRun run = GameRun.Start(("api/startup.json", startup), ("castle_units/place/204.json", Units(0)), ("castle_units/move/204.json", Units(3))))
         {
             Assert.Contains("Baloon/txtBaloon: tutorial_step_3", run.Run("call Tutorial.OnContinueClick", "call Tutorial.OnContinueClick", "wait", "show Tutorial"));
 
             // The card puts the last clubman out at the first free cell (3,0): all are out, but not on the pads.
             string screen = run.Run("call UnitItem.OnUnitClick", "wait", "show Tutorial");
-            Assert.Equal("3", run.Server.Requests.Last(r => r.Route == "castle_units/place/204.json").Variables["x"]);
+            Assert.Equal("3", run.Last("castle_units/place/204.json").Variables["x"]);
             Assert.Contains("Baloon/txtBaloon: tutorial_step_4", screen);
             Assert.Contains("clubman/txtQuantity: 0", screen);
 
             // Dragged from (3,0) onto the pad (3,3).
             float row = GridManager.instance.GetOffensePosition().y;
             screen = run.Run("click " + At(3, row, true), "drag " + At(3, row, true) + " " + At(3.5f, row + 3, true), "wait", "show Tutorial");
-            Assert.Equal("3", run.Server.Requests.Last(r => r.Route == "castle_units/move/204.json").Variables["y"]);
+            Assert.Equal("3", run.Last("castle_units/move/204.json").Variables["y"]);
             Assert.Contains("Baloon/txtBaloon: tutorial_step_5", screen);
         }
     }
@@ -150,7 +106,7 @@ public class TutorialJobTests
     [Fact]
     public void V24_SkipGoesToTheNameWhichMustNotBeEmptyThenFinishes()
     {
-        using (GameRun run = Start(("api/startup.json", NewCastle(Reply("api/startup.json")))))
+        using (GameRun run = GameRun.Start(("api/startup.json", NewCastle(Reply("api/startup.json")))))
         {
             run.Run("call Tutorial.OnContinueClick", "wait", "call Tutorial.OnSkipClick", "wait");
             Assert.Equal(17, Tutorial.instance.CurrentStep);
@@ -159,16 +115,16 @@ public class TutorialJobTests
 
             string screen = run.Run("call Tutorial.OnUsernameDone", "wait", "show");
             Assert.Contains("dialog: ErrorDialog: tutorial_empty_username", screen);
-            Assert.False(Saw(run, "players/user/change.json"));
+            Assert.False(run.Saw("players/user/change.json"));
             Assert.Equal(17, Tutorial.instance.CurrentStep);
 
             screen = run.Run("call ErrorDialog.OKClicked", "set Tutorial.TutorialUsername Lord Aldo", "call Tutorial.OnUsernameDone", "wait", "show Tutorial");
-            Assert.Equal("Lord Aldo", run.Server.Requests.Last(r => r.Route == "players/user/change.json").Variables["user"]);
+            Assert.Equal("Lord Aldo", run.Last("players/user/change.json").Variables["user"]);
             Assert.Contains("Leonadro/LeonardoDescription: tutorial_step_16", screen);
 
             Assert.Contains("Baloon/txtBaloon: tutorial_step_17", run.Run("call Tutorial.OnContinueClick", "wait", "show Tutorial"));
             screen = run.Run("call Tutorial.OnDisableUIClick", "wait", "show");
-            Assert.True(Saw(run, "tutorial/skip.json"));
+            Assert.True(run.Saw("tutorial/skip.json"));
             Assert.Equal(0, StaticData.MyCastle.tutorial_step);
             Assert.Equal(60, StaticData.reloginThreshold);
             Assert.True(Tutorial.instance == null);
@@ -183,7 +139,7 @@ public class TutorialJobTests
         {
             run.Run("call FooterManager.OnCampaignClick", "wait", "click 42 540", "wait", "click 378 540", "wait", "call CampWindow.OnAttackClicked", "wait");
             string screen = run.Run("call CampInteractionWindow.OnMirrorOffense", "call CampInteractionWindow.OnAttackClick", "wait", "show BattleWindow");
-            Assert.Equal("True", run.Server.Requests.Last(r => r.Route == "campaign/attack/2003.json").Variables["mirror"]);
+            Assert.Equal("True", run.Last("campaign/attack/2003.json").Variables["mirror"]);
             Assert.True(Battles.instance.Mirrored);
             Assert.Contains("txtRibon: battle_report_victory", screen);
             Assert.Contains("DefenderUsername: battle_camp", screen);
@@ -201,7 +157,7 @@ public class TutorialJobTests
     public void C7_CampaignTutorialAttackPlaysItsBattle()
     {
         // The walls (sub-region 1) not yet taken: the campaign tutorial's step 3 offers to attack them.
-        using (GameRun run = Start(("api/startup.json", Reply("api/startup.json").Replace("\"tutorial_campaign_step\":0", "\"tutorial_campaign_step\":1")),
+        using (GameRun run = GameRun.Start(("api/startup.json", Reply("api/startup.json").Replace("\"tutorial_campaign_step\":0", "\"tutorial_campaign_step\":1")),
             ("campaign.json", Reply("campaign.json").Replace("\"campaign_sub_region_id\":1,\"captured\":true", "\"campaign_sub_region_id\":1,\"captured\":false"))))
         {
             string screen = run.Run("call FooterManager.OnCampaignClick", "wait", "call TutorialCampaign.OnContinueClick", "wait", "call TutorialCampaign.OnTapAnimationClick", "wait", "show");
@@ -209,7 +165,7 @@ public class TutorialJobTests
             Assert.DoesNotContain("dialog:", screen);
 
             screen = run.Run("call TakeSubRegionWindow.OnAttackClicked", "wait", "show BattleWindow");
-            Assert.True(Saw(run, "tutorial/attack_campaign_battlefield.json"));
+            Assert.True(run.Saw("tutorial/attack_campaign_battlefield.json"));
             Assert.Contains("window: BattleWindow", screen);
             Assert.Contains("txtRibon: battle_report_victory", screen);
             Assert.Contains("resItems0/ResourceText: 150", screen);

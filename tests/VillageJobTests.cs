@@ -1,34 +1,15 @@
-using System.Globalization;
 using System.Linq;
 using GameServerStandIn;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 // Jobs V1 to V7: the village map of the startup player (api/startup.json), driven by taps and drags.
 public class VillageJobTests
 {
-    // The screen point of a map object, as `show` lists it.
-    static string At(Component c)
-    {
-        Vector3 p = Camera.main.WorldToScreenPoint(c.transform.position);
-        return p.x.ToString(CultureInfo.InvariantCulture) + " " + p.y.ToString(CultureInfo.InvariantCulture);
-    }
-
-    // The screen point of the middle of an iso square.
-    static string At(int x, int y)
-    {
-        Vector3 p = Camera.main.WorldToScreenPoint(Isometric.IsoToScreen(new Vector2(x + 0.5f, y + 0.5f)));
-        return p.x.ToString(CultureInfo.InvariantCulture) + " " + p.y.ToString(CultureInfo.InvariantCulture);
-    }
-
     static BuildingOnScreen Building(int dbId)
     {
         return StaticData.MyCastleBuildings[dbId].BuildingOnScreenScript;
-    }
-
-    static Request Last(GameRun run, string route)
-    {
-        return run.Server.Requests.Last(r => r.Route == route);
     }
 
     [Fact]
@@ -70,7 +51,7 @@ public class VillageJobTests
             Assert.Equal((6, 4), (placed.x, placed.y));
 
             string screen = run.Run("call Village.OnConfirmNewBuilding", "wait", "show");
-            Request buy = Last(run, "buildings/buy.json");
+            Request buy = run.Last("buildings/buy.json");
             Assert.Equal(("6", "4", "5"), (buy.Variables["x"], buy.Variables["y"], buy.Variables["building_id"]));
             Assert.Contains("HeaderManager/Wealth: 1,195", screen);
             Assert.True(Building(1030).GetComponent<RoadOrientation>().road_straight.activeSelf);
@@ -90,7 +71,7 @@ public class VillageJobTests
             Assert.DoesNotContain(run.Server.Requests, r => r.Route.StartsWith("buildings/move/"));
 
             run.Run("drag " + At(Building(1004)) + " " + At(8, 5), "wait");
-            Request move = Last(run, "buildings/move/1004.json");
+            Request move = run.Last("buildings/move/1004.json");
             Assert.Equal(("8", "5"), (move.Variables["x"], move.Variables["y"]));
             Assert.Equal((8, 5), (StaticData.MyCastleBuildings[1004].x, StaticData.MyCastleBuildings[1004].y));
         }
@@ -143,7 +124,7 @@ public class VillageJobTests
             Assert.Contains(run.Server.Requests, r => r.Route == "buildings/cancel/1005.json");
 
             string screen = run.Run("click " + At(Building(1003)), "call Village.OnFinishNowBuildingClick", "wait", "show");
-            Assert.Equal("13", Last(run, "buildings/1003/finish.json").Variables["premium"]);
+            Assert.Equal("13", run.Last("buildings/1003/finish.json").Variables["premium"]);
             Assert.Contains("HeaderManager/Gems: 237", screen);
             Assert.Contains(run.Server.Requests, r => r.Route == "buildings/get/1003.json");
             Assert.True(StaticData.MyCastleBuildings[1003].can_produce);
@@ -172,7 +153,7 @@ public class VillageJobTests
         {
             run.Run("click " + At(Building(1004)), "call BottomButtonsManager.OnMoveBtnClick");
             run.Run("click " + At(GridManager.instance.Expansions[0].GetComponent<ExpansionOnScreen>()), "call Village.OnConfirmExpansion", "wait");
-            Request use = Last(run, "inventory/use/1.json");
+            Request use = run.Last("inventory/use/1.json");
             Assert.Equal(("false", "5", "0"), (use.Variables["buy"], use.Variables["options[x]"], use.Variables["options[y]"]));
             Assert.Equal(TerritoryType.Free, StaticData.MyCastleTerritory[6].type);
             Assert.Equal(10, GridManager.instance.Expansions.Count);
@@ -180,7 +161,7 @@ public class VillageJobTests
             run.Run("click " + At(GridManager.instance.Expansions[0].GetComponent<ExpansionOnScreen>()), "call Village.OnConfirmExpansion");
             Assert.Contains("dialog: ConfirmDialog", run.Run("show"));
             run.Run("call ConfirmDialog.OKClicked", "wait");
-            Request buy = Last(run, "inventory/use/1.json");
+            Request buy = run.Last("inventory/use/1.json");
             Assert.Equal(("true", "5", "1"), (buy.Variables["buy"], buy.Variables["options[x]"], buy.Variables["options[y]"]));
         }
     }
@@ -191,11 +172,11 @@ public class VillageJobTests
         using (GameRun run = GameRun.Start())
         {
             run.Run("call FooterManager.OnTacticsClick", "wait", "call UnitItem.OnUnitClick", "wait");
-            Request place = Last(run, "castle_units/place/204.json");
+            Request place = run.Last("castle_units/place/204.json");
             Assert.Equal(("defense", "0", "18"), (place.Variables["place"], place.Variables["x"], place.Variables["y"]));
 
             run.Run("drag " + At(StaticData.MyCastleUnits[204].UnitOnScreenScript) + " " + At(1, 18), "wait");
-            Request move = Last(run, "castle_units/move/204.json");
+            Request move = run.Last("castle_units/move/204.json");
             Assert.Equal(("defense", "1", "18"), (move.Variables["place"], move.Variables["x"], move.Variables["y"]));
 
             run.Run("call TacticsWindow.OnShowOffenseClick", "wait");
@@ -213,7 +194,7 @@ public class VillageJobTests
             Assert.Contains(run.Server.Requests, r => r.Route == "castle_units/heal_all/offense.json");
 
             run.Run("click " + At(StaticData.MyCastleUnits[202].UnitOnScreenScript), "call BottomButtonsManager.OnRecallClick", "wait");
-            Assert.Equal("none", Last(run, "castle_units/place/202.json").Variables["place"]);
+            Assert.Equal("none", run.Last("castle_units/place/202.json").Variables["place"]);
             Assert.Equal("none", StaticData.MyCastleUnits[202].place);
         }
     }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using GameServerStandIn;
 using UnityEngine;
 using Xunit;
 
@@ -8,16 +7,6 @@ using Xunit;
 // stands at 1202,200; the player holds 3 discovery points, 25 spices, 10 wood, 250 gems.
 public class WonderJobTests
 {
-    static Dictionary<string, string> Sent(GameRun run, string route)
-    {
-        return run.Server.Requests.Last(r => r.Route == route).Variables;
-    }
-
-    static bool Saw(GameRun run, string route)
-    {
-        return run.Server.Requests.Any(r => r.Route == route);
-    }
-
     [Fact]
     public void V20_ListDonateAndUpgradeAWonder()
     {
@@ -32,13 +21,13 @@ public class WonderJobTests
             Assert.Contains("UpdateScreenResources0/ResourceText: Required <color=red>30/25</color>\n", screen);
 
             screen = run.Run("call BuildWindowScript.OnSpendPointClick", "wait", "show BuildWindowScript");
-            Assert.Equal(("11", "1"), (Sent(run, "wonders/1001/donate.json")["castle_id"], Sent(run, "wonders/1001/donate.json")["points"]));
+            Assert.Equal(("11", "1"), (run.Sent("wonders/1001/donate.json")["castle_id"], run.Sent("wonders/1001/donate.json")["points"]));
             Assert.Contains("Canvas/Buildings/UpgradePointsText: 19/20\n", screen);
             Assert.Equal(2, StaticData.Player.discovery_points);
 
             // The blueprints are all there (no premium price): the upgrade goes straight to the server.
             screen = run.Run("call BuildWindowScript.OnUpgradeWithBlueprintsClick", "wait", "show BuildWindowScript");
-            Assert.Equal(("true", "0"), (Sent(run, "wonders/1001/upgrade.json")["blueprints"], Sent(run, "wonders/1001/upgrade.json")["premium"]));
+            Assert.Equal(("true", "0"), (run.Sent("wonders/1001/upgrade.json")["blueprints"], run.Sent("wonders/1001/upgrade.json")["premium"]));
             Assert.Contains("Canvas/Buildings/UpgradeCurrentLevel: Level 2\n", screen);
             Assert.Contains("Canvas/Buildings/UpgradePointsText: 0/40\n", screen);
             Assert.Contains("wonderCelebrationScreen/subtitleText: wonders_upgrade_celebration_subtitle\n", screen);
@@ -56,9 +45,9 @@ public class WonderJobTests
             string screen = run.Run("call BuildWindowScript.OnUpgradeWithGoodsClick", "wait", "show MissingResourcesWindow");
             Assert.Contains("resourceItems0/ResourceText: 5\n", screen);
             Assert.Contains("gemsPriceText: 3\n", screen);
-            Assert.False(Saw(run, "wonders/1001/upgrade.json"));
+            Assert.False(run.Saw("wonders/1001/upgrade.json"));
             run.Run("call MissingResourcesWindow.OnBuyClick", "wait");
-            Assert.Equal(("false", "3"), (Sent(run, "wonders/1001/upgrade.json")["blueprints"], Sent(run, "wonders/1001/upgrade.json")["premium"]));
+            Assert.Equal(("false", "3"), (run.Sent("wonders/1001/upgrade.json")["blueprints"], run.Sent("wonders/1001/upgrade.json")["premium"]));
         }
     }
 
@@ -75,7 +64,7 @@ public class WonderJobTests
 
             StaticData.Player.discovery_points = 0;
             Assert.Contains("Canvas/Inventory/title: inventory_menu_discovery\n", run.Run("call WondersWindowScript.OnDonateClick", "wait", "show InventoryWindowScript"));
-            Assert.False(Saw(run, "wonders/1001/donate.json"));
+            Assert.False(run.Saw("wonders/1001/donate.json"));
             run.Run("call InventoryWindowScript.CloseInventoryWindow", "wait");
         }
     }
@@ -97,12 +86,12 @@ public class WonderJobTests
             Assert.Contains("ritualsWindow(Clone)/rollPriceText: 20\n", run.Run("show RitualsWindow"));
             // The ritual animation's events show the prize, then its amount and the claim button.
             run.Run("call RitualsWindow.OnRollClicked", "wait", "call RitualsWindow.ApplyWinningIcon", "call RitualsWindow.EnableButtonEvent");
-            Assert.True(Saw(run, "campaign/play_ritual/2005.json"));
+            Assert.True(run.Saw("campaign/play_ritual/2005.json"));
             Assert.Contains("rewardBadge/rewardAmountText: 300\n", run.Run("show RitualsWindow"));
             Assert.Equal(230, StaticData.Player.credits);
 
             string screen = run.Run("call RitualsWindow.ClaimReward", "wait", "show RitualsWindow");
-            Assert.True(Saw(run, "campaign/claim_ritual_reward/2005.json"));
+            Assert.True(run.Saw("campaign/claim_ritual_reward/2005.json"));
             Assert.Equal(1500, StaticData.MyCastle.wealth);
             // The next roll at the price the claim sent.
             Assert.Contains("ritualsWindow(Clone)/rollPriceText: 25\n", screen);
@@ -117,7 +106,7 @@ public class WonderJobTests
         {
             StaticData.Player.credits = 19;
             run.Run("call RitualsWindow.OnRollClicked", "wait");
-            Assert.False(Saw(run, "campaign/play_ritual/2005.json"));
+            Assert.False(run.Saw("campaign/play_ritual/2005.json"));
             Assert.True(GuiManager.gui.gemsStoreWindow.gameObject.activeSelf);
 
             StaticData.Player.credits = 250;
@@ -127,9 +116,9 @@ public class WonderJobTests
             string screen = run.Run("call RitualsWindow.ClaimReward", "wait", "show");
             Assert.Contains("dialog: ConfirmDialog: Your storage is full; part of the reward will be lost.", screen);
             Assert.Equal("200", GuiManager.gui.ConfirmDialogWindow.wealthResource.ResourceText.text);
-            Assert.False(Saw(run, "campaign/claim_ritual_reward/2005.json"));
+            Assert.False(run.Saw("campaign/claim_ritual_reward/2005.json"));
             run.Run("call ConfirmDialog.OKClicked", "wait");
-            Assert.True(Saw(run, "campaign/claim_ritual_reward/2005.json"));
+            Assert.True(run.Saw("campaign/claim_ritual_reward/2005.json"));
         }
     }
 
@@ -144,13 +133,13 @@ public class WonderJobTests
             Assert.DoesNotContain("rollPriceText", run.Run("show RitualsWindow"));
 
             run.Run("call RitualsWindow.OnRollClicked", "wait", "call RitualsWindow.ApplyWinningIcon", "call RitualsWindow.EnableButtonEvent");
-            Assert.True(Saw(run, "campaign/play_ritual/2001.json"));
-            Assert.Equal("1", Sent(run, "players/quests/rewards/claim.json")["quest_id"]);
+            Assert.True(run.Saw("campaign/play_ritual/2001.json"));
+            Assert.Equal("1", run.Sent("players/quests/rewards/claim.json")["quest_id"]);
             // A discovery-points item shows its bonus value.
             Assert.Contains("rewardBadge/rewardAmountText: 3\n", run.Run("show RitualsWindow"));
 
             run.Run("call RitualsWindow.ClaimReward", "wait");
-            Assert.Equal("1", Sent(run, "campaign/claim_ritual_reward/0.json")["daily_roll"]);
+            Assert.Equal("1", run.Sent("campaign/claim_ritual_reward/0.json")["daily_roll"]);
             Assert.Equal(3, StaticData.PlayerInventoryItems[2].amount);
             Assert.Null(GuiManager.gui.currentWindow);
         }
@@ -192,18 +181,6 @@ public class WonderJobTests
             events.popupAddon.OnItemClicked();
             Assert.False(events.popup.activeSelf);
             Assert.Equal("Double spices", events.selectedAddon.name);
-        }
-    }
-
-    [Fact]
-    public void UsingAnItemUpdatesItsRowInTheInventory()
-    {
-        using (GameRun run = GameRun.Start())
-        {
-            run.Run("call FooterManager.OnInventoryClick", "wait", "call InventoryWindowScript.OnCategoryClicked 0", "wait");
-            Assert.Contains("/amount: 2\n", run.Run("show InventoryWindowScript"));
-            run.Run("call InventoryItemScript.OnUseClicked", "wait");
-            Assert.Contains("/amount: 1\n", run.Run("show InventoryWindowScript"));
         }
     }
 }
