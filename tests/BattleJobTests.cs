@@ -42,8 +42,8 @@ public class BattleJobTests
             Assert.Contains("txtHeadDefenderName: Berta\n", fight);
 
             string report = run.Run("wait 20", "wait 8", "show BattleWindow");
-            Assert.Contains("txtRibon: battle_report_victory\n", report);
-            Assert.Contains("StatusText/textComponent: battle_report_youwon\n", report);
+            Assert.Contains("txtRibon: Victory\n", report);
+            Assert.Contains("StatusText/textComponent: You won\n", report);
             Assert.Contains("resItems0/ResourceText: 120\n", report);
             Assert.Contains("resItems2/ResourceText: 4\n", report);
             Assert.Contains("AttackerProgressText: 80%\n", report);
@@ -67,7 +67,7 @@ public class BattleJobTests
             Assert.Equal(4f, UnityEngine.Time.timeScale);
             Assert.Contains("txtBtnSpeed: x1\n", run.Run("call BattleWindow.OnChangeSpeedClick", "show BattleWindow"));
 
-            Assert.Contains("txtRibon: battle_report_victory\n", run.Run("call BattleWindow.OnSkipClick", "wait", "wait 3", "show BattleWindow"));
+            Assert.Contains("txtRibon: Victory\n", run.Run("call BattleWindow.OnSkipClick", "wait", "wait 3", "show BattleWindow"));
 
             run.Run("call BattleWindow.OnReplayClick", "wait 1");
             Assert.NotNull(run.Last("battle_reports/904.json"));
@@ -88,7 +88,7 @@ public class BattleJobTests
             Assert.Contains("txtHeadDefenderName: Berta\n", run.Run("show BattleWindow"));
 
             string report = run.Run("wait 20", "wait 3", "show BattleWindow");
-            Assert.Contains("txtRibon: battle_report_victory\n", report);
+            Assert.Contains("txtRibon: Victory\n", report);
             Assert.False(UnityEngine.Object.FindObjectOfType<BattleWindow>().boxSaveReport.activeSelf);
             run.Run("call BattleWindow.OnXClick", "wait");
             Assert.Null(run.Last("battle_reports/901/destroy.json"));
@@ -154,7 +154,7 @@ public class BattleJobTests
         using (GameRun run = GameRun.Start())
         {
             run.Run("pause");
-            Assert.Equal(new[] { "notifications_building_done", "notifications_discovery_full" }, ELANManager.Scheduled.Select(n => n.message));
+            Assert.Equal(new[] { "Your building is done!", "Your discovery points are full!" }, ELANManager.Scheduled.Select(n => n.message));
             Assert.InRange(ELANManager.Scheduled[0].delay, 1700, 1800);
             Assert.InRange(ELANManager.Scheduled[1].delay, 23300, 23400);
 

@@ -21,8 +21,8 @@ public class CampaignJobTests
         {
             string screen = run.Run("show");
             Assert.Contains("scene: Campaign", screen);
-            Assert.Contains("Region1/RegionCanvasScript/Title: campaign_holy_greenvale-5", screen);
-            Assert.Contains("Region4/RegionCanvasScript/Title: campaign_city_ironhold-5", screen);
+            Assert.Contains("Region1/RegionCanvasScript/Title: Greenvale", screen);
+            Assert.Contains("Region4/RegionCanvasScript/Title: Ironhold", screen);
             Assert.DoesNotContain("Region5/RegionCanvasScript", screen);
             Assert.True(global::Campaign.instance.Regions[5].locked && global::Campaign.instance.Regions[5].canTravel);
             Assert.False(global::Campaign.instance.Regions[6].canTravel);
@@ -53,7 +53,7 @@ public class CampaignJobTests
             Assert.Equal("1", run.Sent("campaign/arrive/1005.json")["gems"]);
             Assert.True(run.Saw("campaign/check_arrive/1005.json"));
             Assert.Equal(249, StaticData.Player.credits);
-            Assert.Contains("Region5/RegionCanvasScript/Title: campaign_city_saltmarsh-5", screen);
+            Assert.Contains("Region5/RegionCanvasScript/Title: Saltmarsh", screen);
         }
     }
 
@@ -119,7 +119,7 @@ public class CampaignJobTests
         {
             string screen = run.Run("click 654 540", "wait", "click 1338 540", "wait", "show OutpostWindow");
             Assert.Contains("costResourceItems0/ResourceText: 400/1,200 Wealth", screen);
-            Assert.Contains("outpost_description_invaded", screen);
+            Assert.Contains("This fort was invaded. Take it back!", screen);
             Assert.True(run.Saw("campaign/check_outpost_price/501.json"));
 
             screen = run.Run("call OutpostWindow.OnNegotiateClicked", "wait", "show");
@@ -133,7 +133,7 @@ public class CampaignJobTests
             Assert.Contains("timerSOSParentText: 1h 59m", screen);
             screen = run.Run("call OutpostWindow.OnSOSClicked", "wait", "show");
             Assert.True(run.Saw("campaign/outpost/sos/502.json"));
-            Assert.Contains("fading: outpost_sendsos", screen);
+            Assert.Contains("fading: Your call for help was sent.", screen);
             Assert.True(global::Campaign.instance.Regions[1].SubRegions[4].outPost.hadSendSOS);
         }
     }
@@ -219,7 +219,7 @@ public class CampaignJobTests
             string screen = run.Run("call CampInteractionWindow.OnAttackClick", "wait", "show BattleWindow");
             Assert.Equal("False", run.Sent("campaign/sos/attack/2020.json")["mirror"]);
             Assert.False(run.Saw("campaign/attack/2020.json"));
-            Assert.Contains("txtRibon: battle_report_victory", screen);
+            Assert.Contains("txtRibon: Victory", screen);
             Assert.Contains("resItems0/ResourceText: 100", screen);
 
             screen = run.Run("call BattleWindow.OnXClick", "wait", "show");

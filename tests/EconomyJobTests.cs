@@ -71,7 +71,7 @@ public class EconomyJobTests
             string offers = run.Run("show TradeWindowScript");
             Assert.Contains("leftResourceText: +6 Marble\n", offers);
             Assert.Contains("txtPlayerName: Cedric\n", offers);
-            Assert.Contains("txtOtherName: good_1_npc\n", offers);
+            Assert.Contains("txtOtherName: Spice merchant\n", offers);
             Assert.DoesNotContain("Dagna", offers);
 
             run.Run("call TradeWindowScript.OnLeftFilterClick", "wait", "call TradeGoodsPopup.OnChooseGoods 2", "wait");
@@ -98,7 +98,7 @@ public class EconomyJobTests
             Assert.Contains("trades/create/2/10/1/10/false.json", run.Routes(0));
             Assert.False(StaticData.MyGoods.ContainsKey(2));
             string mine = run.Run("show TradeWindowScript");
-            Assert.Contains("Canvas/Trade/Title: trade_myoffers_title\n", mine);
+            Assert.Contains("Canvas/Trade/Title: My offers\n", mine);
             Assert.Contains("rightResourceText: -3 Wine\n", mine);
 
             run.Run("call TradeItemRow.OnRowClick", "wait");
@@ -118,7 +118,7 @@ public class EconomyJobTests
             run.Run("call TradeWindowScript.OnRightCreateTradeClick", "wait", "call TradeGoodsPopup.OnChooseGoods 1", "wait");
             Assert.Contains("Canvas/Trade/rightResourceAmount: 13\n", run.Run("show TradeWindowScript"));
             run.Run("call TradeWindowScript.OnCreateOfferClick", "wait");
-            Assert.Contains("dialog: ErrorDialog: trade_create_amount_more_error", run.Run("show"));
+            Assert.Contains("dialog: ErrorDialog: You do not have that many goods.", run.Run("show"));
             Assert.DoesNotContain(run.Server.Requests, r => r.Route.StartsWith("trades/create/"));
         }
     }
@@ -171,7 +171,7 @@ public class EconomyJobTests
         using (GameRun run = GameRun.Start())
         {
             run.Run("call FooterManager.OnInventoryClick", "wait", "call InventoryWindowScript.OnCategoryClicked 0", "wait");
-            Assert.Contains("Canvas/Inventory/title: inventory_menu_discovery\n", run.Run("show InventoryWindowScript"));
+            Assert.Contains("Canvas/Inventory/title: Discovery\n", run.Run("show InventoryWindowScript"));
             run.Run("call InventoryItemScript.OnUseClicked", "wait");
             Assert.Contains("/amount: 1\n", run.Run("show InventoryWindowScript"));
             Assert.Contains("inventory/use/2.json", run.Routes(0));

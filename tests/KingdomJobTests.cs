@@ -16,7 +16,7 @@ public class KingdomJobTests
             string list = run.Run("call GuildWindowScript.OnSearchGuildScreenClicked", "wait", "show GuildsScrollManager");
             Assert.Equal(new[] { "Stone Crows", "Gold Hawks", "Iron Wolves" }, Names(list, "guildNameText"));
 
-            Assert.Contains("dialog: ErrorDialog: rankingwindow_search_min_char", run.Run("set GuildWindowScript.searchField Go", "call GuildWindowScript.OnSearchClicked", "wait", "show"));
+            Assert.Contains("dialog: ErrorDialog: Please enter at least 3 characters.", run.Run("set GuildWindowScript.searchField Go", "call GuildWindowScript.OnSearchClicked", "wait", "show"));
             run.Run("call ErrorDialog.OKClicked", "set GuildWindowScript.searchField Hawks", "call GuildWindowScript.OnSearchClicked", "wait");
             Assert.Equal(new[] { "", "Hawks" }, run.Server.Requests.Where(r => r.Route == "guilds.json").Select(r => r.Variables.GetValueOrDefault("search", "")));
 
@@ -27,7 +27,7 @@ public class KingdomJobTests
             Assert.Equal(new[] { "Gold Hawks" }, Names(run.Run("show GuildsScrollManager"), "guildNameText"));
 
             Assert.Contains("joinGuildScreenDescriptionText: Traders of the coast.", run.Run("call GuildItemScript.OnPointerClick", "wait", "show GuildWindowScript"));
-            Assert.Contains("dialog: ErrorDialog: guild_join_request_sent", run.Run("call GuildWindowScript.OnRequestGuildMembershipClicked", "wait", "show"));
+            Assert.Contains("dialog: ErrorDialog: Your request to join was sent.", run.Run("call GuildWindowScript.OnRequestGuildMembershipClicked", "wait", "show"));
             Assert.Contains(run.Server.Requests, r => r.Route == "guilds/request_membership/23.json");
         }
     }
@@ -51,9 +51,9 @@ public class KingdomJobTests
     }
 
     [Theory]
-    [InlineData("", "", "guild_create_name_missingerror")]
-    [InlineData("Wolf", "Ours.", "guild_create_name_lengtherror")]
-    [InlineData("Wolves", "", "guild_create_description_missing")]
+    [InlineData("", "", "Please enter a name.")]
+    [InlineData("Wolf", "Ours.", "The name must have at least 5 characters.")]
+    [InlineData("Wolves", "", "Please enter a description.")]
     public void KingdomNameChecksRefuseBeforeAnyRequest(string name, string description, string message)
     {
         using (GameRun run = GameRun.Start())
@@ -72,14 +72,14 @@ public class KingdomJobTests
         {
             run.Run(Window, "wait", "call GuildWindowScript.OnEditKingdomNameClicked", "set GuildWindowScript.editNameInputField Wolf",
                 "call GuildWindowScript.OnEditGuildNameValueChange Wolf", "call GuildWindowScript.OnSaveKingdomChanges", "wait");
-            Assert.Contains("dialog: ErrorDialog: guild_create_name_lengtherror", run.Run("show"));
+            Assert.Contains("dialog: ErrorDialog: The name must have at least 5 characters.", run.Run("show"));
             Assert.DoesNotContain(run.Server.Requests, r => r.Route == "guilds/edit_guild.json");
 
             run.Run("call ErrorDialog.OKClicked", "set GuildWindowScript.editNameInputField Iron Wolves Reborn", "call GuildWindowScript.OnEditGuildNameValueChange x",
                 "call GuildWindowScript.ShowBannerWindow", "call ChooseBannerWindowScript.OnConfirmClicked", "call GuildWindowScript.OnSaveKingdomChanges", "wait 0.5");
             Request edit = run.Server.Requests.Single(r => r.Route == "guilds/edit_guild.json");
             Assert.Equal(("Iron Wolves Reborn", "2", "3", "4"), (edit.Variables["name"], edit.Variables["flag_form"], edit.Variables["flag_symbol"], edit.Variables["flag_color"]));
-            Assert.Contains("fading: guild_update_success", run.Run("show"));
+            Assert.Contains("fading: Kingdom updated.", run.Run("show"));
             Assert.Equal("Iron Wolves Reborn", StaticData.MyGuild.name);
         }
     }
@@ -92,14 +92,14 @@ public class KingdomJobTests
             string members = run.Run(Window, "wait", "call GuildWindowScript.OnKingdomFeaturesClicked", "wait", "call GuildWindowScript.OnFeatureClicked 0", "wait", "show GuildMembersScrollManager");
             Assert.Equal(new[] { "Aldric", "Edwin", "Berta" }, Names(members, "playerNameText"));
 
-            Assert.Contains("fading: guild_members_demote", run.Run("call GuildPlayerItemScript[1].OnDemotePlayerClicked", "wait 0.5", "show"));
+            Assert.Contains("fading: Edwin is now Commander.", run.Run("call GuildPlayerItemScript[1].OnDemotePlayerClicked", "wait 0.5", "show"));
             run.Run("call GuildPlayerItemScript[2].OnKickClicked", "call ConfirmDialog.OKClicked", "wait");
-            Assert.Contains("fading: guild_members_promote", run.Run("call GuildPlayerItemScript[1].OnPromotePlayerClicked", "wait 0.5", "show"));
+            Assert.Contains("fading: Edwin is now Warlord.", run.Run("call GuildPlayerItemScript[1].OnPromotePlayerClicked", "wait 0.5", "show"));
             Assert.Equal(new[] { "members/303/demote.json", "members/302/kick.json", "members/303/promote.json" }, run.Server.Requests.Where(r => r.Route.StartsWith("members/")).Select(r => r.Route));
             Assert.Equal(new[] { "Aldric", "Edwin" }, Names(run.Run("show GuildMembersScrollManager"), "playerNameText"));
 
             // The leader may not leave while others remain.
-            Assert.Contains("dialog: ErrorDialog: guild_leave_leader", run.Run("call GuildPlayerItemScript[0].OnLeaveClicked", "call ConfirmDialog.OKClicked", "wait", "show"));
+            Assert.Contains("dialog: ErrorDialog: The leader cannot leave the kingdom.", run.Run("call GuildPlayerItemScript[0].OnLeaveClicked", "call ConfirmDialog.OKClicked", "wait", "show"));
             Assert.DoesNotContain(run.Server.Requests, r => r.Route == "members/leave.json");
         }
     }
@@ -167,7 +167,7 @@ public class KingdomJobTests
             // Another player, outside any kingdom: the window stays up with the profile.
             string other = run.Run("call GuiManager.ShowProfileWindow 103", "wait", "call PlayerProfileWindow.OnPlayerIgnoreClicked", "wait", "show PlayerProfileWindow");
             Assert.Contains("playerNameText: Cedric", other);
-            Assert.Contains("playerIgnoredText: profile_ignored_true", other);
+            Assert.Contains("playerIgnoredText: Ignored", other);
             Assert.Equal("103", run.Server.Requests.Single(r => r.Route == "players/ignoring.json").Variables["id"]);
         }
     }

@@ -39,7 +39,7 @@ public class MessagesJobTests
         {
             Open(run, 0);
             string chat = run.Run("call ConvesationItemScript[1].OnItemClicked", "wait", "show MessagesWindowScript");
-            Assert.Contains("inputField/Placeholder: messages_ignored\n", chat);
+            Assert.Contains("inputField/Placeholder: You ignore this player.\n", chat);
             Assert.False(UnityEngine.Object.FindObjectOfType<MessagesWindowScript>().sendButton.interactable);
         }
     }
@@ -51,9 +51,9 @@ public class MessagesJobTests
         {
             string list = Open(run, 2);
             Assert.Contains("opponentName: Berta\n", list);
-            Assert.Contains("resultText: battle_report_victory_total\n", list);
+            Assert.Contains("resultText: Total victory\n", list);
             Assert.Contains("kingdomName: Stone Crows\n", list);
-            Assert.Contains("opponentName: battle_camp\n", list);
+            Assert.Contains("opponentName: Camp\n", list);
 
             string left = run.Run("call BattleReportItemScript.OnDeleteReport", "wait", "show MessagesWindowScript");
             Assert.Contains(run.Server.Requests, r => r.Route == "battle_reports/901/destroy.json");
@@ -62,13 +62,13 @@ public class MessagesJobTests
             string attacks = run.Run("call MessagesWindowScript.OnFilterBattleReports 1", "wait", "show MessagesWindowScript");
             Assert.Equal("1", run.Last("battle/reports/filter/update.json").Variables["filter_id"]);
             Assert.DoesNotContain("Dagna", attacks);
-            Assert.Contains("opponentName: battle_camp\n", attacks);
+            Assert.Contains("opponentName: Camp\n", attacks);
             Assert.Contains("Dagna", run.Run("call MessagesWindowScript.OnFilterBattleReports 1", "wait", "show MessagesWindowScript"));
             Assert.Equal("0", run.Last("battle/reports/filter/update.json").Variables["filter_id"]);
 
             string main = run.Run("call MessagesWindowScript.OnDeleteAllBattleReports", "call ConfirmDialog.OKClicked", "wait", "show MessagesWindowScript");
             Assert.Contains(run.Server.Requests, r => r.Route == "battle_reports/destroy_all.json");
-            Assert.Contains("Messages/title: messages_main\n", main);
+            Assert.Contains("Messages/title: Messages\n", main);
             Assert.DoesNotContain("battleReportItemPrefab", main);
         }
     }
@@ -98,7 +98,7 @@ public class MessagesJobTests
         using (GameRun run = GameRun.Start())
         {
             string chat = Open(run, 1);
-            Assert.Contains("Messages/title: messages_clan Iron Wolves\n", chat);
+            Assert.Contains("Messages/title: Kingdom Iron Wolves\n", chat);
             Assert.Contains("chateItemPartnerPrefab(Clone)/messageText: Donate to the treasury, please.\n", chat);
             Assert.Contains("guilMemberRequest(Clone)/playerNameText: Dagna\n", chat);
 
@@ -150,7 +150,7 @@ public class MessagesJobTests
 
             string friends = run.Run("call RankingWindow.OnCategoryClicked 4", "wait", "show RankingWindow");
             Assert.Contains("Ranking item 2/playerNamelbl: Edwin\n", friends);
-            Assert.Contains("title: rankingwindow_title_friends\n", friends);
+            Assert.Contains("title: Friends\n", friends);
         }
     }
 
@@ -177,7 +177,7 @@ public class MessagesJobTests
             run.Run("call HeaderManager.OnRankingClick", "wait", "call RankingWindow.OnCategoryClicked 0", "wait");
             int seen = run.Server.Requests.Count;
             string screen = run.Run("set RankingWindow.searchField Al", "call RankingWindow.OnSearchRankingClicked", "show");
-            Assert.Contains("dialog: ErrorDialog: rankingwindow_search_min_char", screen);
+            Assert.Contains("dialog: ErrorDialog: Please enter at least 3 characters.", screen);
             Assert.DoesNotContain(run.Server.Requests.Skip(seen), r => r.Route.StartsWith("players_ranking"));
 
             run.Run("call ErrorDialog.OKClicked", "set RankingWindow.searchField Aldric", "call RankingWindow.OnSearchRankingClicked", "wait");

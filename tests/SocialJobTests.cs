@@ -78,10 +78,10 @@ public class SocialJobTests
     }
 
     [Theory]
-    [InlineData("", "", "", "options_password_change_nocurrent")]
-    [InlineData("old", "", "", "options_password_change_nonew")]
-    [InlineData("old", "new1", "", "options_password_change_noconfirm")]
-    [InlineData("old", "new1", "new2", "options_password_change_missmatch")]
+    [InlineData("", "", "", "Please enter your current password.")]
+    [InlineData("old", "", "", "Please enter a new password.")]
+    [InlineData("old", "new1", "", "Please confirm the new password.")]
+    [InlineData("old", "new1", "new2", "The passwords do not match.")]
     public void PasswordChecksRefuseBeforeAnyRequest(string current, string password, string confirm, string message)
     {
         using (GameRun run = GameRun.Start())

@@ -31,23 +31,23 @@ public class TutorialJobTests
             ("buildings/1031/start/1.json", "{\"castle_buildings\":[{\"id\":1031,\"building_id\":2,\"x\":7,\"y\":4,\"status\":2,\"connected\":true,\"current_package\":1,\"action_start\":1700000000,\"action_end\":1700000300}]}")))
         {
             string screen = run.Run("show");
-            Assert.Contains("Tutorial(Clone)/Leonadro/LeonardoDescription: tutorial_step_1", screen);
+            Assert.Contains("Tutorial(Clone)/Leonadro/LeonardoDescription: Barbarians are near! Attack them.", screen);
             Assert.Contains("map: Village/Neighbor/townhall_1(Clone)", screen);
             Assert.Equal(3, StaticData.NeighborBuildings.Count);
-            Assert.Contains("Baloon/txtBaloon: tutorial_step_2", run.Run("call Tutorial.OnContinueClick", "wait", "show Tutorial"));
-            Assert.Contains("Baloon/txtBaloon: tutorial_step_5", run.Run("call Tutorial.OnContinueClick", "wait", "show Tutorial"));
+            Assert.Contains("Baloon/txtBaloon: This is the barbarian village.", run.Run("call Tutorial.OnContinueClick", "wait", "show Tutorial"));
+            Assert.Contains("Baloon/txtBaloon: Your army is ready. Attack!", run.Run("call Tutorial.OnContinueClick", "wait", "show Tutorial"));
 
             // The battle (10 s of events) plays at double speed, then the tutorial moves on instead of the report.
             screen = run.Run("call Tutorial.OnAttackClick", "wait 8", "wait", "show");
             Assert.True(run.Saw("tutorial/attack_battlefield.json"));
             Assert.Contains("window: none", screen);
-            Assert.Contains("Leonadro/LeonardoDescription: tutorial_step_7", screen);
+            Assert.Contains("Leonadro/LeonardoDescription: Victory! Let's build.", screen);
             Assert.False(Battles.instance.inBattle);
             Assert.True(Village.instance.MyCastle.activeSelf);
 
             // Collect the workers of a house, build a market on the pad, then start its production.
             run.Run("call Tutorial.OnContinueClick", "wait");
-            Assert.Contains("Baloon/txtBaloon: tutorial_step_9", run.Run("click " + At(StaticData.MyCastleBuildings[1002].BuildingOnScreenScript), "wait", "show Tutorial"));
+            Assert.Contains("Baloon/txtBaloon: Tap here to build.", run.Run("click " + At(StaticData.MyCastleBuildings[1002].BuildingOnScreenScript), "wait", "show Tutorial"));
             Assert.True(run.Saw("buildings/collect/1002.json"));
             // Only the wealth buildings are open in the build window.
             run.Run("call FooterManager.OnBuildClick", "wait", "call BuildWindowScript.OnCategoryClick Road");
@@ -62,11 +62,11 @@ public class TutorialJobTests
             Request bought = run.Last("buildings/buy.json");
             Assert.Equal(("7", "4", "2"), (bought.Variables["x"], bought.Variables["y"], bought.Variables["building_id"]));
             Assert.True(run.Saw("buildings/1031/finish.json"));
-            Assert.Contains("Leonadro/LeonardoDescription: tutorial_step_12", screen);
+            Assert.Contains("Leonadro/LeonardoDescription: Now let's train soldiers.", screen);
 
             run.Run("call Tutorial.OnContinueClick", "wait", "click " + At(StaticData.MyCastleBuildings[1031].BuildingOnScreenScript), "wait");
             Assert.Equal(15, Tutorial.instance.CurrentStep);
-            Assert.Contains("Leonadro/LeonardoDescription: tutorial_step_15", run.Run("call RadialOverlay.OnPackageClick 1", "wait", "show Tutorial"));
+            Assert.Contains("Leonadro/LeonardoDescription: Great! Now tell me your name.", run.Run("call RadialOverlay.OnPackageClick 1", "wait", "show Tutorial"));
             Assert.True(run.Saw("buildings/1031/start/1.json"));
             run.Run("call Tutorial.OnContinueClick", "wait");
             Assert.Equal(17, Tutorial.instance.CurrentStep);
@@ -87,19 +87,19 @@ public class TutorialJobTests
         string startup = NewCastle(Reply("api/startup.json")).Replace("\"slot\":2,\"x\":4", "\"slot\":2,\"x\":5");
         using (GameRun run = GameRun.Start(("api/startup.json", startup), ("castle_units/place/204.json", Units(0)), ("castle_units/move/204.json", Units(3))))
         {
-            Assert.Contains("Baloon/txtBaloon: tutorial_step_3", run.Run("call Tutorial.OnContinueClick", "call Tutorial.OnContinueClick", "wait", "show Tutorial"));
+            Assert.Contains("Baloon/txtBaloon: Tap the clubman.", run.Run("call Tutorial.OnContinueClick", "call Tutorial.OnContinueClick", "wait", "show Tutorial"));
 
             // The card puts the last clubman out at the first free cell (3,0): all are out, but not on the pads.
             string screen = run.Run("call UnitItem.OnUnitClick", "wait", "show Tutorial");
             Assert.Equal("3", run.Last("castle_units/place/204.json").Variables["x"]);
-            Assert.Contains("Baloon/txtBaloon: tutorial_step_4", screen);
+            Assert.Contains("Baloon/txtBaloon: Tap the field to place him.", screen);
             Assert.Contains("clubman/txtQuantity: 0", screen);
 
             // Dragged from (3,0) onto the pad (3,3).
             float row = GridManager.instance.GetOffensePosition().y;
             screen = run.Run("click " + At(3, row, true), "drag " + At(3, row, true) + " " + At(3.5f, row + 3, true), "wait", "show Tutorial");
             Assert.Equal("3", run.Last("castle_units/move/204.json").Variables["y"]);
-            Assert.Contains("Baloon/txtBaloon: tutorial_step_5", screen);
+            Assert.Contains("Baloon/txtBaloon: Your army is ready. Attack!", screen);
         }
     }
 
@@ -114,15 +114,15 @@ public class TutorialJobTests
             Assert.False(Tutorial.instance.btnSkip.activeSelf);
 
             string screen = run.Run("call Tutorial.OnUsernameDone", "wait", "show");
-            Assert.Contains("dialog: ErrorDialog: tutorial_empty_username", screen);
+            Assert.Contains("dialog: ErrorDialog: Please enter a name.", screen);
             Assert.False(run.Saw("players/user/change.json"));
             Assert.Equal(17, Tutorial.instance.CurrentStep);
 
             screen = run.Run("call ErrorDialog.OKClicked", "set Tutorial.TutorialUsername Lord Aldo", "call Tutorial.OnUsernameDone", "wait", "show Tutorial");
             Assert.Equal("Lord Aldo", run.Last("players/user/change.json").Variables["user"]);
-            Assert.Contains("Leonadro/LeonardoDescription: tutorial_step_16", screen);
+            Assert.Contains("Leonadro/LeonardoDescription: Welcome! Your kingdom awaits.", screen);
 
-            Assert.Contains("Baloon/txtBaloon: tutorial_step_17", run.Run("call Tutorial.OnContinueClick", "wait", "show Tutorial"));
+            Assert.Contains("Baloon/txtBaloon: Tap here to continue.", run.Run("call Tutorial.OnContinueClick", "wait", "show Tutorial"));
             screen = run.Run("call Tutorial.OnDisableUIClick", "wait", "show");
             Assert.True(run.Saw("tutorial/skip.json"));
             Assert.Equal(0, StaticData.MyCastle.tutorial_step);
@@ -141,8 +141,8 @@ public class TutorialJobTests
             string screen = run.Run("call CampInteractionWindow.OnMirrorOffense", "call CampInteractionWindow.OnAttackClick", "wait", "show BattleWindow");
             Assert.Equal("True", run.Last("campaign/attack/2003.json").Variables["mirror"]);
             Assert.True(Battles.instance.Mirrored);
-            Assert.Contains("txtRibon: battle_report_victory", screen);
-            Assert.Contains("DefenderUsername: battle_camp", screen);
+            Assert.Contains("txtRibon: Victory", screen);
+            Assert.Contains("DefenderUsername: Camp", screen);
             Assert.Contains("resItems0/ResourceText: 200", screen);
             Assert.Equal(28, StaticData.MyGoods[1]);
 
@@ -167,7 +167,7 @@ public class TutorialJobTests
             screen = run.Run("call TakeSubRegionWindow.OnAttackClicked", "wait", "show BattleWindow");
             Assert.True(run.Saw("tutorial/attack_campaign_battlefield.json"));
             Assert.Contains("window: BattleWindow", screen);
-            Assert.Contains("txtRibon: battle_report_victory", screen);
+            Assert.Contains("txtRibon: Victory", screen);
             Assert.Contains("resItems0/ResourceText: 150", screen);
             Assert.Contains("scene: Campaign", run.Run("call BattleWindow.OnXClick", "wait", "show"));
         }

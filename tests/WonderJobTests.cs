@@ -14,7 +14,7 @@ public class WonderJobTests
         {
             string screen = run.Run("call GuiManager.OpenWindow 0", "wait", "call BuildWindowScript.PopulateWonders", "wait", "show BuildWindowScript");
             Assert.Contains("WonderItem(Clone)/txtPieces: 9/9 pieces\n", screen);
-            Assert.DoesNotContain("wonder_10", screen);
+            Assert.DoesNotContain("Sun Temple", screen);
 
             screen = run.Run("call WonderElement.OnWonderClick", "wait", "show BuildWindowScript");
             Assert.Contains("Canvas/Buildings/UpgradePointsText: 18/20\n", screen);
@@ -30,7 +30,7 @@ public class WonderJobTests
             Assert.Equal(("true", "0"), (run.Sent("wonders/1001/upgrade.json")["blueprints"], run.Sent("wonders/1001/upgrade.json")["premium"]));
             Assert.Contains("Canvas/Buildings/UpgradeCurrentLevel: Level 2\n", screen);
             Assert.Contains("Canvas/Buildings/UpgradePointsText: 0/40\n", screen);
-            Assert.Contains("wonderCelebrationScreen/subtitleText: wonders_upgrade_celebration_subtitle\n", screen);
+            Assert.Contains("wonderCelebrationScreen/subtitleText: Wonder upgraded\n", screen);
             Assert.Equal(2, StaticData.Wonders[1001].level);
         }
     }
@@ -63,7 +63,7 @@ public class WonderJobTests
             Assert.Contains("txtName: Aldric\nCanvas/Wonders/ScrollerContent/blueprintContribute(Clone)/txtDescription: 8 points\nCanvas/Wonders/ScrollerContent/blueprintContribute(Clone)/txtName: Cedric\n", screen);
 
             StaticData.Player.discovery_points = 0;
-            Assert.Contains("Canvas/Inventory/title: inventory_menu_discovery\n", run.Run("call WondersWindowScript.OnDonateClick", "wait", "show InventoryWindowScript"));
+            Assert.Contains("Canvas/Inventory/title: Discovery\n", run.Run("call WondersWindowScript.OnDonateClick", "wait", "show InventoryWindowScript"));
             Assert.False(run.Saw("wonders/1001/donate.json"));
             run.Run("call InventoryWindowScript.CloseInventoryWindow", "wait");
         }
