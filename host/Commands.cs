@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -208,15 +207,11 @@ namespace Host
             return string.Empty;
         }
 
-        // Runs frames; while a request is in flight the clock gets a moment for the reply.
+        // Runs frames (a frame waits for the replies of the requests in flight).
         static void Step(int count)
         {
             for (int i = 0; i < count; i++)
             {
-                if (WWW.InFlight > 0)
-                {
-                    Thread.Sleep(1);
-                }
                 Frames.Step();
             }
         }

@@ -228,15 +228,10 @@ namespace Host
             (typeof(GuiManager), "loginRegisterWindow"),
             (typeof(GuiManager), "goodsPopup"),
             (typeof(ChatScript), "singleMessagePrefab"),
-        };
-
-        // Prefab fields whose asset carries a game component of its own (a subclass of the field's type): owner type, field, component.
-        static readonly (Type owner, string field, Type carries)[] PrefabsWith =
-        {
-            (typeof(SocialScrollManager), "cellViewPrefab", typeof(SocialItemsColumn)),
-            (typeof(GuildsScrollManager), "cellViewPrefab", typeof(GuildItemScript)),
-            (typeof(GuildMembersScrollManager), "cellViewPrefab", typeof(GuildPlayerItemScript)),
-            (typeof(TradesScrollManager), "cellViewPrefab", typeof(TradeItemRow)),
+            (typeof(SocialScrollManager), "cellViewPrefab"),
+            (typeof(GuildsScrollManager), "cellViewPrefab"),
+            (typeof(GuildMembersScrollManager), "cellViewPrefab"),
+            (typeof(TradesScrollManager), "cellViewPrefab"),
         };
 
         // Fields the scene file leaves empty: they hold Unity's null object, which the filling passes by.
@@ -441,13 +436,14 @@ namespace Host
             (typeof(GuildWindowScript), "membersScrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
         };
 
-        // Missing prefabs (path) that carry a script whose arrays the Arrays table fills.
+        // Missing prefabs (path) that carry a script of their own (the Prefabs table's fields find it there).
         static readonly (string path, Type carries)[] PrefabCarries =
         {
             ("GuiManager/goodsPopup", typeof(TradeGoodsPopup)),
             ("GuiManager/guildWindow", typeof(GuildWindowScript)),
             ("GuildsScrollManager/cellViewPrefab", typeof(GuildItemScript)),
             ("GuildMembersScrollManager/cellViewPrefab", typeof(GuildPlayerItemScript)),
+            ("TradesScrollManager/cellViewPrefab", typeof(TradeItemRow)),
             ("Common/CampaignTutorial", typeof(TutorialCampaign)),
             ("Units/1_clubman", typeof(Clubman)),
             ("Units/2_hunter", typeof(Hunter)),
@@ -540,18 +536,10 @@ namespace Host
                     FieldInfo f = Field(c, path.Substring(path.LastIndexOf('/') + 1));
                     if (!(f.FieldType.Assembly == owner.Assembly && present.Contains(f.FieldType)))
                     {
-                        GameObject parent = c.gameObject;
-                        foreach (string holder in path.Split('/').SkipLast(1))
-                        {
-                            parent = parent.transform.Find(holder)?.gameObject ?? Child(parent, holder, Ui);
-                        }
+                        GameObject parent = Holder(c.gameObject, path);
                         f.SetValue(c, Make(parent, f.Name, f.FieldType, active, components));
                         made.AddRange(parent.transform.Find(f.Name).GetComponents<Component>());
                     }
-                }
-                foreach ((Type owner, string field) in Prefabs.Where(p => p.owner.IsInstanceOfType(c)))
-                {
-                    Field(c, field).SetValue(c, Resources.Load(owner.Name + "/" + field, Field(c, field).FieldType));
                 }
                 foreach ((Type owner, string field) in Empty.Where(e => e.owner.IsInstanceOfType(c)))
                 {
@@ -607,9 +595,9 @@ namespace Host
         // What the tables give a component once the objects are made: its prefabs with their scripts, arrays, children, shared parts.
         static void Dress(Component c)
         {
-            foreach ((Type owner, string field, Type carries) in PrefabsWith.Where(p => p.owner.IsInstanceOfType(c)))
+            foreach ((Type owner, string field) in Prefabs.Where(p => p.owner.IsInstanceOfType(c)))
             {
-                Field(c, field).SetValue(c, Value(((Component)Resources.Load(owner.Name + "/" + field, carries)).gameObject, Field(c, field).FieldType));
+                Field(c, field).SetValue(c, Resources.Load(owner.Name + "/" + field, Field(c, field).FieldType));
             }
             FillArrays(c);
             FillChildren(c);
@@ -650,16 +638,22 @@ namespace Host
         {
             foreach ((Type owner, string path, bool active, Type[] components) in PrefabParts.Where(p => p.owner.IsInstanceOfType(c)))
             {
-                GameObject parent = c.gameObject;
-                foreach (string holder in path.Split('/').SkipLast(1))
-                {
-                    parent = parent.transform.Find(holder)?.gameObject ?? Child(parent, holder, Ui);
-                }
+                GameObject parent = Holder(c.gameObject, path);
                 FieldInfo f = Field(c, path.Substring(path.LastIndexOf('/') + 1));
                 f.SetValue(c, Make(parent, f.Name, f.FieldType, active, components));
                 Array.ForEach(parent.transform.Find(f.Name).GetComponents<Component>(), AddParts);
             }
             Dress(c);
+        }
+
+        // The holder of a "[holder/]field" path under an object, made where it is missing.
+        static GameObject Holder(GameObject parent, string path)
+        {
+            foreach (string holder in path.Split('/').SkipLast(1))
+            {
+                parent = parent.transform.Find(holder)?.gameObject ?? Child(parent, holder, Ui);
+            }
+            return parent;
         }
 
         static void FillChildren(Component c)
