@@ -51,6 +51,7 @@ namespace Host
                 ("ServerPush", new[] { typeof(ServerPush) }),
                 ("Clouds", new[] { typeof(RectTransform), typeof(Animator), typeof(CloudsManager) }),
                 ("KingdomChat", new[] { typeof(RectTransform), typeof(ChatScript) }),
+                ("DailyQuestTimer", new[] { typeof(DailyQuestTimer) }),
                 ("Sounds", new[] { typeof(VillageSounds), typeof(BuildingsSounds), typeof(UnitsSounds), typeof(WindowsSounds), typeof(BattleSounds) }),
             },
             ["Campaign"] = new[]
@@ -62,6 +63,8 @@ namespace Host
                 ("Analytics", new[] { typeof(Analytics) }),
                 ("HeaderManager", new[] { typeof(RectTransform), typeof(HeaderManager) }),
                 ("Clouds", new[] { typeof(RectTransform), typeof(Animator), typeof(CloudsManager) }),
+                ("CampaignCloud", new[] { typeof(CampaignCloudScript) }),
+                ("DailyQuestTimer", new[] { typeof(DailyQuestTimer) }),
                 ("Sounds", new[] { typeof(CampaignSounds), typeof(WindowsSounds) }),
             },
             ["TestAnimations"] = new[]
@@ -132,26 +135,32 @@ namespace Host
             (typeof(Campaign), "dirigible", true, new[] { typeof(BoxCollider) }),
             (typeof(FooterManager), "shield/shieldTimer", true, Ui),
             (typeof(QuestSystem), "particleCamera", true, Type.EmptyTypes),
-            (typeof(RadialOverlay), "OverlayWealth", true, Overlay),
-            (typeof(RadialOverlay), "OverlayGoods", true, Overlay),
-            (typeof(RadialOverlay), "OverlayMilitary", true, Overlay),
-            (typeof(RadialOverlay), "OverlayUnits", true, Overlay),
-            (typeof(RadialOverlay), "OverlayWonders", true, Overlay),
-            (typeof(RadialOverlay), "OverlayMachine", true, Overlay),
-            (typeof(RadialOverlay), "OverlayCastle", true, Overlay),
+            (typeof(RadialOverlay), "OverlayWealth", false, Overlay),
+            (typeof(RadialOverlay), "OverlayGoods", false, Overlay),
+            (typeof(RadialOverlay), "OverlayMilitary", false, Overlay),
+            (typeof(RadialOverlay), "OverlayUnits", false, Overlay),
+            (typeof(RadialOverlay), "OverlayWonders", false, Overlay),
+            (typeof(RadialOverlay), "OverlayMachine", false, Overlay),
+            (typeof(RadialOverlay), "OverlayCastle", false, Overlay),
             (typeof(Village), "TimeMachine", true, new[] { typeof(TimeMachine) }),
             (typeof(TechnologyWindowScript), "ScrollContent", true, new[] { typeof(RectTransform), typeof(ScrollerOptimization) }),
             (typeof(TechnologyWindowScript), "btn1/btnText1", true, Ui),
             (typeof(TechnologyWindowScript), "btn2/btnText2", true, Ui),
             (typeof(TechnologyWindowScript), "btn3/btnText3", true, Ui),
-            (typeof(TechnologyWindowScript), "btnUnlock", true, Ui),
-            (typeof(TechnologyWindowScript), "btnUnlock/txtUnlockBtn", true, Ui),
-            (typeof(TechnologyWindowScript), "btnGemsUnlock", true, Ui),
-            (typeof(TechnologyWindowScript), "btnGemsUnlock/txtGemsUnlockBtn", true, Ui),
-            (typeof(TradeWindowScript), "scrollManagerOffers", true, new[] { typeof(RectTransform), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
-            (typeof(TradeWindowScript), "scrollManagerMyOffers", true, new[] { typeof(RectTransform), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
-            (typeof(TechnologyWindowScript), "UnlockItem1", true, Ui),
-            (typeof(TechnologyWindowScript), "UnlockItem2", true, Ui),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup/btnUnlock", true, Ui),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup/btnUnlock/txtUnlockBtn", true, Ui),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup/btnGemsUnlock", true, Ui),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup/btnGemsUnlock/txtGemsUnlockBtn", true, Ui),
+            (typeof(TradeWindowScript), "subMenuTrade/scrollManagerOffers", true, new[] { typeof(RectTransform), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
+            (typeof(TradeWindowScript), "subMenuMyOffers/scrollManagerMyOffers", true, new[] { typeof(RectTransform), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup/UnlockItem1", true, Ui),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup/UnlockItem2", true, Ui),
+            (typeof(TechnologyWindowScript), "CelebrationScreen", false, new[] { typeof(RectTransform), typeof(ScaleInScript), typeof(Animator) }),
+            (typeof(BuildWindowScript), "wonderCelebrationScreen", false, new[] { typeof(RectTransform), typeof(ScaleInScript), typeof(Animator) }),
+            (typeof(CelebrationScript), "celebrationItem1", true, Ui),
+            (typeof(CelebrationScript), "celebrationItem2", true, Ui),
+            (typeof(InventoryWindowScript), "mainScroller", true, Ui),
+            (typeof(InventoryWindowScript), "mainScroller/scrollerOptimizationScript", true, new[] { typeof(RectTransform), typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter) }),
             (typeof(BattleWindow), "reportAttackerInfoGroup", true, new[] { typeof(RectTransform), typeof(AnimateAlphaScript) }),
             (typeof(BattleWindow), "reportDefenderInfoGroup", true, new[] { typeof(RectTransform), typeof(AnimateAlphaScript) }),
             (typeof(BattleWindow), "reportProgressGroup", true, new[] { typeof(RectTransform), typeof(AnimateAlphaScript) }),
@@ -203,11 +212,49 @@ namespace Host
             (typeof(TakeSubRegionWindow), "buy/buyButton/buyButtonText", true, Ui),
             (typeof(TakeSubRegionWindow), "attack/attackButton", true, Ui),
             (typeof(OutpostWindow), "sos/sosButton", true, Ui),
-            (typeof(QuestsWindow), "dailyQuests", false, new[] { typeof(RectTransform), typeof(DailyQuestTimer) }),
+            (typeof(QuestsWindow), "dailyQuests", false, Ui),
             (typeof(QuestsWindow), "economyRewardButton", true, new[] { typeof(RectTransform), typeof(Animator), typeof(SectionRewardAnimationEnd) }),
             (typeof(QuestsWindow), "militaryRewardButton", true, new[] { typeof(RectTransform), typeof(Animator), typeof(SectionRewardAnimationEnd) }),
             (typeof(QuestsWindow), "overallRewardButton", true, Ui),
         };
+
+        // Screens and sub-panels that hold a window's parts, so that the parts show and hide with them: owner type,
+        // [holder/]panel field, active at start, the parts under it (a name that is no field is a child the code finds by name).
+        static readonly (Type owner, string panel, bool active, string[] parts)[] Panels =
+        {
+            (typeof(Login), "loadingScreen", true, new[] { "progressFill", "loadingFooterText" }),
+            (typeof(Login), "mainView", false, new[] { "formsParent", "loginForm", "registerForm", "txtEmail", "txtPassword", "txtEmailRegister", "txtPasswordRegister",
+                "txtConfirmPasswordRegister", "btnRegister", "btnLogin", "loginFacebookContainer", "registerFacebookContainer", "footer", "registrationAdvice" }),
+            (typeof(TradeWindowScript), "subMenuTrade", false, new[] { "btnGuildTick", "guildOnlyGO", "leftFilterPlaceholder", "rightFilterPlaceholder", "leftFilterIcon",
+                "rightFilterIcon", "leftFilterText", "rightFilterText", "leftFilterbtnClear", "rightFilterbtnClear", "leftFilterBuyText", "rightFilterSellText", "nothingFoundText" }),
+            (typeof(TradeWindowScript), "subMenuCreateOffer", false, new[] { "leftCreatePlaceholder", "rightCreatePlaceholder", "leftCreateItemHolder", "rightCreateItemHolder",
+                "createGuildOnlyTick", "makeOfferGuildOnlyGO", "leftResourceAmount", "rightResourceAmount", "leftCreateImage", "rightCreateImage", "txtLeftCreateAmount", "txtRightCreateAmount" }),
+            (typeof(TradeWindowScript), "subMenuMyOffers", false, new string[0]),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup", false, new[] { "PopupTitle", "UnlockPopupTitle", "UnlockPopupResourcesHolder", "DiscoveryPointsText",
+                "DiscoveryPointsProgress", "spendPointsHolder", "unlockCostHolder", "unlockDoneHolder", "UnlockDoneTextDiscovery", "UnlockDoneTextUnlock", "txtSpendPointsLoading" }),
+            (typeof(TradeItemRow), "otherPlayerContainer", false, new[] { "iconGuildOnly", "txtPlayerName" }),
+            (typeof(PlayerProfileWindow), "otherProfileParent", false, new[] { "playerIgnoredTick", "playerIgnoredText", "playerFriendsTick", "playerFriendsText", "sendMessageButton", "visitButton" }),
+            (typeof(OutpostWindow), "SOSParent", false, new[] { "timerSOSParentText" }),
+            (typeof(OutpostWindow), "noSOSParent", false, new[] { "timerNoSOSParentText" }),
+            (typeof(GuildWindowScript), "searchKingdoms", false, new[] { "advancedSearchArea", "advancedSearchArrowUp", "advanceSearchArrowDown", "loadingImage", "acceptMembersToggleText",
+                "acceptMembersToggle", "currentValueMinKingdomMembersCount", "currentValueMaxKingdomMembersCount", "minSliderMaxValue", "maxSliderMinValue", "minMembersCountSlider",
+                "maxMembersCountSlider", "searchField", "nothingFoundText", "searchEraImage", "searchGuildCountryFlagChoosed", "searchGuildButton" }),
+            (typeof(GuildWindowScript), "joinGuildScreen", false, new[] { "btnBack", "btnClose", "joinGuildScreenTitleText", "joinGuildScreenNameText", "joinGuildScreenDescriptionText",
+                "joinGuildLocationImageDownloader", "joinGuildEraImage", "joinGuildScreenRankingText", "joinGuildAcceptableText", "joinGuildJoinButton", "joinGuildMembersButton" }),
+            (typeof(GuildWindowScript), "myGuildScreen", false, new[] { "myGuildScreenTitleText", "myGuildScreenDetailsBtnText", "myGuildScreenNameText", "myGuildScreenDescriptionText",
+                "myGuildScreenRankingText", "myGuildEraImage", "myGuildFlagDownloader" }),
+            (typeof(GuildWindowScript), "myGuildScreen/normalUserParent", false, new string[0]),
+            (typeof(GuildWindowScript), "myGuildScreen/superUserParent", false, new[] { "editNameInputField", "editDescriptionInputField", "superUserRankingText", "saveGuildButton",
+                "editEraSmallImage", "editGuildCountryFlagChoosed", "editGuildFlagInfo", "editGuildFlagDownloader", "editGuildAcceptMemeberTick" }),
+            (typeof(GuildWindowScript), "createGuildScreen", false, new[] { "createGuildButton", "createGuildWithGemsButton", "createGuildGemsText", "inputFieldCreateGuildName",
+                "inputFieldCreateGuildDescription", "createGuildCountryFlagChoosed", "createEraSmallImage", "createGuildPriceWealthText", "createGuildPriceWorkersText", "createGuildAcceptMembersTick" }),
+        };
+
+        // Panels as Parts: the panel first, then each of its parts under it.
+        static IEnumerable<(Type owner, string field, bool active, Type[] components)> PanelParts()
+        {
+            return Panels.SelectMany(p => p.parts.Select(part => (p.owner, p.panel + "/" + part, true, Ui)).Prepend((p.owner, p.panel, p.active, Ui)));
+        }
 
         // Objects the scene file has between an owner and its parts (a button holding its label): owner type, path, components.
         static readonly (Type owner, string path, Type[] components)[] Holders =
@@ -265,6 +312,11 @@ namespace Host
             (typeof(MessagesWindowScript), "scrollerOptimizationScript", "scrollerContent"),
             (typeof(MessagesWindowScript), "scrollerVerticalGroup", "scrollerContent"),
             (typeof(MessagesWindowScript), "contentSizeFilter", "scrollerContent"),
+            (typeof(InventoryWindowScript), "scrollerHorizontalGroup", "scrollerOptimizationScript"),
+            (typeof(InventoryWindowScript), "contentSizeFilter", "scrollerOptimizationScript"),
+            (typeof(CelebrationScript), "scaleInScript", ""),
+            (typeof(CelebrationScript), "animator", ""),
+            (typeof(UnitInfoWindow), "rectTransform", ""),
         };
 
         // Values the scene file sets on a part: owner type, field, the part's field, value.
@@ -384,16 +436,19 @@ namespace Host
             (typeof(EventsWindowScript), "eventInfoParents", 6),
             (typeof(EventsWindowScript), "eventImages", 6),
             (typeof(TreasuryScript), "playerSelection", 3),
+            (typeof(RadialOverlayMilitary), "resources", 5),
+            (typeof(RadialOverlayMilitary), "iconDone", 5),
         };
 
-        // The campaign windows' cost and reward slots: resource items that scale in (owner type, field, count).
-        static readonly (Type owner, string field, int count)[] CampaignItems =
+        // The campaign windows' cost and reward slots: resource items that scale in (owner type, field, count, the panel
+        // field holding them or "").
+        static readonly (Type owner, string field, int count, string panel)[] CampaignItems =
         {
-            (typeof(VoyageWindow), "resourceItems", 4),
-            (typeof(TakeSubRegionWindow), "rewardResourceItems", 6),
-            (typeof(TakeSubRegionWindow), "costResourceItems", 6),
-            (typeof(OutpostWindow), "rewardsItems", 3),
-            (typeof(OutpostWindow), "costResourceItems", 5),
+            (typeof(VoyageWindow), "resourceItems", 4, ""),
+            (typeof(TakeSubRegionWindow), "rewardResourceItems", 6, ""),
+            (typeof(TakeSubRegionWindow), "costResourceItems", 6, ""),
+            (typeof(OutpostWindow), "rewardsItems", 3, ""),
+            (typeof(OutpostWindow), "costResourceItems", 5, "occupiedParent"),
         };
 
         // What the elements of an Arrays field carry besides their own type (a template starts inactive): owner type, field, active, components.
@@ -404,6 +459,7 @@ namespace Host
             (typeof(TimeMachine), "LevelObject", true, new[] { typeof(Animator) }),
             (typeof(BattleWindow), "resItemsText", true, new[] { typeof(RectTransform), typeof(Text) }),
             (typeof(InventoryWindowScript), "shieldButtons", true, new[] { typeof(RectTransform), typeof(ShieldItemScript), typeof(Button) }),
+            (typeof(ResearchItem), "myPath", true, new[] { typeof(RectTransform), typeof(Image) }),
         };
 
         // Arrays whose elements each sit in a holder of their own (a badge the code hides, a button): owner type, field, the holder's components.
@@ -432,6 +488,14 @@ namespace Host
             (typeof(TreasuryScript), "guildWorkersText", true, Ui),
             (typeof(SkillsWindowScript), "guildWorkersText", true, Ui),
             (typeof(EventsWindowScript), "guildWorkersText", true, Ui),
+            (typeof(TreasuryScript), "guildWealthText", true, Ui),
+            (typeof(SkillsWindowScript), "guildWealthText", true, Ui),
+            (typeof(EventsWindowScript), "guildWealthText", true, Ui),
+            (typeof(TutorialCampaign), "Leonadro", true, Ui),
+            (typeof(TutorialCampaign), "Leonadro/LeonardoDescription", true, Ui),
+            (typeof(TutorialCampaign), "Leonadro/LeonardoContinuePulse", true, Ui),
+            (typeof(TutorialCampaign), "Baloon", true, new[] { typeof(RectTransform), typeof(Image) }),
+            (typeof(TutorialCampaign), "Baloon/txtBaloon", true, Ui),
             (typeof(GuildWindowScript), "guildsScrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
             (typeof(GuildWindowScript), "membersScrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
         };
@@ -464,6 +528,12 @@ namespace Host
 
         public static void Register()
         {
+            // What the project's settings and the missing art give: Analytics starts before the scene's other scripts
+            // (script execution order); the radial panels' hide clips end with their AnimationHideDone event; the
+            // building prefabs carry no BuildingOnScreen (Village adds it to the castle's own buildings).
+            Frames.ExecutionOrder[typeof(Analytics)] = -100;
+            Animator.BoolClipEvents[("Visible", false)] = "AnimationHideDone";
+            Resources.AddedByGame.Add(typeof(BuildingOnScreen));
             Resources.Contents = Contents;
             Resources.Contents += CampaignContents;
             foreach (string scene in Roots.Keys)
@@ -507,10 +577,11 @@ namespace Host
             {
                 BuildRegions(roots["Campaign"].GetComponent<Campaign>());
                 GuiManager gui = roots["Canvas"].GetComponent<GuiManager>();
-                foreach ((Type owner, string field, int count) in CampaignItems)
+                foreach ((Type owner, string field, int count, string panel) in CampaignItems)
                 {
                     Component w = gui.allWindows.First(owner.IsInstanceOfType);
-                    Field(w, field).SetValue(w, Enumerable.Range(0, count).Select(i => (ResourceItem)Make(w.gameObject, field + i, typeof(ResourceItem), true, typeof(RectTransform), typeof(ScaleInScript))).ToArray());
+                    GameObject parent = panel == "" ? w.gameObject : MakePart(w, panel, false, Ui);
+                    Field(w, field).SetValue(w, Enumerable.Range(0, count).Select(i => (ResourceItem)Make(parent, field + i, typeof(ResourceItem), true, typeof(RectTransform), typeof(ScaleInScript))).ToArray());
                 }
                 // The buy buttons carry their price label.
                 foreach (WindowScript w in gui.allWindows.Where(x => x is OutpostWindow || x is ChangeBonusWindow))
@@ -531,14 +602,12 @@ namespace Host
                 {
                     Child(c.gameObject, path, components);
                 }
-                foreach ((Type owner, string path, bool active, Type[] components) in Parts.Where(p => p.owner.IsInstanceOfType(c)))
+                foreach ((Type owner, string path, bool active, Type[] components) in PanelParts().Concat(Parts).Where(p => p.owner.IsInstanceOfType(c)))
                 {
                     FieldInfo f = Field(c, path.Substring(path.LastIndexOf('/') + 1));
-                    if (!(f.FieldType.Assembly == owner.Assembly && present.Contains(f.FieldType)))
+                    if (f == null || !(f.FieldType.Assembly == owner.Assembly && present.Contains(f.FieldType)))
                     {
-                        GameObject parent = Holder(c.gameObject, path);
-                        f.SetValue(c, Make(parent, f.Name, f.FieldType, active, components));
-                        made.AddRange(parent.transform.Find(f.Name).GetComponents<Component>());
+                        made.AddRange(MakePart(c, path, active, components).GetComponents<Component>());
                     }
                 }
                 foreach ((Type owner, string field) in Empty.Where(e => e.owner.IsInstanceOfType(c)))
@@ -579,6 +648,16 @@ namespace Host
                 if (c is QuestSystem quests)
                 {
                     quests.particleCamera.targetTexture = new RenderTexture(Screen.width, Screen.height, 0);
+                }
+                // The inventory's scroll view holds its items in the content its optimization script sits on.
+                if (c is InventoryWindowScript inventory)
+                {
+                    inventory.mainScroller.content = (RectTransform)inventory.scrollerOptimizationScript.transform;
+                }
+                // The campaign's cloud drifts across the map and starts over at its left edge.
+                if (c is CampaignCloudScript cloud)
+                {
+                    (cloud.startPosition_X, cloud.endPosition_X, cloud.speed) = (-25f, 50f, 0.5f);
                 }
                 // The social list scrolls across (SocialScrollManager lays its columns out in a row).
                 if (c is SocialWindowScript social)
@@ -636,14 +715,21 @@ namespace Host
         // A prefab's script gets its PrefabParts ([holder/]field), theirs in turn, then Dress.
         static void AddParts(Component c)
         {
-            foreach ((Type owner, string path, bool active, Type[] components) in PrefabParts.Where(p => p.owner.IsInstanceOfType(c)))
+            foreach ((Type owner, string path, bool active, Type[] components) in PanelParts().Concat(PrefabParts).Where(p => p.owner.IsInstanceOfType(c)))
             {
-                GameObject parent = Holder(c.gameObject, path);
-                FieldInfo f = Field(c, path.Substring(path.LastIndexOf('/') + 1));
-                f.SetValue(c, Make(parent, f.Name, f.FieldType, active, components));
-                Array.ForEach(parent.transform.Find(f.Name).GetComponents<Component>(), AddParts);
+                Array.ForEach(MakePart(c, path, active, components).GetComponents<Component>(), AddParts);
             }
             Dress(c);
+        }
+
+        // The object for a "[holder/]field" path under a component, set in that field (a name that is no field is a plain child).
+        static GameObject MakePart(Component c, string path, bool active, Type[] components)
+        {
+            GameObject parent = Holder(c.gameObject, path);
+            string name = path.Substring(path.LastIndexOf('/') + 1);
+            FieldInfo f = Field(c, name);
+            f?.SetValue(c, Make(parent, name, f.FieldType, active, components));
+            return f != null ? parent.transform.Find(name).gameObject : (GameObject)Make(parent, name, typeof(GameObject), active, components);
         }
 
         // The holder of a "[holder/]field" path under an object, made where it is missing.

@@ -10,11 +10,14 @@ public class EconomyJobTests
     {
         using (GameRun run = GameRun.Start())
         {
-            run.Run("call GuiManager.OpenWindow 1", "wait", "call ResearchItem[1].OnPointerClick", "wait");
-            Assert.Contains("Canvas/Science/DiscoveryPointsText: 2/5\n", run.Run("show TechnologyWindowScript"));
+            // A tap on the locked research makes its path blink red.
+            run.Run("call GuiManager.OpenWindow 1", "wait", "call ResearchItem[3].OnPointerClick", "wait 0.1");
+            Assert.Equal(UnityEngine.Color.red, UnityEngine.Object.FindObjectsOfType<ResearchItem>()[3].myPath[0].GetComponent<UnityEngine.UI.Image>().color);
+            run.Run("wait 2", "call ResearchItem[1].OnPointerClick", "wait");
+            Assert.Contains("Canvas/Science/DiscoveryPopup/DiscoveryPointsText: 2/5\n", run.Run("show TechnologyWindowScript"));
             run.Run("call TechnologyWindowScript.OnBuyClick 1", "wait");
             Assert.Contains("researches/add_points/58/1.json", run.Routes(0));
-            Assert.Contains("Canvas/Science/DiscoveryPointsText: 3/5\n", run.Run("show TechnologyWindowScript"));
+            Assert.Contains("Canvas/Science/DiscoveryPopup/DiscoveryPointsText: 3/5\n", run.Run("show TechnologyWindowScript"));
             Assert.Equal((2, 3), (StaticData.Player.discovery_points, StaticData.PlayerResearches[58].discovery_points_spend));
 
             // Research 59 is paid; its price (1,500 wealth, 30 spices) is beyond the castle, so gems unlock it.
@@ -31,6 +34,12 @@ public class EconomyJobTests
             Assert.True(StaticData.PlayerResearches[59].researched);
             Assert.True(StaticData.PlayerResearches[60].active);
             Assert.Contains(59, StaticData.PlayerPlayedResearches);
+            // The celebration shows both rewards and the popup is closed; the header shows the reply's wealth.
+            string screen = run.Run("show TechnologyWindowScript");
+            Assert.Contains("CelebrationScreen/celebrationItem1/title: Barracks\n", screen);
+            Assert.Contains("CelebrationScreen/celebrationItem2/title: Expansions\n", screen);
+            Assert.DoesNotContain("DiscoveryPopup", screen);
+            Assert.Contains("HeaderManager/Wealth: 900\n", run.Run("call TechnologyWindowScript.OnCloseClick", "wait", "show HeaderManager"));
         }
     }
 
@@ -116,7 +125,7 @@ public class EconomyJobTests
             run.Run("call GuiManager.OpenWindow 2", "wait", "call TradeWindowScript.OnSubMenuClick 2", "wait");
             run.Run("call TradeWindowScript.OnLeftCreateTradeClick", "wait", "call TradeGoodsPopup.OnChooseGoods 0", "wait");
             run.Run("call TradeWindowScript.OnRightCreateTradeClick", "wait", "call TradeGoodsPopup.OnChooseGoods 1", "wait");
-            Assert.Contains("Canvas/Trade/rightResourceAmount: 13\n", run.Run("show TradeWindowScript"));
+            Assert.Contains("Canvas/Trade/subMenuCreateOffer/rightResourceAmount: 13\n", run.Run("show TradeWindowScript"));
             run.Run("call TradeWindowScript.OnCreateOfferClick", "wait");
             Assert.Contains("dialog: ErrorDialog: You do not have that many goods.", run.Run("show"));
             Assert.DoesNotContain(run.Server.Requests, r => r.Route.StartsWith("trades/create/"));

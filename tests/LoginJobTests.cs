@@ -53,7 +53,7 @@ public class LoginJobTests
             run.Server.Stop();
             string screen = run.Run("call OptionsWindowScript.OnSupportClick", "wait", "show");
             Assert.Contains("scene: Village\n", screen);
-            Assert.Contains("dialog: ErrorDialog: Connection lost\n", screen);
+            Assert.Contains("dialog: ErrorDialog: Connection lost | ", screen);
             Assert.Contains("scene: Login\n", run.Run("call ErrorDialog.OKClicked", "wait", "show"));
         }
     }
@@ -83,7 +83,7 @@ public class LoginJobTests
             run.Server.SetReply("api/login.json", "{\"error\":\"Wrong email or password\"}");
             string screen = run.Run("call Login.OnLoginBtnClick", "wait", "show");
             Assert.Contains("scene: Login\n", screen);
-            Assert.Contains("dialog: ErrorDialog: Wrong email or password\n", screen);
+            Assert.Contains("dialog: ErrorDialog: Wrong email or password | ", screen);
         }
     }
 
@@ -167,7 +167,7 @@ public class LoginJobTests
             LogOut(run);
             int before = run.Server.Requests.Count;
             string screen = run.Run("call Login.FBLogin", "wait", "show");
-            Assert.Contains("dialog: ErrorDialog: Facebook log-in failed.\n", screen);
+            Assert.Contains("dialog: ErrorDialog: Facebook log-in failed. | ", screen);
             Assert.Equal(before, run.Server.Requests.Count);
         }
     }

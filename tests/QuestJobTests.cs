@@ -161,14 +161,15 @@ public class QuestJobTests
     [Fact]
     public void DailyTimerPastTheDayAsksForTheNewDayOnce()
     {
-        using (GameRun run = GameRun.Start())
+        // The timer counts from the village's start while the daily panel is hidden: the last reset was yesterday.
+        string startup = GameRun.Reply("api/startup.json").Replace("\"daily_quests_last_reset\":1699964000", "\"daily_quests_last_reset\":1699833600");
+        using (GameRun run = GameRun.Start(("api/startup.json", startup)))
         {
-            run.Server.SetReply("players/quests/list/normal.json", List(1699833600));
-            run.Run("call GuiManager.OpenQuestsWindow", "wait");
-            run.Server.SetReply("players/quests/list/normal.json", List(1699920000));
-            string daily = run.Run("call QuestsWindow.ChooseCategory 5", "wait", "show QuestsWindow");
+            run.Run("wait");
+            Assert.Equal(1, Count(run, "players/quests/list/normal.json"));
+            Assert.Equal(1699964000, StaticData.DailyQuestLastReset);
+            string daily = run.Run("call GuiManager.OpenQuestsWindow", "wait", "call QuestsWindow.ChooseCategory 5", "wait 2", "show QuestsWindow");
             Assert.Equal(2, Count(run, "players/quests/list/normal.json"));
-            Assert.Equal(1699920000, StaticData.DailyQuestLastReset);
             Assert.Contains("timeLeftDailyQuest: 1h 46m\n", daily);
         }
     }

@@ -111,8 +111,10 @@ namespace UnityEngine
             }
             if (IsGame(t))
             {
-                // Two fields of one object (an OK and a Cancel label) are two parts, never one.
-                Component existing = Frames.objects.SelectMany(g => g.components).FirstOrDefault(t.IsInstanceOfType);
+                // Only a whole-scene script is shared: one the scene's builder made (not a filled or prefab part) and
+                // holds once, as a manager or a window. Two fields of one object (an OK and a Cancel label) are two parts, never one.
+                Component[] scene = Frames.objects.Where(g => !g.placeholder).SelectMany(g => g.components).Where(t.IsInstanceOfType).Take(2).ToArray();
+                Component existing = scene.Length == 1 ? scene[0] : null;
                 if (existing != null && !Fields(owner.GetType(), true).Any(x => ReferenceEquals(x.GetValue(owner), existing)))
                 {
                     return existing;

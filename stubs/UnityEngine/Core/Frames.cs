@@ -205,6 +205,15 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Set by the host: the project's script execution order; a lower order runs Start and the updates first (0 unless named).</summary>
+        public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
+
+        static int Order(MonoBehaviour b)
+        {
+            int order;
+            return ExecutionOrder.TryGetValue(b.GetType(), out order) ? order : 0;
+        }
+
         static void Wake(MonoBehaviour b)
         {
             if (b.destroyed || loading > 0 || b.go.asset || !b.go.activeInHierarchy)
@@ -213,7 +222,8 @@ namespace UnityEngine
             }
             if (!b.awoken)
             {
-                behaviours.Add(b);
+                int at = behaviours.FindIndex(x => Order(x) > Order(b));
+                behaviours.Insert(at < 0 ? behaviours.Count : at, b);
                 b.RunAwake();
             }
             if (b.enabled && !b.live && !b.destroyed && b.go.activeInHierarchy)

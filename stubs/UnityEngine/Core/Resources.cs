@@ -18,8 +18,11 @@ namespace UnityEngine
         /// <summary>What a placeholder GameObject adds on GetComponent, as the missing prefab would have carried it.</summary>
         internal static bool Answers(Type t)
         {
-            return typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform) && t != typeof(Camera);
+            return typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform) && t != typeof(Camera) && !AddedByGame.Contains(t);
         }
+
+        /// <summary>Set by the host: scripts that the game adds to its objects itself, which no prefab carries.</summary>
+        public static readonly HashSet<Type> AddedByGame = new HashSet<Type>();
 
         internal static Object Blank(Type t, string name)
         {

@@ -1,5 +1,5 @@
 // Stand-in for Unity's engine (UnityEngine.Animator): keeps its parameters and the state last played; animates nothing,
-// but ends a trigger's clip after ClipLength and fires its end event (the clips are missing; see SetTrigger).
+// but ends a trigger's clip, or a bool's that the host names, after ClipLength and fires its end event (the clips are missing).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -24,6 +24,9 @@ namespace UnityEngine
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
         static readonly Dictionary<int, string> names = new Dictionary<int, string>();
         AnimatorStateInfo state;
+
+        /// <summary>Set by the host: the event that ends the clip a bool's value plays (the clips are missing).</summary>
+        public static readonly Dictionary<(string name, bool value), string> BoolClipEvents = new Dictionary<(string, bool), string>();
 
         // CRC-32 of the name, as Unity hashes state and parameter names.
         public static int StringToHash(string name)
@@ -55,8 +58,21 @@ namespace UnityEngine
                 }
             }
         }
-        public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
-        public void SetBool(int id, bool value) { parameters[id] = value; }
+        public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
+
+        // A bool that plays a clip named by the host (BoolClipEvents) ends it after ClipLength with the clip's event.
+        public void SetBool(int id, bool value)
+        {
+            parameters[id] = value;
+            string name, clipEvent;
+            if (names.TryGetValue(id, out name) && BoolClipEvents.TryGetValue((name, value), out clipEvent))
+            {
+                foreach (MonoBehaviour b in GetComponents<MonoBehaviour>())
+                {
+                    Frames.AddTimer(b, clipEvent, ClipLength, -1f);
+                }
+            }
+        }
         public bool GetBool(string name) { object v; return parameters.TryGetValue(StringToHash(name), out v) && (bool)v; }
 
         public void Play(string stateName) { state.hash = StringToHash(stateName); }
