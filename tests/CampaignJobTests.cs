@@ -27,6 +27,13 @@ public class CampaignJobTests
             Assert.True(global::Campaign.instance.Regions[5].locked && global::Campaign.instance.Regions[5].canTravel);
             Assert.False(global::Campaign.instance.Regions[6].canTravel);
             Assert.Equal(new List<int> { 1, 2 }, StaticData.GoodsWithBonus);
+            // Analytics starts first, so the village's loading time and the campaign's opening are logged; the cloud drifts.
+            Assert.Contains(GoogleAnalyticsV3.Logged, l => l.StartsWith("timing Loading ") && l.EndsWith(" Village Loading Village ms"));
+            Assert.Contains("event Campaign Open Campaign Open 0", GoogleAnalyticsV3.Logged);
+            UnityEngine.Transform cloud = UnityEngine.Object.FindObjectOfType<CampaignCloudScript>().transform;
+            float x = cloud.position.x;
+            run.Run("wait 1");
+            Assert.True(cloud.position.x > x);
 
             screen = run.Run("click 42 540", "wait", "show");
             Assert.NotNull(global::Campaign.instance.Regions[1].SubRegions[2].transform.Find("Camp(Clone)"));
@@ -186,6 +193,7 @@ public class CampaignJobTests
         {
             run.Run("call FooterManager.OnCampaignClick", "wait");
             Assert.NotNull(TutorialCampaign.instance);
+            Assert.Contains("CampaignTutorial(Clone)/Leonadro/LeonardoDescription: The time machine broke apart.", run.Run("show"));
 
             string screen = run.Run("call TutorialCampaign.OnSkipClick", "wait", "show");
             Assert.True(run.Saw("tutorial/campaign_skip.json"));

@@ -16,6 +16,8 @@ public sealed class GameRun : IDisposable
     public readonly Server Server = new Server();
     public readonly string PrefsFile = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N") + ".prefs.json");
     public Session Game;
+    /// <summary>What the game printed: its log lines and the throws the frame loop caught.</summary>
+    public readonly StringWriter Log = new StringWriter();
 
     /// <summary>
     /// Starts the server with the replies given changed (route, json), then the game; it then stands in the Village
@@ -24,6 +26,7 @@ public sealed class GameRun : IDisposable
     public static GameRun Start(params (string route, string json)[] replies)
     {
         GameRun run = new GameRun();
+        Console.SetOut(run.Log);
         run.Server.Start(0);
         foreach ((string route, string json) in replies)
         {
@@ -107,5 +110,6 @@ public sealed class GameRun : IDisposable
     {
         Server.Stop();
         File.Delete(PrefsFile);
+        Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
     }
 }

@@ -26,7 +26,8 @@ public class KingdomJobTests
             Assert.Equal(("5", "20", "true"), (search.Variables["min_members"], search.Variables["max_members"], search.Variables["accept_new_members"]));
             Assert.Equal(new[] { "Gold Hawks" }, Names(run.Run("show GuildsScrollManager"), "guildNameText"));
 
-            Assert.Contains("joinGuildScreenDescriptionText: Traders of the coast.", run.Run("call GuildItemScript.OnPointerClick", "wait", "show GuildWindowScript"));
+            Assert.Contains("joinGuildScreen/joinGuildScreenDescriptionText: Traders of the coast.", run.Run("call GuildItemScript.OnPointerClick", "wait", "show GuildWindowScript"));
+            Assert.DoesNotContain("Exception", run.Log.ToString());
             Assert.Contains("dialog: ErrorDialog: Your request to join was sent.", run.Run("call GuildWindowScript.OnRequestGuildMembershipClicked", "wait", "show"));
             Assert.Contains(run.Server.Requests, r => r.Route == "guilds/request_membership/23.json");
         }
@@ -112,6 +113,7 @@ public class KingdomJobTests
             string treasury = run.Run(Window, "wait", "call GuildWindowScript.OnKingdomFeaturesClicked", "wait", "call GuildWindowScript.OnFeatureClicked 1", "wait", "show TreasuryScript");
             Assert.Contains("contributorItemPrefab(Clone)/playerNameText: Aldric", treasury);
             Assert.Contains("treasuryScreen/guildWorkersText: 800", treasury);
+            Assert.Contains("treasuryScreen/guildWealthText: 5,000\n", treasury);
 
             run.Run("call TreasuryScript.OnSliderValueChange 400", "call TreasuryScript.OnDonateClicked", "wait");
             Request donate = run.Server.Requests.Single(r => r.Route == "guilds/donate.json");
@@ -128,13 +130,16 @@ public class KingdomJobTests
         {
             string skills = run.Run(Window, "wait", "call GuildWindowScript.OnKingdomFeaturesClicked", "wait", "call GuildWindowScript.OnFeatureClicked 2", "wait", "show SkillsWindowScript");
             Assert.Contains("costWealth: 1,500/5,000", skills);
+            Assert.Contains("skillsScreen/guildWealthText: 5,000\n", skills);
             Assert.Contains("levelTexts0: 2", run.Run("call SkillsWindowScript.OnSkillUp", "wait", "show SkillsWindowScript"));
             Assert.Contains(run.Server.Requests, r => r.Route == "guilds/social_skill_up.json" && r.Variables["id"] == "21");
 
             run.Run("call GuildWindowScript.GoToMyGuild", "call GuildWindowScript.OnKingdomFeaturesClicked", "wait", "call GuildWindowScript.OnFeatureClicked 3", "wait",
                 "call EventsWindowScript.OnEventItemClicked 4", "call EventsWindowScript.OnActivateEvent", "wait");
             Assert.Equal("5", run.Server.Requests.Single(r => r.Route == "guilds/activate_event.json").Variables["event_type"]);
-            Assert.Contains("discoveryPointsAvailableText: 3", run.Run("show EventsWindowScript"));
+            string events = run.Run("show EventsWindowScript");
+            Assert.Contains("discoveryPointsAvailableText: 3", events);
+            Assert.Contains("eventsScreen/guildWealthText: ", events);
 
             run.Run("call EventsWindowScript.OnCollectDiscoveryPoints", "wait");
             Assert.Equal(new[] { "guilds/event.json", "guilds/event_action.json", "guilds/event.json" }, run.Server.Requests.Select(r => r.Route).Where(r => r.StartsWith("guilds/event")).Take(3));

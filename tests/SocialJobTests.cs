@@ -20,6 +20,7 @@ public class SocialJobTests
             Assert.Contains("map: Village/Neighbor/market_1(Clone) NeighborBuildingOnScreen @ 933,537", visit);
 
             Assert.Contains("txtTimeLeft: 23h 59m", run.Run("click 933 537", "wait", "show SocialInteractionWindow"));
+            Assert.DoesNotContain("Exception", run.Log.ToString());
             Assert.Contains(run.Server.Requests, r => r.Route == "buildings/support/1022.json");
             Assert.Equal(1230, StaticData.MyCastle.wealth);
 

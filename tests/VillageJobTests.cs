@@ -33,6 +33,11 @@ public class VillageJobTests
 
             run.Run("click " + At(Building(1004)));
             Assert.Contains("RadialOverlay/buildingName: Market", run.Run("show RadialOverlay"));
+            // A tap elsewhere plays the panels' hide: the menu closes and the collect button comes back.
+            Assert.Contains("error: no active RadialOverlay", run.Run("click 300 900", "wait 2", "show RadialOverlay"));
+            Assert.True(BottomButtonsManager.instance.btnCollect.activeSelf);
+            // The barracks' panel lists its two units' prices.
+            Assert.Contains("OverlayMilitary/txtAmount11: 40\n", run.Run("click " + At(Building(1006)), "wait", "show RadialOverlay"));
         }
     }
 
@@ -184,6 +189,7 @@ public class VillageJobTests
             Assert.True(BottomButtonsManager.instance.btnHealUnit.activeSelf);
             run.Run("call BottomButtonsManager.OnInfoClick", "wait");
             Assert.Contains("unitPopupWindow/unitNameText: Clubman", run.Run("show UnitInfoWindow"));
+            Assert.Contains("error: no active UnitInfoWindow", run.Run("call UnitInfoWindow.CloseWindow", "wait 1", "show UnitInfoWindow"));
             run.Run("call BottomButtonsManager.OnHealClick", "wait");
             Assert.Contains(run.Server.Requests, r => r.Route == "castle_units/heal/202.json");
             Assert.Equal(15, StaticData.MyCastle.healing_points);
