@@ -68,29 +68,47 @@ namespace Host
             }
         }
 
-        // call Type[.index].Method [args]: the tap on the control wired to that handler (a pointer handler gets the tap's event).
+        // call Type[.index].Method [arg]: the tap on the control wired to that handler. A control's event reaches a public
+        // handler taking nothing, one int, float, string or bool, or one object (a button's argument; named as Type[i]),
+        // or the tap's event (a pointer handler); any other method is refused.
         string Call(string rest)
         {
             string[] parts = rest.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             (Component target, string member) = Target(parts[0]);
-            string args = parts.Length > 1 ? parts[1] : string.Empty;
+            string arg = parts.Length > 1 ? parts[1] : string.Empty;
             MethodInfo method = null;
             object[] values = null;
-            foreach (MethodInfo m in Members(target.GetType()).OfType<MethodInfo>().Where(m => m.Name == member).OrderBy(m => m.IsPublic ? 0 : 1))
+            foreach (MethodInfo m in Members(target.GetType()).OfType<MethodInfo>().Where(m => m.Name == member && m.IsPublic).OrderBy(m => m.GetParameters().Length))
             {
                 ParameterInfo[] ps = m.GetParameters();
-                string[] tokens = ps.Length == 0 ? new string[0] : args.Split(new[] { ' ' }, ps.Length, StringSplitOptions.RemoveEmptyEntries);
-                if ((ps.Length == 0 && args.Length > 0) || tokens.Length > ps.Length || ps.Skip(tokens.Length).Any(p => !p.HasDefaultValue && p.ParameterType != typeof(UnityEngine.EventSystems.PointerEventData)))
+                Type type = ps.Length == 1 ? ps[0].ParameterType : null;
+                if (ps.Length == 0 && arg.Length == 0)
+                {
+                    values = new object[0];
+                }
+                else if (type != null && typeof(UnityEngine.EventSystems.BaseEventData).IsAssignableFrom(type) && arg.Length == 0)
+                {
+                    values = new object[] { new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) };
+                }
+                else if ((type == typeof(int) || type == typeof(float) || type == typeof(string) || type == typeof(bool)) && (arg.Length > 0 || type == typeof(string)))
+                {
+                    values = new[] { Convert(arg, type) };
+                }
+                else if (type != null && typeof(UnityEngine.Object).IsAssignableFrom(type) && arg.Length > 0)
+                {
+                    Component named = Instance(arg);
+                    values = new object[] { type == typeof(GameObject) ? named.gameObject : (object)named.GetComponent(type) };
+                }
+                else
                 {
                     continue;
                 }
                 method = m;
-                values = ps.Select((p, i) => i < tokens.Length ? Convert(tokens[i], p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current)).ToArray();
                 break;
             }
             if (method == null)
             {
-                throw new ArgumentException("no method " + member + " taking \"" + args + "\" on " + target.GetType().Name);
+                throw new ArgumentException("no public handler " + member + " taking \"" + arg + "\" on " + target.GetType().Name);
             }
             string output = string.Empty;
             try
@@ -369,10 +387,6 @@ namespace Host
             if (type == typeof(bool))
             {
                 return text == "1" || text == "on" || text.ToLowerInvariant() == "true";
-            }
-            if (type.IsEnum)
-            {
-                return Enum.Parse(type, text);
             }
             return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }

@@ -9,7 +9,7 @@ public class BattleJobTests
     // Visits Berta, turns to offense and attacks, as the player taps it; the battle then starts behind the clouds.
     static void Attack(GameRun run)
     {
-        run.Run("call Village.ShowNeighbor 102 Berta 0", "wait", "call GuiManager.OpenWindow 6", "wait",
+        run.Run("call HeaderManager.OnSocialClick", "wait", "call SocialWindowScript.OnCategoryClicked 0", "wait", "call SocialItemScript.OnItemClicked", "wait",
             "call SocialInteractionWindow.OnBadActClick", "wait", "call SocialInteractionWindow.OnAttackClick", "wait 1");
     }
 

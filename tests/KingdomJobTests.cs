@@ -146,7 +146,7 @@ public class KingdomJobTests
     {
         using (GameRun run = GameRun.Start())
         {
-            string mine = run.Run("call GuiManager.ShowProfileWindow 101", "wait", "show PlayerProfileWindow");
+            string mine = run.Run("call HeaderManager.OnMyProfileClicked", "wait", "show PlayerProfileWindow");
             Assert.Contains("kingdomNameText: Iron Wolves", mine);
             Assert.Contains("guildRankingText: 3", mine);
 
@@ -160,12 +160,13 @@ public class KingdomJobTests
 
             // A kingdom of only its leader may be left.
             run.Server.SetReply("guilds/21.json", "{\"id\":21,\"name\":\"Iron Wolves\",\"members_count\":1}");
-            run.Run(Window, "wait", "call GuiManager.ShowProfileWindow 101", "wait", "call PlayerProfileWindow.OnLeaveKingdomClicked", "wait");
+            run.Run(Window, "wait", "call GuildWindowScript.OnCloseClick", "wait", "call HeaderManager.OnMyProfileClicked", "wait", "call PlayerProfileWindow.OnLeaveKingdomClicked", "wait");
             Assert.Contains(run.Server.Requests, r => r.Route == "members/leave.json");
             Assert.Equal((0, null), (StaticData.Player.guildId, StaticData.MyGuild));
 
             // Another player, outside any kingdom: the window stays up with the profile.
-            string other = run.Run("call GuiManager.ShowProfileWindow 103", "wait", "call PlayerProfileWindow.OnPlayerIgnoreClicked", "wait", "show PlayerProfileWindow");
+            string other = run.Run("call HeaderManager.OnSocialClick", "wait", "call SocialWindowScript.OnCategoryClicked 0", "wait", "call SocialItemScript[1].OnItemClicked", "wait",
+                "call SocialInteractionWindow.OnProfileClicked", "wait", "wait", "call PlayerProfileWindow.OnPlayerIgnoreClicked", "wait", "show PlayerProfileWindow");
             Assert.Contains("playerNameText: Cedric", other);
             Assert.Contains("playerIgnoredText: Ignored", other);
             Assert.Equal("103", run.Server.Requests.Single(r => r.Route == "players/ignoring.json").Variables["id"]);
@@ -177,7 +178,7 @@ public class KingdomJobTests
     {
         using (GameRun run = GameRun.Start())
         {
-            Assert.Contains("dialog: ErrorDialog: You're the leader", run.Run("call GuiManager.ShowProfileWindow 101", "wait", "call PlayerProfileWindow.OnLeaveKingdomClicked", "wait", "show"));
+            Assert.Contains("dialog: ErrorDialog: You're the leader", run.Run("call HeaderManager.OnMyProfileClicked", "wait", "call PlayerProfileWindow.OnLeaveKingdomClicked", "wait", "show"));
             Assert.DoesNotContain(run.Server.Requests, r => r.Route == "members/leave.json");
         }
     }

@@ -24,7 +24,7 @@ public class MessagesJobTests
             Request sent = run.Last("players/conversations/messages/add.json");
             Assert.Equal(("102", "Hello Berta"), (sent.Variables["partner_id"], sent.Variables["message_body"]));
 
-            string back = run.Run("call MessagesWindowScript.OnBackClicked", "wait", "call ConvesationItemScript[1].DeleteConversation", "wait", "show MessagesWindowScript");
+            string back = run.Run("call MessagesWindowScript.OnBackClicked true", "wait", "call ConvesationItemScript[1].DeleteConversation", "wait", "show MessagesWindowScript");
             Assert.Equal("103", run.Last("players/conversations/delete.json").Variables["partners_ids[]"]);
             Assert.DoesNotContain("Cedric", back);
             Assert.DoesNotContain("Hello Berta", back);
@@ -106,7 +106,7 @@ public class MessagesJobTests
             Assert.Contains(run.Server.Requests, r => r.Route == "guilds/cancel_request/801.json");
             Assert.DoesNotContain("guilMemberRequest", run.Run("show MessagesWindowScript"));
 
-            run.Run("call MessagesWindowScript.OnBackClicked", "wait", "call MessagesWindowScript.OnCategoryClicked 1", "wait");
+            run.Run("call MessagesWindowScript.OnBackClicked true", "wait", "call MessagesWindowScript.OnCategoryClicked 1", "wait");
             string accepted = run.Run("call MessageItemScript[2].OnAcceptMemberClicked", "wait", "show MessagesWindowScript");
             Assert.Contains(run.Server.Requests, r => r.Route == "guilds/accept_member/801.json");
             Assert.DoesNotContain("guilMemberRequest", accepted);
