@@ -27,7 +27,7 @@ public class TutorialJobTests
         string market = ",{\"id\":1031,\"building_id\":2,\"x\":7,\"y\":4,\"status\":1,\"connected\":true,\"action_start\":1700000000,\"action_end\":1700000120}]}";
         string buy = NewCastleReady(Reply("buildings/buy.json")).Replace(",{\"id\":1030,\"building_id\":5,\"x\":6,\"y\":4,\"status\":2,\"connected\":true}]}", market);
         using (GameRun run = GameRun.Start(("api/startup.json", NewCastleReady(Reply("api/startup.json"))), ("buildings/buy.json", buy),
-            ("buildings/1031/finish.json", buy.Replace("\"status\":1,\"connected\":true,\"action_start\":1700000000,\"action_end\":1700000120", "\"status\":2,\"connected\":true")),
+            ("buildings/1031/finish.json", buy.Replace(market, "]}").Replace("[", "[{\"id\":1031,\"building_id\":2,\"x\":7,\"y\":4,\"status\":2,\"connected\":true},")),
             ("buildings/1031/start/1.json", "{\"castle_buildings\":[{\"id\":1031,\"building_id\":2,\"x\":7,\"y\":4,\"status\":2,\"connected\":true,\"current_package\":1,\"action_start\":1700000000,\"action_end\":1700000300}]}")))
         {
             string screen = run.Run("show");
@@ -63,6 +63,7 @@ public class TutorialJobTests
             Assert.Equal(("7", "4", "2"), (bought.Variables["x"], bought.Variables["y"], bought.Variables["building_id"]));
             Assert.True(run.Saw("buildings/1031/finish.json"));
             Assert.Contains("Leonadro/LeonardoDescription: Now let's train soldiers.", screen);
+            Assert.Equal("market_1(Clone)", StaticData.MyCastleBuildings[1031].BuildingOnScreenScript.name);
 
             run.Run("call Tutorial.OnContinueClick", "wait", "click " + At(StaticData.MyCastleBuildings[1031].BuildingOnScreenScript), "wait");
             Assert.Equal(15, Tutorial.instance.CurrentStep);
@@ -156,11 +157,18 @@ public class TutorialJobTests
     [Fact]
     public void C7_CampaignTutorialAttackPlaysItsBattle()
     {
-        // The walls (sub-region 1) not yet taken: the campaign tutorial's step 3 offers to attack them.
+        // The walls (sub-region 1) and its neighbour (2) not yet taken: step 3 offers to buy the walls, step 5 to
+        // attack the barbarians on the neighbour.
+        string campaign = Reply("campaign.json").Replace("\"campaign_sub_region_id\":1,\"captured\":true", "\"campaign_sub_region_id\":1,\"captured\":false")
+            .Replace("\"campaign_sub_region_id\":2,\"captured\":true", "\"campaign_sub_region_id\":2,\"captured\":false");
         using (GameRun run = GameRun.Start(("api/startup.json", Reply("api/startup.json").Replace("\"tutorial_campaign_step\":0", "\"tutorial_campaign_step\":1")),
-            ("campaign.json", Reply("campaign.json").Replace("\"campaign_sub_region_id\":1,\"captured\":true", "\"campaign_sub_region_id\":1,\"captured\":false"))))
+            ("campaign.json", campaign), ("campaign/buy_sub_region/2001.json", "{\"castle\":{\"wealth\":1050}}"), ("campaign/check_sub_region_price/2002.json", "{}")))
         {
-            string screen = run.Run("call FooterManager.OnCampaignClick", "wait", "call TutorialCampaign.OnContinueClick", "wait", "call TutorialCampaign.OnTapAnimationClick", "wait", "show");
+            run.Run("call FooterManager.OnCampaignClick", "wait", "call TutorialCampaign.OnContinueClick", "wait", "call TutorialCampaign.OnTapAnimationClick", "wait");
+            Assert.Equal(3, TutorialCampaign.instance.CurrentStep);
+            string screen = run.Run("call TakeSubRegionWindow.OnBuySubRegionClicked 0", "wait", "call TutorialCampaign.OnTapAnimationClick", "wait", "show");
+            Assert.True(run.Saw("campaign/buy_sub_region/2001.json"));
+            Assert.Equal(5, TutorialCampaign.instance.CurrentStep);
             Assert.Contains("window: TakeSubRegionWindow", screen);
             Assert.DoesNotContain("dialog:", screen);
 
