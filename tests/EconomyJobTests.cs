@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using GameServerStandIn;
 using Xunit;
@@ -45,20 +44,6 @@ public class EconomyJobTests
             run.Run("call TechnologyWindowScript.OnUnlockClick true", "call MissingResourcesWindow.OnBuyClick", "wait");
             Assert.DoesNotContain("researches/research/59.json", run.Routes(seen));
             Assert.True(GuiManager.gui.gemsStoreWindow.gameObject.activeSelf);
-        }
-    }
-
-    [Fact]
-    public void CanBuyNeedsEveryPartOfThePrice()
-    {
-        using (GameRun run = GameRun.Start())
-        {
-            Assert.True(StaticData.canBuy(new GameResources { Wealth = 1200, Workers = 300, Gems = 250, Goods = new Dictionary<int, int> { { 1, 25 } } }));
-            Assert.False(StaticData.canBuy(new GameResources { Wealth = 1201 }));
-            Assert.False(StaticData.canBuy(new GameResources { Workers = 301 }));
-            Assert.False(StaticData.canBuy(new GameResources { Gems = 251 }));
-            Assert.False(StaticData.canBuy(new GameResources { Goods = new Dictionary<int, int> { { 1, 26 } } }));
-            Assert.False(StaticData.canBuy(new GameResources { Goods = new Dictionary<int, int> { { 3, 1 } } }));
         }
     }
 

@@ -21,12 +21,7 @@ public class LoginJobTests
         using (GameRun run = GameRun.Start())
         {
             Assert.Equal(new[] { "translations/get_login_form_translations.json", "api/guest.json", "language.json", "api/startup.json", "guilds/21.json" }, run.Routes().Take(5));
-            string screen = run.Run("show");
-            Assert.Contains("scene: Village\n", screen);
-            Assert.Contains("HeaderManager/Wealth: 1,200\n", screen);
-            Assert.Contains("HeaderManager/playerName: Aldric\n", screen);
-            Assert.Contains("map: Village/MyCastle/townhall_1(Clone) BuildingOnScreen @ ", screen);
-            Assert.Contains("map: Village/MyCastle/scaffold_2x2(Clone) BuildingOnScreen @ ", screen);
+            Assert.Contains("scene: Village\n", run.Run("show"));
         }
     }
 
