@@ -24,11 +24,13 @@ public class TutorialJobTests
     [Fact]
     public void V24_NewCastleTutorialBattleBuildAndProduceUpToTheName()
     {
-        string market = ",{\"id\":1031,\"building_id\":2,\"x\":7,\"y\":4,\"status\":1,\"connected\":true,\"action_start\":1700000000,\"action_end\":1700000120}]}";
-        string buy = NewCastleReady(Reply("buildings/buy.json")).Replace(",{\"id\":1030,\"building_id\":5,\"x\":6,\"y\":4,\"status\":2,\"connected\":true}]}", market);
-        using (GameRun run = GameRun.Start(("api/startup.json", NewCastleReady(Reply("api/startup.json"))), ("buildings/buy.json", buy),
-            ("buildings/1031/finish.json", buy.Replace(market, "]}").Replace("[", "[{\"id\":1031,\"building_id\":2,\"x\":7,\"y\":4,\"status\":2,\"connected\":true},")),
-            ("buildings/1031/start/1.json", "{\"castle_buildings\":[{\"id\":1031,\"building_id\":2,\"x\":7,\"y\":4,\"status\":2,\"connected\":true,\"current_package\":1,\"action_start\":1700000000,\"action_end\":1700000300}]}")))
+        // The market the tutorial builds at (7,4), in place of the road that buildings/buy.json answers.
+        string market = "{\"id\":1031,\"building_id\":2,\"x\":7,\"y\":4,\"connected\":true,\"status\":";
+        string others = NewCastleReady(Reply("buildings/buy.json")).Replace(",{\"id\":1030,\"building_id\":5,\"x\":6,\"y\":4,\"status\":2,\"connected\":true}", "");
+        using (GameRun run = GameRun.Start(("api/startup.json", NewCastleReady(Reply("api/startup.json"))),
+            ("buildings/buy.json", others.Replace("]}", "," + market + "1,\"action_start\":1700000000,\"action_end\":1700000120}]}")),
+            ("buildings/1031/finish.json", others.Replace("[", "[" + market + "2},")), ("buildings/get/1031.json", "{\"castle_buildings\":[" + market + "2,\"can_produce\":true}]}"),
+            ("buildings/1031/start/1.json", "{\"castle_buildings\":[" + market + "2,\"current_package\":1,\"action_start\":1700000000,\"action_end\":1700000300}]}")))
         {
             string screen = run.Run("show");
             Assert.Contains("Tutorial(Clone)/Leonadro/LeonardoDescription: Barbarians are near! Attack them.", screen);
