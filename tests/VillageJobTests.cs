@@ -122,6 +122,7 @@ public class VillageJobTests
 
             Assert.Contains("HeaderManager/Wealth: 1,220", run.Run("click " + At(Building(1005)), "call RadialOverlay.OnCancelProgress", "wait", "show"));
             Assert.Contains(run.Server.Requests, r => r.Route == "buildings/cancel/1005.json");
+            Assert.Contains("RadialOverlay/OverlayGoods/txtAmount0: +5", run.Run("click " + At(Building(1005)), "show RadialOverlay"));
 
             string screen = run.Run("click " + At(Building(1003)), "call Village.OnFinishNowBuildingClick", "wait", "show");
             Assert.Equal("13", run.Last("buildings/1003/finish.json").Variables["premium"]);
