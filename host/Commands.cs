@@ -69,8 +69,7 @@ namespace Host
         }
 
         // call Type[.index].Method [arg]: the tap on the control wired to that handler. A control's event reaches a public
-        // handler taking nothing, one int, float, string or bool, or one object (a button's argument; named as Type[i]),
-        // or the tap's event (a pointer handler); any other method is refused.
+        // handler taking nothing, one int, float, string or bool, or the tap's event (a pointer handler); any other method is refused.
         string Call(string rest)
         {
             string[] parts = rest.Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -93,11 +92,6 @@ namespace Host
                 else if ((type == typeof(int) || type == typeof(float) || type == typeof(string) || type == typeof(bool)) && (arg.Length > 0 || type == typeof(string)))
                 {
                     values = new[] { Convert(arg, type) };
-                }
-                else if (type != null && typeof(UnityEngine.Object).IsAssignableFrom(type) && arg.Length > 0)
-                {
-                    Component named = Instance(arg);
-                    values = new object[] { type == typeof(GameObject) ? named.gameObject : (object)named.GetComponent(type) };
                 }
                 else
                 {
