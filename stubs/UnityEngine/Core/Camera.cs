@@ -5,12 +5,8 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
-        public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
-        public Color backgroundColor;
         public RenderTexture targetTexture;
 
         /// <summary>The enabled camera tagged MainCamera, else the first enabled camera.</summary>
@@ -59,8 +55,6 @@ namespace UnityEngine
             this.origin = origin;
             this.direction = direction.normalized;
         }
-
-        public Vector3 GetPoint(float distance) { return origin + direction * distance; }
     }
 
     public struct RaycastHit
@@ -72,7 +66,6 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public Vector2 point { get; internal set; }
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
@@ -94,7 +87,7 @@ namespace UnityEngine
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance)
         {
             Collider2D hit = Object.FindObjectsOfType<Collider2D>().FirstOrDefault(c => c.enabled && c.OverlapPoint(origin));
-            return new RaycastHit2D { collider = hit, point = origin };
+            return new RaycastHit2D { collider = hit };
         }
     }
 

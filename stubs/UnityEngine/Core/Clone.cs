@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         static readonly Assembly engine = typeof(Object).Assembly;
 
-        internal static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+        internal static Object Clone(Object original, Transform parent, Vector3? pos, Quaternion? rot)
         {
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
             if (src == null)
@@ -40,7 +40,7 @@ namespace UnityEngine
                 root.transform.position = pos.Value;
                 root.transform.rotation = rot.Value;
             }
-            else if (parent == null || worldStays)
+            else if (parent == null)
             {
                 root.transform.position = src.transform.position;
                 root.transform.rotation = src.transform.rotation;

@@ -16,14 +16,11 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) { return go.CompareTag(tag); }
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return go.GetComponent(type); }
         public T[] GetComponents<T>() { return go.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return go.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>() { return go.GetComponentsInParent<T>(); }
 
         internal override void DestroyNow()
         {
@@ -105,27 +102,12 @@ namespace UnityEngine
             }
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in Frames.routines.ToArray())
-            {
-                if (c.owner == this && c.routine == routine)
-                {
-                    c.Stop();
-                }
-            }
-        }
-
         public void StopAllCoroutines()
         {
             Frames.routines.RemoveAll(c => c.owner == this && (c.done = true));
         }
 
-        public void Invoke(string methodName, float time) { Frames.AddTimer(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Frames.AddTimer(this, methodName, time, repeatRate); }
         public void CancelInvoke() { Frames.timers.RemoveAll(t => t.owner == this); }
-        public void CancelInvoke(string methodName) { Frames.timers.RemoveAll(t => t.owner == this && t.method == methodName); }
-        public bool IsInvoking(string methodName) { return Frames.timers.Exists(t => t.owner == this && t.method == methodName); }
     }
 
     public sealed class Coroutine : YieldInstruction

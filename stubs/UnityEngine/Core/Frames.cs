@@ -14,7 +14,7 @@ namespace UnityEngine
         {
             internal MonoBehaviour owner;
             internal string method;
-            internal float at, repeat;
+            internal float at;
         }
 
         internal static List<GameObject> objects = new List<GameObject>();
@@ -26,22 +26,22 @@ namespace UnityEngine
         internal static int loading;
         internal static bool inFrame;
 
-        /// <summary>Game seconds ahead within which a pending Invoke or WaitForSeconds keeps the game from being Idle.</summary>
-        public static float IdleHorizon = 10f;
+        /// <summary>Game seconds ahead within which a pending animation end event or WaitForSeconds keeps the game from being Idle.</summary>
+        const float IdleHorizon = 10f;
 
-        /// <summary>No request in flight, no scene load, Start or one-shot Invoke pending, no coroutine waiting on a request or load or within IdleHorizon.</summary>
+        /// <summary>No request in flight, no scene load, Start or animation end event pending, no coroutine waiting on a request or load or within IdleHorizon.</summary>
         public static bool Idle
         {
             get
             {
                 return WWW.InFlight == 0 && !SceneManager.Pending && !behaviours.Any(b => b.live && !b.started)
-                    && !timers.Any(t => t.repeat < 0f && t.at - Time.time < IdleHorizon)
+                    && !timers.Any(t => t.at - Time.time < IdleHorizon)
                     && !routines.Any(c => c.waitingOn is WWW || c.waitingOn is AsyncOperation
                         || (c.waitingOn is WaitForSeconds && c.resumeAt - Time.time < IdleHorizon));
             }
         }
 
-        /// <summary>One frame of 1/60 s game time (times timeScale): requests, scene load, Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, destroys, end of frame.</summary>
+        /// <summary>One frame of 1/60 s game time (times timeScale): requests, scene load, Start, FixedUpdate, Update, animation end events, coroutines, LateUpdate, destroys, end of frame.</summary>
         public static void Step()
         {
             inFrame = true;
@@ -71,11 +71,6 @@ namespace UnityEngine
                 {
                     if (Time.time >= t.at && timers.Remove(t) && !t.owner.destroyed)
                     {
-                        if (t.repeat >= 0f)
-                        {
-                            t.at += Math.Max(t.repeat, Time.deltaTime);
-                            timers.Add(t);
-                        }
                         Call(t.owner, t.method);
                     }
                 }
@@ -191,9 +186,9 @@ namespace UnityEngine
             }
         }
 
-        internal static void AddTimer(MonoBehaviour b, string method, float time, float repeat)
+        internal static void AddTimer(MonoBehaviour b, string method, float time)
         {
-            timers.Add(new Timer { owner = b, method = method, at = Time.time + time, repeat = repeat });
+            timers.Add(new Timer { owner = b, method = method, at = Time.time + time });
         }
 
         internal static void QueueDestroy(Object obj, float t)

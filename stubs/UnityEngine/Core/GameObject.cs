@@ -170,28 +170,6 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public static GameObject Find(string name)
-        {
-            string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-            foreach (GameObject g in Frames.objects)
-            {
-                if (g.activeInHierarchy && g.name == parts[0] && (parts.Length == 1 || g.tf.parent == null))
-                {
-                    Transform t = parts.Length == 1 ? g.tf : g.tf.Find(parts[1]);
-                    if (t != null && t.go.activeInHierarchy)
-                    {
-                        return t.go;
-                    }
-                }
-            }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return Frames.objects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        }
-
         internal override void DestroyNow()
         {
             if (destroyed)

@@ -4,9 +4,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved, Ended, Canceled }
 
-    public enum KeyCode { None = 0, Return = 13, Escape = 27, KeypadEnter = 271 }
+    public enum KeyCode { Return = 13, Escape = 27, KeypadEnter = 271 }
 
     public struct Touch
     {
@@ -46,13 +46,11 @@ namespace UnityEngine
         }
 
         public static int touchCount { get { return current.Count; } }
-        public static Touch[] touches { get { return current.ToArray(); } }
         public static Touch GetTouch(int index) { return current[index]; }
         public static Vector3 mousePosition { get { return mouse; } }
         public static bool GetMouseButton(int button) { return button == 0 && mouseDown; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown && !mouseWasDown; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && !mouseDown && mouseWasDown; }
-        public static bool GetKey(KeyCode key) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
         public static bool GetKeyUp(KeyCode key) { return false; }
         public static float GetAxis(string axisName) { return 0f; }

@@ -11,7 +11,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Log("Warning: " + message); }
         public static void LogError(object message) { Log("Error: " + message); }
         public static void LogException(Exception exception) { Log("Exception: " + exception); }
@@ -33,7 +32,7 @@ namespace UnityEngine
         public static float dpi { get { return 160f; } }
     }
 
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
+    public enum DeviceType { Desktop }
 
     public static class SystemInfo
     {
@@ -49,12 +48,11 @@ namespace UnityEngine
         public static DeviceType deviceType { get { return DeviceType.Desktop; } }
         public static string deviceName { get { return Environment.MachineName; } }
         public static string deviceModel { get { return RuntimeInformation.OSArchitecture + " " + RuntimeInformation.OSDescription; } }
-        public static string operatingSystem { get { return RuntimeInformation.OSDescription; } }
     }
 
-    public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
+    public enum FullScreenMovieControlMode { CancelOnInput }
 
-    public enum FullScreenMovieScalingMode { None, AspectFit, AspectFill, Fill }
+    public enum FullScreenMovieScalingMode { AspectFit }
 
     public static class Handheld
     {

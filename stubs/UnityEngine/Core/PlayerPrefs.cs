@@ -10,7 +10,6 @@ namespace UnityEngine
         class Store
         {
             public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
-            public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
             public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
         }
 
@@ -51,18 +50,15 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { Set(store.ints, key, value); }
-        public static void SetFloat(string key, float value) { Set(store.floats, key, value); }
         public static void SetString(string key, string value) { Set(store.strings, key, value); }
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { return Get(store.ints, key, defaultValue); }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { return Get(store.floats, key, defaultValue); }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Get(store.strings, key, defaultValue); }
 
         public static bool HasKey(string key)
         {
-            return store.ints.ContainsKey(key) || store.floats.ContainsKey(key) || store.strings.ContainsKey(key);
+            return store.ints.ContainsKey(key) || store.strings.ContainsKey(key);
         }
 
         public static void DeleteKey(string key)
@@ -73,12 +69,6 @@ namespace UnityEngine
             }
         }
 
-        static bool Remove(string key) { return store.ints.Remove(key) | store.floats.Remove(key) | store.strings.Remove(key); }
-
-        public static void DeleteAll()
-        {
-            store = new Store();
-            Save();
-        }
+        static bool Remove(string key) { return store.ints.Remove(key) | store.strings.Remove(key); }
     }
 }

@@ -10,9 +10,7 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal string scene;
-        public bool allowSceneActivation = true;
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : allowSceneActivation ? 0f : 0.9f; } }
     }
 }
 
@@ -58,7 +56,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void RunPending()
         {
-            while (queue.Count > 0 && queue[0].allowSceneActivation)
+            while (queue.Count > 0)
             {
                 AsyncOperation op = queue[0];
                 queue.RemoveAt(0);
@@ -81,7 +79,7 @@ namespace UnityEngine.SceneManagement
                 Debug.LogError("Scene '" + sceneName + "' has no builder");
                 return;
             }
-            foreach (GameObject go in Frames.objects.Where(g => g.transform.parent == null && !g.keptOnLoad).ToArray())
+            foreach (GameObject go in Frames.objects.Where(g => g.transform.parent == null).ToArray())
             {
                 go.DestroyNow();
             }

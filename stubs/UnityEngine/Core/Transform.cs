@@ -36,7 +36,6 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
 
         public virtual Vector3 localPosition { get { return localPos; } set { localPos = value; } }
-        public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
         public Vector3 localScale { get { return localScl; } set { localScl = value; } }
         public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRot = Quaternion.Euler(value); } }
 
@@ -58,7 +57,6 @@ namespace UnityEngine
 
         public Vector3 forward { get { return rotation * Vector3.forward; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -102,7 +100,6 @@ namespace UnityEngine
             }
         }
 
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
         public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
 
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
@@ -192,18 +189,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parentTf)
-            {
-                if (t == p)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         List<Transform> Siblings { get { return parentTf != null ? parentTf.children : null; } }
 
         public int GetSiblingIndex() { return Siblings == null ? 0 : Siblings.IndexOf(this); }
@@ -220,14 +205,6 @@ namespace UnityEngine
 
         public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in children.ToArray())
-            {
-                c.SetParent(null);
-            }
-        }
 
         public IEnumerator GetEnumerator()
         {

@@ -15,13 +15,11 @@ namespace UnityEngine
         static List<WWW> pending = new List<WWW>();
         Task<HttpResponseMessage> task;
         byte[] body;
-        string failure;
         Dictionary<string, string> headers = new Dictionary<string, string>();
 
         /// <summary>Requests made and not yet completed by a frame.</summary>
         public static int InFlight { get { return pending.Count; } }
 
-        public string url { get; private set; }
         public bool isDone { get; private set; }
         public string error { get; private set; }
         public byte[] bytes { get { return body ?? new byte[0]; } }
@@ -31,13 +29,8 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, null, null) { }
 
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
-
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             HttpRequestMessage request = new HttpRequestMessage();
             try
             {
@@ -113,13 +106,7 @@ namespace UnityEngine
         List<string> fields = new List<string>();
 
         public void AddField(string fieldName, string value) { fields.Add(WWW.EscapeURL(fieldName) + "=" + WWW.EscapeURL(value)); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 
         public byte[] data { get { return Encoding.UTF8.GetBytes(string.Join("&", fields)); } }
-
-        public Dictionary<string, string> headers
-        {
-            get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
-        }
     }
 }

@@ -51,7 +51,7 @@ namespace UnityEngine
             {
                 foreach (MonoBehaviour b in GetComponents<MonoBehaviour>())
                 {
-                    Frames.AddTimer(b, "On" + state + "Callback", ClipLength, -1f);
+                    Frames.AddTimer(b, "On" + state + "Callback", ClipLength);
                 }
             }
         }

@@ -81,8 +81,6 @@ namespace UnityEngine.UI
 
     public abstract class BaseMeshEffect : UIBehaviour
     {
-        public Graphic graphic { get { return GetComponent<Graphic>(); } }
-
         // Unity 5.2's form, kept for effects that override it.
         public virtual void ModifyMesh(Mesh mesh)
         {
@@ -100,7 +98,6 @@ namespace UnityEngine.UI
     {
         public Color effectColor = new Color(0f, 0f, 0f, 0.5f);
         public Vector2 effectDistance = new Vector2(1f, -1f);
-        public bool useGraphicAlpha = true;
 
         protected Shadow() { }
 
@@ -115,10 +112,7 @@ namespace UnityEngine.UI
                 vt.position.x += x;
                 vt.position.y += y;
                 Color32 c = color;
-                if (useGraphicAlpha)
-                {
-                    c.a = (byte)(c.a * verts[i].color.a / 255);
-                }
+                c.a = (byte)(c.a * verts[i].color.a / 255);
                 vt.color = c;
                 verts[i] = vt;
             }
@@ -151,14 +145,5 @@ namespace UnityEngine.UI
     public class Outline : Shadow
     {
         protected Outline() { }
-
-        public override void ModifyMesh(VertexHelper vh)
-        {
-            if (IsActive())
-            {
-                Vector2 d = effectDistance;
-                Apply(vh, d, new Vector2(d.x, -d.y), new Vector2(-d.x, d.y), -d);
-            }
-        }
     }
 }
