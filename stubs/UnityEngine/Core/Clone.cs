@@ -9,8 +9,6 @@ namespace UnityEngine
 {
     internal static class Cloner
     {
-        static readonly Assembly engine = typeof(Object).Assembly;
-
         internal static Object Clone(Object original, Transform parent, Vector3? pos, Quaternion? rot)
         {
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;

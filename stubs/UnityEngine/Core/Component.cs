@@ -110,7 +110,7 @@ namespace UnityEngine
         public void CancelInvoke() { Frames.timers.RemoveAll(t => t.owner == this); }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;

@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         internal string scene;
         public bool isDone { get; internal set; }

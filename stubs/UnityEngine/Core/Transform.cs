@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform parentTf;
@@ -76,44 +74,13 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 
-        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        }
+        public void Translate(Vector3 translation) { position += TransformDirection(translation); }
 
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
+        public void Rotate(Vector3 eulers) { localRot = localRot * Quaternion.Euler(eulers); }
 
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self)
-            {
-                localRot = localRot * q;
-            }
-            else
-            {
-                rotation = q * rotation;
-            }
-        }
-
-        public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
-
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            if (relativeTo == Space.Self)
-            {
-                localRot = localRot * q;
-            }
-            else
-            {
-                rotation = q * rotation;
-            }
-        }
+        public void Rotate(Vector3 axis, float angle) { localRot = localRot * Quaternion.AngleAxis(angle, axis); }
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {

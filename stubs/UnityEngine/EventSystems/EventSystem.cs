@@ -3,16 +3,12 @@ namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
-        protected virtual void OnEnable() { }
-        protected virtual void OnDisable() { }
-
         public virtual bool IsActive() { return isActiveAndEnabled; }
     }
 
     public class EventSystem : UIBehaviour
     {
         static EventSystem active;
-        GameObject selected;
 
         // The scene's event system; one is made on first use, as every UI scene carries one.
         public static EventSystem current
@@ -25,21 +21,14 @@ namespace UnityEngine.EventSystems
                 }
                 return active;
             }
-            set { active = value; }
         }
 
-        // Set by whoever delivers pointers over UI (the host); false when none is.
-        public bool pointerOverGameObject;
+        // The host delivers no pointer over UI: a touch is never over it.
+        public bool IsPointerOverGameObject(int pointerId) { return false; }
 
-        public GameObject currentSelectedGameObject { get { return selected; } }
+        void OnEnable() { active = this; }
 
-        public void SetSelectedGameObject(GameObject selected) { this.selected = selected; }
-
-        public bool IsPointerOverGameObject(int pointerId) { return pointerOverGameObject; }
-
-        protected override void OnEnable() { active = this; }
-
-        protected override void OnDisable()
+        void OnDisable()
         {
             if (active == this)
             {
@@ -48,14 +37,9 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public class BaseEventData
+    public class PointerEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public PointerEventData(EventSystem eventSystem) { }
 
         public Vector2 position;
     }

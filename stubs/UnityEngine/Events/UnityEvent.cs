@@ -1,39 +1,12 @@
-// Stand-in for Unity's engine (UnityEngine.Events): UnityAction delegates and UnityEvent listener lists.
+// Stand-in for Unity's engine (UnityEngine.Events): UnityEvent<T0>, as an InputField's onEndEdit.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-
-    // Listeners run in the order added, from a copy so a listener may change the list.
-    public abstract class UnityEventBase
-    {
-        protected readonly List<Delegate> listeners = new List<Delegate>();
-
-        public void RemoveAllListeners() { listeners.Clear(); }
-    }
-
+    // Nothing adds a listener (the scene files that wired them are missing): raising the event calls nothing.
     [Serializable]
-    public class UnityEvent : UnityEventBase
+    public abstract class UnityEvent<T0>
     {
-        public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public void Invoke()
-        {
-            foreach (UnityAction a in listeners.ToArray()) a();
-        }
-    }
-
-    [Serializable]
-    public abstract class UnityEvent<T0> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-        public void Invoke(T0 arg0)
-        {
-            foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0);
-        }
+        public void Invoke(T0 arg0) { }
     }
 }

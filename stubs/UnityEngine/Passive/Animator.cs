@@ -4,10 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class RuntimeAnimatorController : Object
-    {
-    }
-
     public struct AnimatorStateInfo
     {
         internal int hash;
@@ -20,7 +16,6 @@ namespace UnityEngine
         public float speed = 1f;
         // The clouds' clips: the game waits 0.6 s for them (SocialInteractionWindow.GoHome, BattleWindow.VisitOpponent).
         const float ClipLength = 0.6f;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
         static readonly Dictionary<int, string> names = new Dictionary<int, string>();
         AnimatorStateInfo state;
@@ -56,7 +51,6 @@ namespace UnityEngine
             }
         }
         public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
-        public void SetBool(int id, bool value) { parameters[id] = value; }
         public bool GetBool(string name) { object v; return parameters.TryGetValue(StringToHash(name), out v) && (bool)v; }
 
         public void Play(string stateName) { state.hash = StringToHash(stateName); }

@@ -9,9 +9,6 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
         public float volume = 1f;
-        public float pitch = 1f;
-        public bool mute;
-        public bool loop;
 
         // True from Play until Stop: no clip ever ends here.
         public bool isPlaying { get; private set; }

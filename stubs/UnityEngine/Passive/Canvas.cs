@@ -4,13 +4,10 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public bool pixelPerfect;
-        public int sortingOrder;
     }
 
     public class CanvasGroup : Component
     {
         public float alpha = 1f;
-        public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 }

@@ -12,13 +12,10 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
-        public Vector2 offset;
-
         // Tests the point in the collider's local space, so position, rotation and scale count.
         public bool OverlapPoint(Vector2 point)
         {
-            Vector2 p = (Vector2)transform.InverseTransformPoint(point) - offset;
-            return Contains(p);
+            return Contains(transform.InverseTransformPoint(point));
         }
 
         internal virtual bool Contains(Vector2 p) { return false; }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine (UnityEngine.ParticleSystem): keeps its settings and whether it plays; emits nothing.
+// Stand-in for Unity's engine (UnityEngine.ParticleSystem): keeps its settings; emits nothing.
 namespace UnityEngine
 {
     public class ParticleSystem : Component
@@ -6,10 +6,8 @@ namespace UnityEngine
         public float duration = 5f;
         public float startLifetime = 5f;
 
-        public bool isPlaying { get; private set; }
-
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { }
+        public void Stop() { }
         public void Clear() { }
         public void Emit(int count) { }
     }

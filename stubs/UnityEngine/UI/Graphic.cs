@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft, MiddleCenter }
 
     public class TextGenerator
     {
@@ -29,17 +29,11 @@ namespace UnityEngine.UI
 
         public RectTransform rectTransform { get { return transform as RectTransform; } }
 
-        public virtual void SetVerticesDirty() { }
-
         // Tweens the rendered alpha only; color keeps its value.
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
-
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         string m_Text = "";
         readonly TextGenerator generator = new TextGenerator();
@@ -64,23 +58,9 @@ namespace UnityEngine.UI
                 return generator;
             }
         }
-
-        // A plain estimate: half the font size a character of the longest line.
-        public float preferredWidth
-        {
-            get
-            {
-                int longest = 0;
-                foreach (string line in m_Text.Split('\n'))
-                {
-                    longest = Mathf.Max(longest, line.Length);
-                }
-                return longest * fontSize * 0.5f;
-            }
-        }
     }
 
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         float m_FillAmount = 1f;
 
@@ -88,7 +68,7 @@ namespace UnityEngine.UI
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
         public Texture texture { get; set; }
         public Rect uvRect = new Rect(0f, 0f, 1f, 1f);

@@ -1,6 +1,4 @@
-// Stand-in for Unity's engine (UnityEngine.UI.ScrollRect, Scrollbar): places its content by the normalized position and raises onValueChanged when the content moves; nothing scrolls by itself.
-using System;
-using UnityEngine.Events;
+// Stand-in for Unity's engine (UnityEngine.UI.ScrollRect, Scrollbar): places its content by the normalized position; nothing scrolls by itself.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -11,18 +9,13 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
-        [Serializable]
-        public class ScrollRectEvent : UnityEvent<Vector2> { }
-
         RectTransform m_Content;
         Scrollbar m_VerticalScrollbar;
-        Vector2 lastPosition;
 
         public bool horizontal = true;
         public bool vertical = true;
         public bool inertia = true;
         public Vector2 velocity;
-        public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 
         // Made on first use as children "Content" and "Scrollbar Vertical", as Unity's menu makes every scroll view.
         public RectTransform content { get { return m_Content ?? (m_Content = UIChild.Make<RectTransform>(this, "Content")); } set { m_Content = value; } }
@@ -62,16 +55,6 @@ namespace UnityEngine.UI
             Vector3 p = c.localPosition;
             p[axis] += view.min[axis] - value * hidden - contentMin;
             c.localPosition = p;
-        }
-
-        // Unity reports a move of the content in its late step.
-        void LateUpdate()
-        {
-            if (m_Content != null && m_Content.anchoredPosition != lastPosition)
-            {
-                lastPosition = m_Content.anchoredPosition;
-                onValueChanged.Invoke(normalizedPosition);
-            }
         }
     }
 }
