@@ -84,7 +84,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Scripts get their serialized fields, as Unity copies them; engine components all their values but their
-        /// event objects (a clone's listeners are its own). References into the original point at the clone's parts.
+        /// event objects (a clone keeps its own). References into the original point at the clone's parts.
         /// </summary>
         static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
         {
