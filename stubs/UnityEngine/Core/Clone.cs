@@ -9,9 +9,7 @@ namespace UnityEngine
 {
     internal static class Cloner
     {
-        static readonly Assembly engine = typeof(Object).Assembly;
-
-        internal static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+        internal static Object Clone(Object original, Transform parent, Vector3? pos, Quaternion? rot)
         {
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
             if (src == null)
@@ -40,7 +38,7 @@ namespace UnityEngine
                 root.transform.position = pos.Value;
                 root.transform.rotation = rot.Value;
             }
-            else if (parent == null || worldStays)
+            else if (parent == null)
             {
                 root.transform.position = src.transform.position;
                 root.transform.rotation = src.transform.rotation;
@@ -86,7 +84,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Scripts get their serialized fields, as Unity copies them; engine components all their values but their
-        /// event objects (a clone's listeners are its own). References into the original point at the clone's parts.
+        /// event objects (a clone keeps its own). References into the original point at the clone's parts.
         /// </summary>
         static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
         {

@@ -31,7 +31,7 @@ namespace UnityEngine
 
         internal static void FillScene()
         {
-            foreach (GameObject go in Frames.objects.Where(g => !g.transform.root.gameObject.keptOnLoad).ToArray())
+            foreach (GameObject go in Frames.objects.ToArray())
             {
                 foreach (Component c in go.components.ToArray())
                 {

@@ -4,10 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class RuntimeAnimatorController : Object
-    {
-    }
-
     public struct AnimatorStateInfo
     {
         internal int hash;
@@ -20,7 +16,6 @@ namespace UnityEngine
         public float speed = 1f;
         // The clouds' clips: the game waits 0.6 s for them (SocialInteractionWindow.GoHome, BattleWindow.VisitOpponent).
         const float ClipLength = 0.6f;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
         static readonly Dictionary<int, string> names = new Dictionary<int, string>();
         AnimatorStateInfo state;
@@ -54,22 +49,20 @@ namespace UnityEngine
             {
                 foreach (MonoBehaviour b in GetComponents<MonoBehaviour>())
                 {
-                    Frames.AddTimer(b, "On" + state + "Callback", ClipLength, -1f);
+                    Frames.AddTimer(b, "On" + state + "Callback", ClipLength);
                 }
             }
         }
-        public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
-
         // A bool that plays a clip named by the host (BoolClipEvents) ends it after ClipLength with the clip's event.
-        public void SetBool(int id, bool value)
+        public void SetBool(string name, bool value)
         {
-            parameters[id] = value;
-            string name, clipEvent;
-            if (names.TryGetValue(id, out name) && BoolClipEvents.TryGetValue((name, value), out clipEvent))
+            parameters[StringToHash(name)] = value;
+            string clipEvent;
+            if (BoolClipEvents.TryGetValue((name, value), out clipEvent))
             {
                 foreach (MonoBehaviour b in GetComponents<MonoBehaviour>())
                 {
-                    Frames.AddTimer(b, clipEvent, ClipLength, -1f);
+                    Frames.AddTimer(b, clipEvent, ClipLength);
                 }
             }
         }
