@@ -204,6 +204,7 @@ public class BattleWindow : WindowScript {
                         // switch.
                         ReturnToHomeScreen();
                         StaticData.isSOSCampaignAttack = false;
+                        StaticData.AttackCampaignSubRegion = null;
                         return;
                     }
 
@@ -261,8 +262,9 @@ public class BattleWindow : WindowScript {
 		//Sets camera over village
 		Village.instance.SetCameraOverVillage();
 		
-		//Shows my village button
+		//Shows my village button, saved as the state the window's close below restores
 		Village.instance.ShowMyCastle();
+		Village.instance.SaveLastState();
 		
 		//Hide all army icons from map
 		BottomButtonsManager.instance.HideUnits();

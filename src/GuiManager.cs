@@ -209,10 +209,11 @@ public class GuiManager : MonoBehaviour {
         if (Village.instance != null) {
             Village.instance.deSelectEverything();
             
-            // If this is a village view window dont save state (the visit window shows the neighbour's village, tactics places units on it)
+            // If this is a village view window dont save state (the visit window shows the neighbour's village, tactics and the camp window place units on it)
             if (window != (int)StaticData.Windows.Inventory 
                 && window != (int)StaticData.Windows.NeighborCastle
                 && window != (int)StaticData.Windows.Tactics
+                && window != (int)StaticData.Windows.CampInteraction
                 && window != (int)StaticData.Windows.Rituals 
                 && window != (int)StaticData.Windows.Buildings
                 && window != (int)StaticData.Windows.Quests
@@ -291,7 +292,7 @@ public class GuiManager : MonoBehaviour {
         if (Village.instance != null) {
             
             // Camera windows always notify the village on close. Other windows do so only when
-            // they are outside the six village-view windows listed in OpenWindow.
+            // they are not among the six below, which OpenWindow lists with the village-view windows.
             if (currentWindow.isCameraWindow) {
                 Village.instance.OnGuiWindowClose();
             }

@@ -213,6 +213,8 @@ public static class StaticData
 			GuildWindowScript.newGuildPrice = parseAsGameResource(v);
 		if (data.TryGetValue("guild_skills_prices", out v))
 			GuildWindowScript.skillsPrices = ((List<object>)v).ConvertAll(o => parseAsGameResource(o)).ToArray();
+		if (data.TryGetValue("good_bonus_price", out v))
+			ChangeBonusWindow.price = Convert.ToInt32(v);
 		if (data.TryGetValue("event_machine", out v))
 		{
 			Dictionary<string, object> d = (Dictionary<string, object>)v;

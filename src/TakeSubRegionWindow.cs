@@ -327,7 +327,11 @@ public class TakeSubRegionWindow : WindowScript {
                 item.ResourceText.GetComponent<RollingNumberEffect>().UpdateNumber(value, 1f);
             }
 
-            scaleInScripts[i].StartScaleIn();
+            // StartScaleIn shows its object, so an item hidden after it was listed (the tutorial's
+            // attack-only window hides the costs) is skipped.
+            if(scaleInScripts[i].gameObject.activeSelf){
+                scaleInScripts[i].StartScaleIn();
+            }
         }
 
     }

@@ -52,6 +52,7 @@ public class BattleJobTests
             string home = run.Run("call BattleWindow.OnXClick", "wait", "show");
             Assert.Contains("window: none\n", home);
             Assert.Contains("HeaderManager/Workers: 320\n", home);
+            Assert.Contains("map: Village/MyCastle/townhall_1(Clone) BuildingOnScreen @", home);
             Assert.Equal(Mode.View, Village.instance.GameMode);
             Assert.Null(run.Last("battle_reports/904/destroy.json"));
         }

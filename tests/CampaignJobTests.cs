@@ -147,6 +147,7 @@ public class CampaignJobTests
             string screen = run.Run("call CampWindow.OnAttackClicked", "wait", "show");
             Assert.Contains("scene: Village", screen);
             Assert.Contains("window: CampInteractionWindow", screen);
+            Assert.Contains("map: Village/Neighbor/barracks_1(Clone) NeighborBuildingOnScreen @", screen);
             Assert.True(run.Saw("campaign/battlefield/2003.json"));
             Assert.Equal(3, StaticData.NeighborBuildings.Count);
 
@@ -163,10 +164,23 @@ public class CampaignJobTests
             Assert.Contains("window: ChangeBonusWindow", run.Run("click 348 540", "wait", "click 1338 540", "wait", "show"));
             Assert.True(run.Saw("campaign/set_good_bonus/2010/0.json"));
 
-            run.Run("call Toggle[2].set_isOn true", "call ChangeBonusWindow.OnBonusChoosed 3", "call ChangeBonusWindow.OnChangeGoodClicked true", "wait");
+            Assert.Contains("buyButton: 20\n", run.Run("call Toggle[2].set_isOn true", "call ChangeBonusWindow.OnBonusChoosed 3", "show ChangeBonusWindow"));
+            run.Run("call ChangeBonusWindow.OnChangeGoodClicked true", "wait");
             Assert.True(run.Saw("campaign/set_good_bonus/2010/3.json"));
             Assert.Equal(3, global::Campaign.instance.Regions[2].SubRegions[4].bonusGoodId);
             Assert.Contains("window: none", run.Run("show"));
+        }
+    }
+
+    [Fact]
+    public void BonusRules_APaidChangeBeyondTheGemsOpensTheStore()
+    {
+        using (GameRun run = GameRun.Start(("api/startup.json", GameRun.Reply("api/startup.json").Replace("\"good_bonus_price\":20", "\"good_bonus_price\":400"))))
+        {
+            run.Run("call FooterManager.OnCampaignClick", "wait", "click 348 540", "wait", "click 1338 540", "wait", "call Toggle[2].set_isOn true", "call ChangeBonusWindow.OnBonusChoosed 3");
+            Assert.Contains("buyButton: 400\n", run.Run("call ChangeBonusWindow.OnChangeGoodClicked true", "wait", "show ChangeBonusWindow"));
+            Assert.True(GuiManager.gui.gemsStoreWindow.gameObject.activeSelf);
+            Assert.False(run.Saw("campaign/set_good_bonus/2010/3.json"));
         }
     }
 
@@ -180,12 +194,18 @@ public class CampaignJobTests
     }
 
     [Fact]
-    public void C7_CampaignTutorialSkipped()
+    public void C7_CampaignTutorialOffersOnlyTheAttackThenIsSkipped()
     {
-        using (GameRun run = GameRun.Start(("api/startup.json", GameRun.Reply("api/startup.json").Replace("\"tutorial_campaign_step\":0", "\"tutorial_campaign_step\":1"))))
+        // The walls taken, the second province not: the tutorial goes on to step 5, the attack-only window.
+        using (GameRun run = GameRun.Start(("api/startup.json", GameRun.Reply("api/startup.json").Replace("\"tutorial_campaign_step\":0", "\"tutorial_campaign_step\":1")),
+            ("campaign.json", GameRun.Reply("campaign.json").Replace("\"campaign_sub_region_id\":2,\"captured\":true", "\"campaign_sub_region_id\":2,\"captured\":false")),
+            ("campaign/check_sub_region_price/2002.json", "{\"premium_price\":0}")))
         {
             run.Run("call FooterManager.OnCampaignClick", "wait");
             Assert.NotNull(TutorialCampaign.instance);
+            string window = run.Run("call TutorialCampaign.OnContinueClick", "wait", "call TutorialCampaign.OnTapAnimationClick", "wait 2", "show TakeSubRegionWindow");
+            Assert.Contains("rewardResourceItems0/ResourceText: 100\n", window);
+            Assert.DoesNotContain("costResourceItems0", window);
 
             string screen = run.Run("call TutorialCampaign.OnSkipClick", "wait", "show");
             Assert.True(run.Saw("tutorial/campaign_skip.json"));
@@ -226,7 +246,13 @@ public class CampaignJobTests
             Assert.Contains("scene: Village", screen);
             Assert.Contains("window: none", screen);
             Assert.Contains("HeaderManager/Wealth: 1,300", screen);
+            Assert.Contains("map: Village/MyCastle/townhall_1(Clone) BuildingOnScreen @", screen);
             Assert.False(StaticData.isSOSCampaignAttack);
+
+            // The kingdom mate's camp is not kept: the campaign opens as usual and the village does not reopen it.
+            Assert.Contains("Region1/RegionCanvasScript/Title: Greenvale", run.Run("call FooterManager.OnCampaignClick", "wait", "show"));
+            Assert.Contains("window: none", run.Run("call GuiManager.SwitchScene Village", "wait", "show"));
+            Assert.False(run.Saw("campaign/battlefield/2020.json"));
         }
     }
 }
