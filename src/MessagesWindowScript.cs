@@ -1136,6 +1136,12 @@ public class MessagesWindowScript : WindowScript {
 			inputField.interactable = false;
 			(inputField.placeholder as Text).text = Translations.Translate("messages_guildchat_rank_restriction");
 		}
+		else //unlock what a partner who ignores us locked
+		{
+			inputField.interactable = true;
+			(inputField.placeholder as Text).text = Translations.Translate("messages_typesomething");
+			inputField.enabled = true;
+		}
 		//reset counters
 		unreadGuildMessagesCount = 0;
 		unreadGuildRequestsCount = 0;
@@ -1405,7 +1411,7 @@ public class MessagesWindowScript : WindowScript {
         }
         else if(scrollManager.isSystemMessage) //system messages
         {
-            ApiService.instance.Call("players/system/messages/delete.json", parameters, DeleteAllMessagesDone, true);
+            ApiService.instance.Call("players/system/messages/delete", parameters, DeleteAllMessagesDone, true);
         }
 	}
 

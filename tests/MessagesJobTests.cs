@@ -40,7 +40,13 @@ public class MessagesJobTests
             Open(run, 0);
             string chat = run.Run("call ConvesationItemScript[1].OnItemClicked", "wait", "show MessagesWindowScript");
             Assert.Contains("inputField/Placeholder: You ignore this player.\n", chat);
-            Assert.False(UnityEngine.Object.FindObjectOfType<MessagesWindowScript>().sendButton.interactable);
+            MessagesWindowScript messages = UnityEngine.Object.FindObjectOfType<MessagesWindowScript>();
+            Assert.False(messages.sendButton.interactable);
+
+            // The kingdom chat opened next is open to a rank that may write.
+            chat = run.Run("call MessagesWindowScript.OnBackClicked", "wait", "call MessagesWindowScript.OnCategoryClicked 1", "wait", "show MessagesWindowScript");
+            Assert.Contains("inputField/Placeholder: Type something...\n", chat);
+            Assert.True(messages.inputField.interactable && messages.inputField.enabled);
         }
     }
 
@@ -88,7 +94,7 @@ public class MessagesJobTests
             Assert.DoesNotContain("Servers rest", left);
 
             run.Run("call MessagesWindowScript.DeleteAllConversations", "call ConfirmDialog.OKClicked", "wait");
-            Assert.Equal("true", run.Last("players/system/messages/delete.json").Variables["delete_all"]);
+            Assert.Equal("true", run.Last("players/system/messages/delete").Variables["delete_all"]);
         }
     }
 
