@@ -3,7 +3,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// An amount with its icon and a message that rise and fade to nothing over timer seconds, ignoring
-/// time scale, after which the object destroys itself.
+/// time scale, after which the object destroys itself. It is placed on the main canvas, as
+/// TextFadeOutScript's text is: the parent given (the header) is off while a window is open.
 /// </summary>
 public class FadeOutImageText : MonoBehaviour
 {
@@ -22,7 +23,7 @@ public class FadeOutImageText : MonoBehaviour
         amountText.CrossFadeAlpha(0f, timer, true);
         iconImage.CrossFadeAlpha(0f, timer, true);
         messageText.CrossFadeAlpha(0f, timer, true);
-        transform.SetParent(parent, false);
+        transform.SetParent(GuiManager.gui.mainCanvas.transform, false);
 
         // A start position of 0 keeps the current world y.
         if (startPosition != 0)

@@ -132,7 +132,7 @@ public class EconomyJobTests
             string packages = run.Run("show BuyResourceWindow");
             Assert.Contains("wealthAmountTexts1: +1,500\n", packages);
             Assert.Contains("wealthPricesTexts1: 25\n", packages);
-            run.Run("call BuyResourceWindow.OnBuyPackage 1", "wait");
+            Assert.Contains("fading: 500 | Wealth added\n", run.Run("call BuyResourceWindow.OnBuyPackage 1", "show"));
             Request fill = run.Last("players/storages/fill.json");
             Assert.Equal(("wealth", "package_1"), (fill.Variables["type"], fill.Variables["package"]));
             Assert.Equal(1700, StaticData.MyCastle.wealth);
