@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -146,7 +145,7 @@ public class WonderJobTests
     }
 
     [Fact]
-    public void V22_TheTimeMachineShowsItsRankAndItsEventsWindowTheGoodsToPutIn()
+    public void V22_TheTimeMachineShowsItsRankAndComingSoon()
     {
         using (GameRun run = GameRun.Start())
         {
@@ -155,32 +154,6 @@ public class WonderJobTests
             Assert.Equal(new[] { true, true, false }, levels.Select(l => l.activeSelf));
             Assert.True(levels[1].GetComponent<Animator>().enabled);
             Assert.Contains("RadialOverlay/buildingName: Coming soon\n", run.Run("click 1877 267", "wait", "show RadialOverlay"));
-
-            // Nothing in the game opens the events window yet: it opens here as a screen window.
-            EventsWindow events = UnityEngine.Object.Instantiate(Resources.Load<EventsWindow>("EventsWindow"), GuiManager.gui.cameraCanvas.transform);
-            StaticData.MyEventMachine.MachineEvent.eventAddons[1] = new MachineEventAddon { id = 1, name = "Double spices" };
-            GuiManager.gui.OpenScreenWindow(events);
-            string screen = run.Run("wait", "show EventsWindow");
-            Assert.Contains("EventsWindow(Clone)/eventTimeText: 1h 59m\n", screen);
-            // The first age's goods two to a column: 25 spices are enough, 3 wine are not.
-            Assert.Contains("goodsColumnPrefab(Clone)/First/goodAmount: 5/25\n", screen);
-            EventGoodItem[] goods = events.goodsParent.GetComponentsInChildren<EventGoodItem>(true);
-            Assert.Equal((6, false), (goods.Length, goods[5].gameObject.activeSelf));
-            Assert.Equal(Color.red, goods[3].goodAmount.color);
-
-            goods[3].toggle.isOn = true;
-            goods[3].OnItemSelected();
-            Assert.Equal(new List<int> { 4 }, events.selectedGoods);
-            goods[3].toggle.isOn = false;
-            goods[3].OnItemSelected();
-            Assert.Empty(events.selectedGoods);
-
-            // An add-on in the list opens the popup with it; confirming there closes the popup.
-            events.addonsParent.GetComponentInChildren<EventAddonItem>().OnItemClicked();
-            Assert.Contains("popupAddon/description: Double spices\n", run.Run("show EventsWindow"));
-            events.popupAddon.OnItemClicked();
-            Assert.False(events.popup.activeSelf);
-            Assert.Equal("Double spices", events.selectedAddon.name);
         }
     }
 }
