@@ -170,6 +170,10 @@ public class EconomyJobTests
             Assert.Contains("/amount: 1\n", run.Run("show InventoryWindowScript"));
             Assert.Contains("inventory/use/2.json", run.Routes(0));
             Assert.Equal((6, 1), (StaticData.Player.discovery_points, StaticData.PlayerInventoryItems[2].amount));
+            // Another category lists only its own items.
+            string healing = run.Run("call InventoryWindowScript.OnBackClicked", "wait", "call InventoryWindowScript.OnCategoryClicked 1", "wait", "show InventoryWindowScript");
+            Assert.Contains("/title: 60 min healing\n", healing);
+            Assert.DoesNotContain("discovery points", healing);
 
             run.Run("call InventoryWindowScript.CloseInventoryWindow", "wait", "call FooterManager.OnShieldClick", "wait");
             Assert.Contains("Canvas/Inventory/shieldButtons2/title: 7 days shield\n", run.Run("show InventoryWindowScript"));
