@@ -85,7 +85,7 @@ namespace Host
                 {
                     values = new object[0];
                 }
-                else if (type != null && type == typeof(UnityEngine.EventSystems.PointerEventData) && arg.Length == 0)
+                else if (type == typeof(UnityEngine.EventSystems.PointerEventData) && arg.Length == 0)
                 {
                     values = new object[] { new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) };
                 }

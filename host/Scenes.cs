@@ -251,10 +251,8 @@ namespace Host
         };
 
         // Panels as Parts: the panel first, then each of its parts under it.
-        static IEnumerable<(Type owner, string field, bool active, Type[] components)> PanelParts()
-        {
-            return Panels.SelectMany(p => p.parts.Select(part => (p.owner, p.panel + "/" + part, true, Ui)).Prepend((p.owner, p.panel, p.active, Ui)));
-        }
+        static readonly (Type owner, string field, bool active, Type[] components)[] PanelParts =
+            Panels.SelectMany(p => p.parts.Select(part => (p.owner, p.panel + "/" + part, true, Ui)).Prepend((p.owner, p.panel, p.active, Ui))).ToArray();
 
         // Objects the scene file has between an owner and its parts (a button holding its label): owner type, path, components.
         static readonly (Type owner, string path, Type[] components)[] Holders =
@@ -602,7 +600,7 @@ namespace Host
                 {
                     Child(c.gameObject, path, components);
                 }
-                foreach ((Type owner, string path, bool active, Type[] components) in PanelParts().Concat(Parts).Where(p => p.owner.IsInstanceOfType(c)))
+                foreach ((Type owner, string path, bool active, Type[] components) in PanelParts.Concat(Parts).Where(p => p.owner.IsInstanceOfType(c)))
                 {
                     FieldInfo f = Field(c, path.Substring(path.LastIndexOf('/') + 1));
                     if (f == null || !(f.FieldType.Assembly == owner.Assembly && present.Contains(f.FieldType)))
@@ -715,7 +713,7 @@ namespace Host
         // A prefab's script gets its PrefabParts ([holder/]field), theirs in turn, then Dress.
         static void AddParts(Component c)
         {
-            foreach ((Type owner, string path, bool active, Type[] components) in PanelParts().Concat(PrefabParts).Where(p => p.owner.IsInstanceOfType(c)))
+            foreach ((Type owner, string path, bool active, Type[] components) in PanelParts.Concat(PrefabParts).Where(p => p.owner.IsInstanceOfType(c)))
             {
                 Array.ForEach(MakePart(c, path, active, components).GetComponents<Component>(), AddParts);
             }
@@ -728,8 +726,9 @@ namespace Host
             GameObject parent = Holder(c.gameObject, path);
             string name = path.Substring(path.LastIndexOf('/') + 1);
             FieldInfo f = Field(c, name);
-            f?.SetValue(c, Make(parent, name, f.FieldType, active, components));
-            return f != null ? parent.transform.Find(name).gameObject : (GameObject)Make(parent, name, typeof(GameObject), active, components);
+            object part = Make(parent, name, f?.FieldType ?? typeof(GameObject), active, components);
+            f?.SetValue(c, part);
+            return part as GameObject ?? ((Component)part).gameObject;
         }
 
         // The holder of a "[holder/]field" path under an object, made where it is missing.

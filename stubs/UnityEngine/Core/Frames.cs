@@ -217,8 +217,13 @@ namespace UnityEngine
             }
             if (!b.awoken)
             {
-                int at = behaviours.FindIndex(x => Order(x) > Order(b));
-                behaviours.Insert(at < 0 ? behaviours.Count : at, b);
+                // The list stays in execution order: a script goes after every one of its order or lower.
+                int order = Order(b), at = behaviours.Count;
+                while (at > 0 && Order(behaviours[at - 1]) > order)
+                {
+                    at--;
+                }
+                behaviours.Insert(at, b);
                 b.RunAwake();
             }
             if (b.enabled && !b.live && !b.destroyed && b.go.activeInHierarchy)
