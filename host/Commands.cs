@@ -53,6 +53,7 @@ namespace Host
                     case "set": return SetField(rest);
                     case "click": return Click(rest);
                     case "drag": return Drag(rest);
+                    case "swipe": return Swipe(rest);
                     case "wait": return Wait(rest);
                     case "show": return Show(rest);
                     case "pause":
@@ -188,6 +189,30 @@ namespace Host
             Input.SetTouch(to, TouchPhase.Ended);
             Step(1);
             Input.ClearTouches();
+            Step(FramesBetweenCommands);
+            return string.Empty;
+        }
+
+        // swipe Type.field dx: a finger drawn dx points across the UI scroller in that field, handed on as Unity's EventSystem
+        // and ScrollRect do: begin drag on the scroller's object, its content moved by the distance, end drag.
+        string Swipe(string rest)
+        {
+            string[] parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length != 2)
+            {
+                throw new ArgumentException("swipe Type.field dx");
+            }
+            (Component target, string member) = Target(parts[0]);
+            ScrollRect scroller = (Members(target.GetType()).OfType<FieldInfo>().FirstOrDefault(f => f.Name == member)?.GetValue(target) as Component)?.GetComponent<ScrollRect>();
+            if (scroller == null)
+            {
+                throw new ArgumentException("no UI scroller " + member + " on " + target.GetType().Name);
+            }
+            UnityEngine.EventSystems.PointerEventData drag = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
+            Array.ForEach(scroller.GetComponents<UnityEngine.EventSystems.IBeginDragHandler>(), h => h.OnBeginDrag(drag));
+            scroller.content.localPosition += new Vector3(float.Parse(parts[1], CultureInfo.InvariantCulture), 0f, 0f);
+            Step(1);
+            Array.ForEach(scroller.GetComponents<UnityEngine.EventSystems.IEndDragHandler>(), h => h.OnEndDrag(drag));
             Step(FramesBetweenCommands);
             return string.Empty;
         }

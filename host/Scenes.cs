@@ -18,6 +18,13 @@ namespace Host
         const int SubRegionsPerRegion = 5;
         // The build window's category buttons (BuildWindowScript.CategoryNameToNumber 0..6; wonders have their own).
         const int BuildCategories = 7;
+        // The game's ages (the technology header and the era strips), and the kingdom banner's forms, symbols and colours
+        // (KingdomBannerManager).
+        const int Eras = 4;
+        const int BannerForms = 7, BannerSymbols = 10, BannerColors = 5;
+        // A snap strip's screen: its width and the spacing between two.
+        const int StripScreenWidth = 200;
+        const float StripSpacing = 20f;
         // The tactics window's unit pads (UnitItem.UnitId): the first age's unit types.
         static readonly int[] TacticsUnits = { 1, 2 };
 
@@ -144,9 +151,9 @@ namespace Host
             (typeof(RadialOverlay), "OverlayCastle", false, Overlay),
             (typeof(Village), "TimeMachine", true, new[] { typeof(TimeMachine) }),
             (typeof(TechnologyWindowScript), "ScrollContent", true, new[] { typeof(RectTransform), typeof(ScrollerOptimization) }),
-            (typeof(TechnologyWindowScript), "btn1/btnText1", true, Ui),
-            (typeof(TechnologyWindowScript), "btn2/btnText2", true, Ui),
-            (typeof(TechnologyWindowScript), "btn3/btnText3", true, Ui),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup/spendPointsHolder/spendPointsButtonsHolder/btn1/btnText1", true, Ui),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup/spendPointsHolder/spendPointsButtonsHolder/btn2/btnText2", true, Ui),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup/spendPointsHolder/spendPointsButtonsHolder/btn3/btnText3", true, Ui),
             (typeof(TechnologyWindowScript), "DiscoveryPopup/btnUnlock", true, Ui),
             (typeof(TechnologyWindowScript), "DiscoveryPopup/btnUnlock/txtUnlockBtn", true, Ui),
             (typeof(TechnologyWindowScript), "DiscoveryPopup/btnGemsUnlock", true, Ui),
@@ -161,13 +168,10 @@ namespace Host
             (typeof(CelebrationScript), "celebrationItem2", true, Ui),
             (typeof(InventoryWindowScript), "mainScroller", true, Ui),
             (typeof(InventoryWindowScript), "mainScroller/scrollerOptimizationScript", true, new[] { typeof(RectTransform), typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter) }),
-            (typeof(BattleWindow), "reportAttackerInfoGroup", true, new[] { typeof(RectTransform), typeof(AnimateAlphaScript) }),
-            (typeof(BattleWindow), "reportDefenderInfoGroup", true, new[] { typeof(RectTransform), typeof(AnimateAlphaScript) }),
-            (typeof(BattleWindow), "reportProgressGroup", true, new[] { typeof(RectTransform), typeof(AnimateAlphaScript) }),
+            (typeof(BattleWindow), "Middle/reportAttackerInfoGroup", true, new[] { typeof(RectTransform), typeof(AnimateAlphaScript) }),
+            (typeof(BattleWindow), "Middle/reportDefenderInfoGroup", true, new[] { typeof(RectTransform), typeof(AnimateAlphaScript) }),
+            (typeof(BattleWindow), "Middle/reportProgressGroup", true, new[] { typeof(RectTransform), typeof(AnimateAlphaScript) }),
             (typeof(BattleWindow), "starNameAlphaTween", true, new[] { typeof(RectTransform), typeof(CanvasGroup) }),
-            (typeof(BattleWindow), "StatusText", true, Ui),
-            (typeof(BattleWindow), "reportHeaderAttackTxt", true, Ui),
-            (typeof(BattleWindow), "reportHeaderDefenderTxt", true, Ui),
             (typeof(GuiManager), "ConfirmDialogWindow", false, Ui),
             (typeof(GuiManager), "ErrorDialogWindow", false, Ui),
             (typeof(GuiManager), "LoadingDialogWindow", false, Ui),
@@ -213,9 +217,29 @@ namespace Host
             (typeof(TakeSubRegionWindow), "attack/attackButton", true, Ui),
             (typeof(OutpostWindow), "sos/sosButton", true, Ui),
             (typeof(QuestsWindow), "dailyQuests", false, Ui),
+            (typeof(QuestsWindow), "dailyQuests/timeLeftDailyQuest", true, Ui),
+            (typeof(QuestsWindow), "dailyQuests/economyDailyRewardText", true, Ui),
+            (typeof(QuestsWindow), "dailyQuests/militaryDailyRewardText", true, Ui),
             (typeof(QuestsWindow), "economyRewardButton", true, new[] { typeof(RectTransform), typeof(Animator), typeof(SectionRewardAnimationEnd) }),
             (typeof(QuestsWindow), "militaryRewardButton", true, new[] { typeof(RectTransform), typeof(Animator), typeof(SectionRewardAnimationEnd) }),
             (typeof(QuestsWindow), "overallRewardButton", true, Ui),
+            (typeof(QuestsWindow), "rewardsPopupScaleScript", false, new[] { typeof(RectTransform), typeof(ScaleOutScript) }),
+            (typeof(QuestsWindow), "rewardsPopupScaleScript/popupTitle", true, Ui),
+            (typeof(QuestsWindow), "rewardsPopupScaleScript/rewardsPopupLayout", true, Ui),
+            (typeof(BuyResourceWindow), "workersParent", true, Ui),
+            (typeof(BuyResourceWindow), "wealthParent", true, Ui),
+            (typeof(RadialOverlay), "InProgressHolder", true, Ui),
+            (typeof(RadialOverlay), "InProgressHolder/txtTimesLeft", true, Ui),
+            (typeof(BottomButtonsManager), "btnFinishNow", true, Ui),
+            (typeof(BottomButtonsManager), "btnFinishNow/txtFinishNowPrice", true, Ui),
+            (typeof(BottomButtonsManager), "btnHealUnit", true, Ui),
+            (typeof(BottomButtonsManager), "btnHealUnit/txtHeallPrice", true, Ui),
+            (typeof(HeaderManager), "topPopulation", true, Ui),
+            (typeof(HeaderManager), "topPopulation/txtPopulation", true, Ui),
+            (typeof(SocialInteractionWindow), "footerTimer/timeHolder/txtTimeLeft", true, Ui),
+            (typeof(SocialInteractionWindow), "shieldImage", true, Ui),
+            (typeof(SocialInteractionWindow), "shieldImage/txtShieldTimer", true, Ui),
+            (typeof(Login), "resetPassParent/resetPassInput", true, Ui),
         };
 
         // Screens and sub-panels that hold a window's parts, so that the parts show and hide with them: owner type,
@@ -231,7 +255,13 @@ namespace Host
                 "createGuildOnlyTick", "makeOfferGuildOnlyGO", "leftResourceAmount", "rightResourceAmount", "leftCreateImage", "rightCreateImage", "txtLeftCreateAmount", "txtRightCreateAmount" }),
             (typeof(TradeWindowScript), "subMenuMyOffers", false, new string[0]),
             (typeof(TechnologyWindowScript), "DiscoveryPopup", false, new[] { "PopupTitle", "UnlockPopupTitle", "UnlockPopupResourcesHolder", "DiscoveryPointsText",
-                "DiscoveryPointsProgress", "spendPointsHolder", "unlockCostHolder", "unlockDoneHolder", "UnlockDoneTextDiscovery", "UnlockDoneTextUnlock", "txtSpendPointsLoading" }),
+                "DiscoveryPointsProgress", "unlockCostHolder", "unlockDoneHolder", "UnlockDoneTextDiscovery", "UnlockDoneTextUnlock" }),
+            (typeof(BattleWindow), "Middle", false, new[] { "StatusText", "txtRibon", "reportHeaderAttackTxt", "reportHeaderDefenderTxt", "AttackerUsername", "DefenderUsername",
+                "AttackerGuildName", "DefenderGuildName", "AttackerProgressText", "DefenderProgressText" }),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup/spendPointsHolder", true, new[] { "resourcesHolder", "spendPointsButtonsHolder", "txtSpendPointsLoading" }),
+            (typeof(BuildWindowScript), "Slider", true, new[] { "SliderGroup" }),
+            (typeof(BuildWindowScript), "WonderScreen", false, new[] { "WonderPointsText", "WonderPremiumPrice", "WonderRewardsScreen" }),
+            (typeof(BuildWindowScript), "UpgradeScreen", false, new[] { "UpgradePointsText", "UpgradeCurrentLevel", "UpgradeBlueprintPrice", "UpgradeGoodsPrice", "UpgradeRewardsScreen" }),
             (typeof(TradeItemRow), "otherPlayerContainer", false, new[] { "iconGuildOnly", "txtPlayerName" }),
             (typeof(PlayerProfileWindow), "otherProfileParent", false, new[] { "playerIgnoredTick", "playerIgnoredText", "playerFriendsTick", "playerFriendsText", "sendMessageButton", "visitButton" }),
             (typeof(OutpostWindow), "SOSParent", false, new[] { "timerSOSParentText" }),
@@ -254,12 +284,26 @@ namespace Host
         static readonly (Type owner, string field, bool active, Type[] components)[] PanelParts =
             Panels.SelectMany(p => p.parts.Select(part => (p.owner, p.panel + "/" + part, true, Ui)).Prepend((p.owner, p.panel, p.active, Ui))).ToArray();
 
+        // The snap strips (a ScrollerSnap on a scroll view whose content it snaps to whole screens): owner type, field, screens.
+        static readonly (Type owner, string field, int screens)[] Strips =
+        {
+            (typeof(ChooseBannerWindowScript), "scrollerSnapForm", BannerForms),
+            (typeof(ChooseBannerWindowScript), "scrollerSnapSybmol", BannerSymbols),
+            (typeof(ChooseBannerWindowScript), "scrollerSnapColor", BannerColors),
+            (typeof(GuildWindowScript), "scrollerSnap", Eras),
+            (typeof(RankingWindow), "scrollerSnap", Eras),
+        };
+
+        // Strips as Parts.
+        static readonly (Type owner, string field, bool active, Type[] components)[] StripParts =
+            Strips.Select(s => (s.owner, s.field, true, new[] { typeof(RectTransform), typeof(ScrollRect) })).ToArray();
+
         // Objects the scene file has between an owner and its parts (a button holding its label): owner type, path, components.
         static readonly (Type owner, string path, Type[] components)[] Holders =
         {
-            (typeof(TechnologyWindowScript), "btn1", new[] { typeof(RectTransform), typeof(Button) }),
-            (typeof(TechnologyWindowScript), "btn2", new[] { typeof(RectTransform), typeof(Button) }),
-            (typeof(TechnologyWindowScript), "btn3", new[] { typeof(RectTransform), typeof(Button) }),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup/spendPointsHolder/spendPointsButtonsHolder/btn1", new[] { typeof(RectTransform), typeof(Button) }),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup/spendPointsHolder/spendPointsButtonsHolder/btn2", new[] { typeof(RectTransform), typeof(Button) }),
+            (typeof(TechnologyWindowScript), "DiscoveryPopup/spendPointsHolder/spendPointsButtonsHolder/btn3", new[] { typeof(RectTransform), typeof(Button) }),
             (typeof(PlayerProfileWindow), "avatarScroll", new[] { typeof(RectTransform), typeof(ScrollRect) }),
         };
 
@@ -286,7 +330,7 @@ namespace Host
             (typeof(Battles), "WindowInstace"),
         };
 
-        // Fields the scene file points at a component on another field's object ("" = the owner's own, ".." = its parent): owner type, field, holder field.
+        // Fields the scene file points at a component on another field's object ("" = the owner's own, ".." = its nearest parent's): owner type, field, holder field.
         static readonly (Type owner, string field, string holder)[] Shared =
         {
             (typeof(MessagesScrollManager), "scroller", ""),
@@ -346,7 +390,7 @@ namespace Host
             (typeof(GuildWindowScript), "editGuildFlagParent", typeof(Image), 3),
         };
 
-        // Array (or list) fields the scene file fills: owner type, field, number of elements (each a child object).
+        // Array (or list) fields the scene file fills: owner type, [holder/]field, number of elements (each a child object).
         static readonly (Type owner, string field, int count)[] Arrays =
         {
             (typeof(HeaderManager), "Ranking", 1),
@@ -354,16 +398,16 @@ namespace Host
             (typeof(RankingWindow), "scaleInScripts", 6),
             (typeof(SocialWindowScript), "scaleInScripts", 3),
             (typeof(BattleReportItemScript), "goodsStolen", 3),
-            (typeof(TechnologyWindowScript), "headerAgeImages", 4),
+            (typeof(TechnologyWindowScript), "headerAgeImages", Eras),
             (typeof(TradeWindowScript), "scaleInScripts", 3),
-            (typeof(BuyResourceWindow), "buyButtonsWorkers", 4),
-            (typeof(BuyResourceWindow), "buyButtonsWealth", 4),
-            (typeof(BuyResourceWindow), "workersAmountTexts", 4),
-            (typeof(BuyResourceWindow), "wealthAmountTexts", 4),
-            (typeof(BuyResourceWindow), "workersPricesTexts", 4),
-            (typeof(BuyResourceWindow), "wealthPricesTexts", 4),
-            (typeof(BuyResourceWindow), "workersDescriptions", 4),
-            (typeof(BuyResourceWindow), "wealthDescriptions", 4),
+            (typeof(BuyResourceWindow), "workersParent/buyButtonsWorkers", 4),
+            (typeof(BuyResourceWindow), "wealthParent/buyButtonsWealth", 4),
+            (typeof(BuyResourceWindow), "workersParent/workersAmountTexts", 4),
+            (typeof(BuyResourceWindow), "wealthParent/wealthAmountTexts", 4),
+            (typeof(BuyResourceWindow), "workersParent/workersPricesTexts", 4),
+            (typeof(BuyResourceWindow), "wealthParent/wealthPricesTexts", 4),
+            (typeof(BuyResourceWindow), "workersParent/workersDescriptions", 4),
+            (typeof(BuyResourceWindow), "wealthParent/wealthDescriptions", 4),
             (typeof(MissingResourcesWindow), "resourceItems", 5),
             (typeof(GemsStore), "scaleItems", 7),
             (typeof(InventoryWindowScript), "prefabTypes", 4),
@@ -384,24 +428,24 @@ namespace Host
             (typeof(HeaderManager), "HealingPoints", 1),
             (typeof(HeaderManager), "WealthProgress", 1),
             (typeof(HeaderManager), "WorkersProgress", 1),
-            (typeof(RadialOverlay), "progressResources", 2),
+            (typeof(RadialOverlay), "InProgressHolder/progressResources", 2),
             (typeof(BuildWindowScript), "scaleInScripts", BuildCategories),
             (typeof(BuildWindowScript), "categoriesGlows", BuildCategories),
             (typeof(BuildWindowScript), "CategoriesImages", BuildCategories),
             (typeof(BuildWindowScript), "CategoriesTextImages", BuildCategories),
             (typeof(BuildWindowScript), "Ribons", BuildCategories),
             (typeof(UnitInfoWindow), "TypeIcons", 4),
-            (typeof(BuildWindowScript), "WonderScreenPicture", 9),
-            (typeof(BuildWindowScript), "UpdateScreenPicture", 9),
-            (typeof(BuildWindowScript), "WonderScreenResources", 3),
-            (typeof(BuildWindowScript), "UpdateScreenResources", 3),
+            (typeof(BuildWindowScript), "WonderScreen/WonderScreenPicture", 9),
+            (typeof(BuildWindowScript), "UpgradeScreen/UpdateScreenPicture", 9),
+            (typeof(BuildWindowScript), "WonderScreen/WonderScreenResources", 3),
+            (typeof(BuildWindowScript), "UpgradeScreen/UpdateScreenResources", 3),
             (typeof(BuildingsSounds), "MillitaryBuildings", 1),
             (typeof(WindowsSounds), "KingdomEvents", 1),
             (typeof(CampaignSounds), "TravelInProgressPopupAmbient", 1),
             (typeof(BattleWindow), "stars", 5),
-            (typeof(BattleWindow), "resItems", 4),
-            (typeof(BattleWindow), "resItemsText", 4),
-            (typeof(BattleWindow), "resItemsScale", 4),
+            (typeof(BattleWindow), "Middle/resItems", 4),
+            (typeof(BattleWindow), "Middle/resItemsText", 4),
+            (typeof(BattleWindow), "Middle/resItemsScale", 4),
             (typeof(Clubman), "UnitAnimator", 3),
             (typeof(Clubman), "UnitProjectiles", 3),
             (typeof(Hunter), "UnitAnimator", 2),
@@ -424,7 +468,7 @@ namespace Host
             (typeof(QuestsWindow), "CategoriesPulse", 6),
             (typeof(QuestsWindow), "NewQuestMaterials", 6),
             (typeof(QuestsWindow), "Requirements", 3),
-            (typeof(QuestsWindow), "dailyQuestsItems", 8),
+            (typeof(QuestsWindow), "dailyQuests/dailyQuestsItems", 8),
             (typeof(SkillsWindowScript), "skillsItemsParents", 3),
             (typeof(SkillsWindowScript), "skillsInfoParents", 3),
             (typeof(SkillsWindowScript), "maxLevelNotReachedParents", 3),
@@ -494,8 +538,9 @@ namespace Host
             (typeof(TutorialCampaign), "Leonadro/LeonardoContinuePulse", true, Ui),
             (typeof(TutorialCampaign), "Baloon", true, new[] { typeof(RectTransform), typeof(Image) }),
             (typeof(TutorialCampaign), "Baloon/txtBaloon", true, Ui),
-            (typeof(GuildWindowScript), "guildsScrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
-            (typeof(GuildWindowScript), "membersScrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
+            (typeof(GuildWindowScript), "searchKingdoms/guildsScrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
+            (typeof(GuildWindowScript), "membersScreen", false, Ui),
+            (typeof(GuildWindowScript), "membersScreen/membersScrollManager", true, new[] { typeof(RectTransform), typeof(ScrollRect), typeof(EnhancedUI.CustomEnhancedScroller.CustomEnhancedScroller) }),
         };
 
         // Missing prefabs (path) that carry a script of their own (the Prefabs table's fields find it there).
@@ -596,11 +641,7 @@ namespace Host
             for (int i = 0; i < made.Count; i++)
             {
                 Component c = made[i];
-                foreach ((Type owner, string path, Type[] components) in Holders.Where(h => h.owner.IsInstanceOfType(c)))
-                {
-                    Child(c.gameObject, path, components);
-                }
-                foreach ((Type owner, string path, bool active, Type[] components) in PanelParts.Concat(Parts).Where(p => p.owner.IsInstanceOfType(c)))
+                foreach ((Type owner, string path, bool active, Type[] components) in PanelParts.Concat(StripParts).Concat(Parts).Where(p => p.owner.IsInstanceOfType(c)))
                 {
                     FieldInfo f = Field(c, path.Substring(path.LastIndexOf('/') + 1));
                     if (f == null || !(f.FieldType.Assembly == owner.Assembly && present.Contains(f.FieldType)))
@@ -669,7 +710,7 @@ namespace Host
             }
         }
 
-        // What the tables give a component once the objects are made: its prefabs with their scripts, arrays, children, shared parts.
+        // What the tables give a component once the objects are made: its prefabs with their scripts, arrays, children, strips, shared parts.
         static void Dress(Component c)
         {
             foreach ((Type owner, string field) in Prefabs.Where(p => p.owner.IsInstanceOfType(c)))
@@ -678,17 +719,26 @@ namespace Host
             }
             FillArrays(c);
             FillChildren(c);
+            foreach ((Type owner, string field, int screens) in Strips.Where(s => s.owner.IsInstanceOfType(c)))
+            {
+                ScrollerSnap strip = (ScrollerSnap)Field(c, field).GetValue(c);
+                (strip.Screens, strip.ScreenWidth, strip.GridSpacing) = (screens, StripScreenWidth, StripSpacing);
+                strip.MainScrollRect = strip.GetComponent<ScrollRect>().content.gameObject;
+            }
             foreach ((Type owner, string field, string holder) in Shared.Where(h => h.owner.IsInstanceOfType(c)))
             {
-                GameObject go = holder == "" ? c.gameObject : holder == ".." ? c.transform.parent.gameObject : ((Component)Field(c, holder).GetValue(c)).gameObject;
-                Field(c, field).SetValue(c, go.GetComponent(Field(c, field).FieldType));
+                Type type = Field(c, field).FieldType;
+                Field(c, field).SetValue(c, holder == ".." ? c.transform.parent.gameObject.GetComponentsInParent<Component>().First(type.IsInstanceOfType)
+                    : (holder == "" ? c.gameObject : ((Component)Field(c, holder).GetValue(c)).gameObject).GetComponent(type));
             }
         }
 
         static void FillArrays(Component c)
         {
-            foreach ((Type owner, string field, int count) in Arrays.Where(a => a.owner.IsInstanceOfType(c)))
+            foreach ((Type owner, string path, int count) in Arrays.Where(a => a.owner.IsInstanceOfType(c)))
             {
+                string field = path.Substring(path.LastIndexOf('/') + 1);
+                GameObject parent = Holder(c, path);
                 (Type, string, bool active, Type[] components) carries = ArrayCarries.FirstOrDefault(a => a.owner.IsInstanceOfType(c) && a.field == field);
                 Type type = Field(c, field).FieldType;
                 Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
@@ -699,7 +749,7 @@ namespace Host
                     Type[] holder = ArrayHolders.FirstOrDefault(a => a.owner.IsInstanceOfType(c) && a.field == field).components;
                     // An asset element (a Material) is a blank asset, not a scene object.
                     object item = !typeof(Component).IsAssignableFrom(element) && element != typeof(GameObject) ? Resources.Load(owner.Name + "/" + name, element)
-                        : Make(holder == null ? c.gameObject : Child(c.gameObject, name + "Holder", holder), name, element, carries.components == null || carries.active, carries.components ?? Type.EmptyTypes);
+                        : Make(holder == null ? parent : Child(parent, name + "Holder", holder), name, element, carries.components == null || carries.active, carries.components ?? Type.EmptyTypes);
                     for (int k = 0; k < ArrayChildren.FirstOrDefault(a => a.owner.IsInstanceOfType(c) && a.field == field).children; k++)
                     {
                         Child(((Component)item).gameObject, field + i + "_" + k, Ui);
@@ -713,7 +763,7 @@ namespace Host
         // A prefab's script gets its PrefabParts ([holder/]field), theirs in turn, then Dress.
         static void AddParts(Component c)
         {
-            foreach ((Type owner, string path, bool active, Type[] components) in PanelParts.Concat(PrefabParts).Where(p => p.owner.IsInstanceOfType(c)))
+            foreach ((Type owner, string path, bool active, Type[] components) in PanelParts.Concat(StripParts).Concat(PrefabParts).Where(p => p.owner.IsInstanceOfType(c)))
             {
                 Array.ForEach(MakePart(c, path, active, components).GetComponents<Component>(), AddParts);
             }
@@ -723,7 +773,7 @@ namespace Host
         // The object for a "[holder/]field" path under a component, set in that field (a name that is no field is a plain child).
         static GameObject MakePart(Component c, string path, bool active, Type[] components)
         {
-            GameObject parent = Holder(c.gameObject, path);
+            GameObject parent = Holder(c, path);
             string name = path.Substring(path.LastIndexOf('/') + 1);
             FieldInfo f = Field(c, name);
             object part = Make(parent, name, f?.FieldType ?? typeof(GameObject), active, components);
@@ -731,12 +781,16 @@ namespace Host
             return part as GameObject ?? ((Component)part).gameObject;
         }
 
-        // The holder of a "[holder/]field" path under an object, made where it is missing.
-        static GameObject Holder(GameObject parent, string path)
+        // The holder of a "[holder/]field" path under a component's object, made where it is missing (with what Holders gives it).
+        static GameObject Holder(Component c, string path)
         {
-            foreach (string holder in path.Split('/').SkipLast(1))
+            GameObject parent = c.gameObject;
+            string[] holders = path.Split('/').SkipLast(1).ToArray();
+            for (int i = 0; i < holders.Length; i++)
             {
-                parent = parent.transform.Find(holder)?.gameObject ?? Child(parent, holder, Ui);
+                string at = string.Join("/", holders.Take(i + 1));
+                parent = parent.transform.Find(holders[i])?.gameObject
+                    ?? Child(parent, holders[i], Holders.FirstOrDefault(h => h.owner.IsInstanceOfType(c) && h.path == at).components ?? Ui);
             }
             return parent;
         }
@@ -830,8 +884,11 @@ namespace Host
         static SocialItemScript SocialEntry(GameObject column, string name)
         {
             SocialItemScript entry = (SocialItemScript)Make(column, name, typeof(SocialItemScript), true, Ui);
-            entry.actionCooldownProgress = (Image)Make(Child(entry.gameObject, "actionCooldown", Ui), "actionCooldownProgress", typeof(Image), true, Ui);
-            entry.attackCooldownProgress = (Image)Make(Child(entry.gameObject, "attackCooldown", Ui), "attackCooldownProgress", typeof(Image), true, Ui);
+            GameObject action = Child(entry.gameObject, "actionCooldown", Ui), attack = Child(entry.gameObject, "attackCooldown", Ui);
+            entry.actionCooldownProgress = (Image)Make(action, "actionCooldownProgress", typeof(Image), true, Ui);
+            entry.txtCooldownLabel = (Text)Make(action, "txtCooldownLabel", typeof(Text), true, Ui);
+            entry.attackCooldownProgress = (Image)Make(attack, "attackCooldownProgress", typeof(Image), true, Ui);
+            entry.txtAttackCooldown = (Text)Make(attack, "txtAttackCooldown", typeof(Text), true, Ui);
             return entry;
         }
 

@@ -42,10 +42,12 @@ public class KingdomJobTests
             Assert.Contains("createGuildPriceWealthText: 1,000/1,200", screen);
             Assert.Contains("createGuildPriceWorkersText: 200/300", screen);
 
+            // The colour strip is swiped two screens on from colour 4 of 5: it stops at the last.
             run.Run("set GuildWindowScript.inputFieldCreateGuildName Silver Foxes", "set GuildWindowScript.inputFieldCreateGuildDescription New kingdom.",
-                "call GuildWindowScript.OnCreateGuildClicked false", "wait");
+                "call GuildWindowScript.ShowBannerWindow", "wait 1", "swipe ChooseBannerWindowScript.scrollerSnapColor -440", "wait 1",
+                "call ChooseBannerWindowScript.OnConfirmClicked", "call GuildWindowScript.OnCreateGuildClicked false", "wait");
             Request create = run.Server.Requests.Single(r => r.Route == "guilds/create.json");
-            Assert.Equal(("Silver Foxes", "True"), (create.Variables["name"], create.Variables["accept_new_members"]));
+            Assert.Equal(("Silver Foxes", "True", "5"), (create.Variables["name"], create.Variables["accept_new_members"], create.Variables["flag_color"]));
             Assert.Contains("myGuildScreenNameText: Silver Foxes", run.Run("show GuildWindowScript"));
             Assert.Equal((24, 200), (StaticData.MyGuild.id, StaticData.MyCastle.wealth));
         }
@@ -77,9 +79,10 @@ public class KingdomJobTests
             Assert.DoesNotContain(run.Server.Requests, r => r.Route == "guilds/edit_guild.json");
 
             run.Run("call ErrorDialog.OKClicked", "set GuildWindowScript.editNameInputField Iron Wolves Reborn", "call GuildWindowScript.OnEditGuildNameValueChange x",
-                "call GuildWindowScript.ShowBannerWindow", "call ChooseBannerWindowScript.OnConfirmClicked", "call GuildWindowScript.OnSaveKingdomChanges", "wait 0.5");
+                "call GuildWindowScript.ShowBannerWindow", "wait 1", "swipe ChooseBannerWindowScript.scrollerSnapForm -220", "wait 1",
+                "call ChooseBannerWindowScript.OnConfirmClicked", "call GuildWindowScript.OnSaveKingdomChanges", "wait 0.5");
             Request edit = run.Server.Requests.Single(r => r.Route == "guilds/edit_guild.json");
-            Assert.Equal(("Iron Wolves Reborn", "2", "3", "4"), (edit.Variables["name"], edit.Variables["flag_form"], edit.Variables["flag_symbol"], edit.Variables["flag_color"]));
+            Assert.Equal(("Iron Wolves Reborn", "3", "3", "4"), (edit.Variables["name"], edit.Variables["flag_form"], edit.Variables["flag_symbol"], edit.Variables["flag_color"]));
             Assert.Contains("fading: Kingdom updated.", run.Run("show"));
             Assert.Equal("Iron Wolves Reborn", StaticData.MyGuild.name);
         }

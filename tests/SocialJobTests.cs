@@ -11,8 +11,8 @@ public class SocialJobTests
         {
             string list = run.Run("call HeaderManager.OnSocialClick", "wait", "call SocialWindowScript.OnCategoryClicked 0", "wait", "show SocialWindowScript");
             Assert.Contains("Social column 0/First/playerNamelbl: Berta", list);
-            Assert.Contains("Social column 0/Second/txtCooldownLabel: 59m", list);
-            Assert.Contains("Social column 1/First/txtAttackCooldown: 59m", list);
+            Assert.Contains("Social column 0/Second/actionCooldown/txtCooldownLabel: 59m", list);
+            Assert.Contains("Social column 1/First/attackCooldown/txtAttackCooldown: 59m", list);
 
             string visit = run.Run("call SocialItemScript.OnItemClicked", "wait", "show");
             Assert.Contains("window: SocialInteractionWindow", visit);
@@ -28,7 +28,10 @@ public class SocialJobTests
             string last = run.Run("call SocialInteractionWindow.OnNextPrevPlayerClick -1", "wait", "show SocialInteractionWindow");
             Assert.Contains("txtPlayerName: Dagna", last);
             Assert.Contains("txtShieldTimer: 59m", last);
-            Assert.Contains("txtPlayerName: Berta", run.Run("call SocialInteractionWindow.OnNextPrevPlayerClick 1", "wait", "show SocialInteractionWindow"));
+            // Berta has no shield: the shield's timer is hidden with it.
+            string next = run.Run("call SocialInteractionWindow.OnNextPrevPlayerClick 1", "wait", "show SocialInteractionWindow");
+            Assert.Contains("txtPlayerName: Berta", next);
+            Assert.DoesNotContain("txtShieldTimer", next);
             Assert.Equal(new[] { "players/102/visit.json", "players/104/visit.json", "players/102/visit.json" }, run.Server.Requests.Where(r => r.Route.EndsWith("visit.json")).Select(r => r.Route));
 
             Assert.Contains("window: none", run.Run("call SocialInteractionWindow.OnHomeClick", "wait", "show"));

@@ -16,19 +16,19 @@ public class WonderJobTests
             Assert.DoesNotContain("Sun Temple", screen);
 
             screen = run.Run("call WonderElement.OnWonderClick", "wait", "show BuildWindowScript");
-            Assert.Contains("Canvas/Buildings/UpgradePointsText: 18/20\n", screen);
+            Assert.Contains("Canvas/Buildings/UpgradeScreen/UpgradePointsText: 18/20\n", screen);
             Assert.Contains("UpdateScreenResources0/ResourceText: Required <color=red>30/25</color>\n", screen);
 
             screen = run.Run("call BuildWindowScript.OnSpendPointClick", "wait", "show BuildWindowScript");
             Assert.Equal(("11", "1"), (run.Sent("wonders/1001/donate.json")["castle_id"], run.Sent("wonders/1001/donate.json")["points"]));
-            Assert.Contains("Canvas/Buildings/UpgradePointsText: 19/20\n", screen);
+            Assert.Contains("Canvas/Buildings/UpgradeScreen/UpgradePointsText: 19/20\n", screen);
             Assert.Equal(2, StaticData.Player.discovery_points);
 
             // The blueprints are all there (no premium price): the upgrade goes straight to the server.
             screen = run.Run("call BuildWindowScript.OnUpgradeWithBlueprintsClick", "wait", "show BuildWindowScript");
             Assert.Equal(("true", "0"), (run.Sent("wonders/1001/upgrade.json")["blueprints"], run.Sent("wonders/1001/upgrade.json")["premium"]));
-            Assert.Contains("Canvas/Buildings/UpgradeCurrentLevel: Level 2\n", screen);
-            Assert.Contains("Canvas/Buildings/UpgradePointsText: 0/40\n", screen);
+            Assert.Contains("Canvas/Buildings/UpgradeScreen/UpgradeCurrentLevel: Level 2\n", screen);
+            Assert.Contains("Canvas/Buildings/UpgradeScreen/UpgradePointsText: 0/40\n", screen);
             Assert.Contains("wonderCelebrationScreen/subtitleText: Wonder upgraded\n", screen);
             Assert.Equal(2, StaticData.Wonders[1001].level);
         }
