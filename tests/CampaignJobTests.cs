@@ -172,7 +172,7 @@ public class CampaignJobTests
             Assert.True(run.Saw("campaign/set_good_bonus/2010/0.json"));
 
             Assert.Contains("buyButton: 20\n", run.Run("call Toggle[2].set_isOn true", "call ChangeBonusWindow.OnBonusChoosed 3", "show ChangeBonusWindow"));
-            run.Run("call ChangeBonusWindow.OnChangeGoodClicked true", "wait");
+            Assert.Contains("HeaderManager/Gems: 230\n", run.Run("call ChangeBonusWindow.OnChangeGoodClicked true", "wait", "show HeaderManager"));
             Assert.True(run.Saw("campaign/set_good_bonus/2010/3.json"));
             Assert.Equal(3, global::Campaign.instance.Regions[2].SubRegions[4].bonusGoodId);
             Assert.Contains("window: none", run.Run("show"));

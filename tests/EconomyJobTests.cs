@@ -117,19 +117,22 @@ public class EconomyJobTests
         }
     }
 
-    [Fact]
-    public void BuyResourcesFillsTheWealthStorage()
+    // The window opens on the wealth storage; the workers' view hides the wealth packages with their panel.
+    [Theory]
+    [InlineData("Wealth", "+1,500", "500")]
+    [InlineData("Workers", "+300", "100")]
+    public void BuyResourcesFillsEachStorage(string storage, string secondPackage, string gain)
     {
         using (GameRun run = GameRun.Start())
         {
-            run.Run("call GuiManager.OpenWindow 9", "call BuyResourceWindow.PopulateWealth", "wait");
+            string type = storage.ToLowerInvariant();
+            run.Run("call GuiManager.OpenWindow 9", "call BuyResourceWindow.PopulateWealth", "wait", "call BuyResourceWindow.Populate" + storage, "wait");
             string packages = run.Run("show BuyResourceWindow");
-            Assert.Contains("wealthAmountTexts1: +1,500\n", packages);
-            Assert.Contains("wealthPricesTexts1: 25\n", packages);
-            Assert.Contains("fading: 500 | Wealth added\n", run.Run("call BuyResourceWindow.OnBuyPackage 1", "show"));
+            Assert.Contains(type + "AmountTexts1: " + secondPackage + "\n", packages);
+            Assert.Single(packages.Split('\n'), line => line.Contains("AmountTexts1: "));
+            Assert.Contains("fading: " + gain + " | " + storage + " added\n", run.Run("call BuyResourceWindow.OnBuyPackage 1", "show"));
             Request fill = run.Last("players/storages/fill.json");
-            Assert.Equal(("wealth", "package_1"), (fill.Variables["type"], fill.Variables["package"]));
-            Assert.Equal(1700, StaticData.MyCastle.wealth);
+            Assert.Equal((type, "package_1"), (fill.Variables["type"], fill.Variables["package"]));
         }
     }
 

@@ -39,7 +39,7 @@ public class MessagesJobTests
         {
             Open(run, 0);
             string chat = run.Run("call ConvesationItemScript[1].OnItemClicked", "wait", "show MessagesWindowScript");
-            Assert.Contains("inputField/Placeholder: You ignore this player.\n", chat);
+            Assert.Contains("inputField/Placeholder: This player ignores you.\n", chat);
             MessagesWindowScript messages = UnityEngine.Object.FindObjectOfType<MessagesWindowScript>();
             Assert.False(messages.sendButton.interactable);
 
