@@ -728,7 +728,7 @@ namespace Host
             foreach ((Type owner, string field, string holder) in Shared.Where(h => h.owner.IsInstanceOfType(c)))
             {
                 Type type = Field(c, field).FieldType;
-                Field(c, field).SetValue(c, holder == ".." ? c.transform.parent.gameObject.GetComponentsInParent<Component>().First(type.IsInstanceOfType)
+                Field(c, field).SetValue(c, holder == ".." ? c.transform.parent.gameObject.GetComponentsInParent<Component>().FirstOrDefault(type.IsInstanceOfType)
                     : (holder == "" ? c.gameObject : ((Component)Field(c, holder).GetValue(c)).gameObject).GetComponent(type));
             }
         }
