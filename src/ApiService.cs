@@ -106,16 +106,19 @@ public class ApiService : MonoBehaviour
 
     private void OnQueRequestDone(string response)
     {
-        // The head is removed only after its callback returns; if the callback throws, the same
-        // request is sent again by ProcessQue.
+        // The head is removed after its callback returns, even when the callback throws.
         try
         {
             QueRequests[0].callback(response);
-            QueRequests.RemoveAt(0);
         }
         catch(Exception e)
         {
             Debug.Log(e.Message);
+        }
+
+        if (QueRequests.Count > 0)
+        {
+            QueRequests.RemoveAt(0);
         }
 
         ProcessQue();
@@ -210,8 +213,8 @@ public class ApiService : MonoBehaviour
         {
             if (!string.IsNullOrEmpty(var_arg.Key) && !string.IsNullOrEmpty(var_arg.Value))
             {
-                // Keys and values are appended unescaped; empty keys or values are dropped.
-                GetParams += var_arg.Key + "=" + var_arg.Value + "&";
+                // Keys and values are URL-escaped; empty keys or values are dropped.
+                GetParams += WWW.EscapeURL(var_arg.Key) + "=" + WWW.EscapeURL(var_arg.Value) + "&";
             }
         }
 
@@ -244,6 +247,8 @@ public class ApiService : MonoBehaviour
 
     void ShowConnectionLost()
     {
+        QueRequests.Clear();
+
         string msg = Translations.Translate("global_connection_lost");
 
         // Translate appears to return the key itself when missing, so fall back to English text.

@@ -520,9 +520,7 @@ public class GuildWindowScript : WindowScript
 				GuiManager.gui.ShowErrorDialogWindow (Translations.Translate ("rankingwindow_search_min_char"), null, "error_ok");
 				return;
 			}
-			// The search key is escaped here. The empty string is still sent, which asks for an
-			// unfiltered list.
-			searchKey = WWW.EscapeURL (searchKey, System.Text.Encoding.UTF8);
+			// The empty string is still sent, which asks for an unfiltered list.
 			Dictionary<string, string> apiData = new Dictionary<string, string> ();
 			apiData.Add ("search", searchKey);
 

@@ -948,7 +948,6 @@ public class RankingWindow : WindowScript
             else
             {
                 ResetScroller();
-                text = WWW.EscapeURL(text, Encoding.UTF8);
                 Dictionary<string, string> parameters = new Dictionary<string, string>();
                 parameters.Add("local", isLocal.ToString().ToLower());
                 parameters.Add("username", text);
@@ -1001,7 +1000,6 @@ public class RankingWindow : WindowScript
                 else
                 {
                     ResetScroller();
-                    text = WWW.EscapeURL(text, Encoding.UTF8);
                     RequestGuilds(text);
                 }
             }

@@ -83,6 +83,20 @@ public class VillageJobTests
     }
 
     [Fact]
+    public void V3_MoveIsSentAfterAQueuedMoveLostTheConnection()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            run.Server.Stop();
+            run.Run("click " + At(Building(1004)), "call BottomButtonsManager.OnMoveBtnClick", "drag " + At(Building(1004)) + " " + At(8, 5), "wait");
+            run.Server.Start(run.Server.Port);
+            run.Run("call ErrorDialog.OKClicked", "wait");
+            run.Run("click " + At(Building(1004)), "call BottomButtonsManager.OnMoveBtnClick", "drag " + At(Building(1004)) + " " + At(8, 6), "wait");
+            Assert.Contains(run.Server.Requests, r => r.Route == "buildings/move/1004.json" && r.Variables["y"] == "6");
+        }
+    }
+
+    [Fact]
     public void V4_SellABuilding()
     {
         using (GameRun run = GameRun.Start())
