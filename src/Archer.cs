@@ -66,7 +66,8 @@ public class Archer : UnitsCommon {
 			return;
 		}
 		// Opposite sides give 180 and neighbouring sides give plus or minus 90. If no case
-		// matches, RotateDegrees stays 0 and the plate is not turned.
+		// matches, only the rest of a running turn is kept.
+		float	remainingDegrees = RotateTheUnits ? RotateDegrees - RotateCurrentDegrees : 0;
 		RotateDegrees = 0;
 		switch (Side)
         {
@@ -103,6 +104,8 @@ public class Archer : UnitsCommon {
 			}
 			break;
 		}
+		RotateDegrees 		+= remainingDegrees;
+		RotateCurrentDegrees = 0;
 		if (RotateDegrees != 0)
 		{
 			if (withAnimation)
@@ -158,7 +161,7 @@ public class Archer : UnitsCommon {
 		// TotalUnits.
 		int		unitId = Random.Range (DeadUnits, TotalUnits);
 		
-		if (UnitAnimator [unitId] != null)
+		if (unitId < TotalUnits && UnitAnimator [unitId] != null)
 		{
 			return (UnitAnimator [unitId].gameObject);
 		}
@@ -372,6 +375,10 @@ public class Archer : UnitsCommon {
 	IEnumerator UpdateProjectile (int UnitId)
 	{
 		GameObject	target 			= CurrentTarget.GiveMeTarget ();
+		if (target == null)
+		{
+			yield break;
+		}
 		Vector3		targetPosition 	= target.transform.position;
 		BuildingInBattle buildingInfo 	= target.GetComponent<BuildingInBattle> ();
 		
