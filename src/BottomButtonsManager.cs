@@ -175,8 +175,8 @@ public class BottomButtonsManager : MonoBehaviour
 		HorizontalGroup.padding.top = 40;
 		HorizontalGroup.padding.bottom = 10;
 		btnHealUnit.SetActive(false);
-		btnInfoUnit.SetActive (true);
-		btnReacllUnit.SetActive(true);
+		btnInfoUnit.SetActive (false);
+		btnReacllUnit.SetActive(false);
 
 	}
 
