@@ -188,7 +188,7 @@ public class CameraScript : MonoBehaviour
         cameraDestinationCoordinates = destination;
         cameraZoom = Mathf.Clamp(targetZoom, maxZoom, minZoom);
 
-        cameraMiddlePoint = middlePoint;
+        cameraMiddlePoint = new Vector3(middlePoint.x, middlePoint.y, -10f);
         this.middleZoom = Mathf.Clamp(middleZoom, maxZoom, minZoom);
 
         isCameraMoving = true;
@@ -209,7 +209,7 @@ public class CameraScript : MonoBehaviour
         cameraDestinationCoordinates = destination;
         cameraZoom = Mathf.Clamp(targetZoom, maxZoom, minZoom);
 
-        cameraMiddlePoint = middlePoint;
+        cameraMiddlePoint = new Vector3(middlePoint.x, middlePoint.y, -10f);
         middleZoom = attachedCamera.orthographicSize;
 
         isCameraMoving = true;
@@ -272,7 +272,7 @@ public class CameraScript : MonoBehaviour
         cameraDestinationCoordinates = destination;
         cameraZoom = attachedCamera.orthographicSize;
 
-        cameraMiddlePoint = middlePoint;
+        cameraMiddlePoint = new Vector3(middlePoint.x, middlePoint.y, -10f);
         middleZoom = attachedCamera.orthographicSize;
 
         isCameraMoving = true;
@@ -479,17 +479,19 @@ public class CameraScript : MonoBehaviour
                     attachedCamera.transform.position = cameraDestinationCoordinates;
                     SetCameraHeight(cameraZoom);
 
-                    // The callbacks are cleared after they run, so each registered action fires
+                    // The callbacks are cleared as they run, so each registered action fires
                     // only for one move.
                     if (endCameraMovementAction != null)
                     {
-                        endCameraMovementAction();
+                        System.Action movementAction = endCameraMovementAction;
                         endCameraMovementAction = null;
+                        movementAction();
                     }
                     if (endCameraZoomingAction != null)
                     {
-                        endCameraZoomingAction();
+                        System.Action zoomingAction = endCameraZoomingAction;
                         endCameraZoomingAction = null;
+                        zoomingAction();
                     }
                 }
             }
