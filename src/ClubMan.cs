@@ -85,6 +85,7 @@ public class Clubman : UnitsCommon
 
 	public override GameObject GiveMeTarget(){
 		// Picks only from soldiers not yet dead, since the dead occupy indices below DeadUnits.
+		if(DeadUnits >= TotalUnits) return null;
 		int rnd = Random.Range(DeadUnits, TotalUnits);
 		return UnitAnimator[rnd] != null ? UnitAnimator[rnd].gameObject : null;
 	}
@@ -244,7 +245,7 @@ public class Clubman : UnitsCommon
 
 		yield return new WaitForSeconds(0.2f / UnitAnimator[UnitId].speed);
 
-		if(UnitAnimator[UnitId] != null){
+		if(UnitAnimator[UnitId] != null && target != null){
 			UnitProjectiles[projectileId].SetActive(true);
 
 			Vector3 projStart = UnitAnimator[UnitId].transform.position;
