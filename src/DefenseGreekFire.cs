@@ -83,6 +83,7 @@ public class DefenseGreekFire : UnitsCommon
 	
 	IEnumerator UpdateProjectile(){
 		GameObject target = CurrentTarget.GiveMeTarget();
+		if(target == null) yield break;
 		Vector3 targetPosition = target.transform.position;
 		BuildingInBattle buildingInfo = target.GetComponent<BuildingInBattle>();
 		if(buildingInfo != null){
@@ -95,6 +96,7 @@ public class DefenseGreekFire : UnitsCommon
 			currentProjectileId = 0;
 		}
 
+		UnitProjectiles[projectileId].transform.position = UnitProjectileStart.transform.position;
 		UnitProjectiles[projectileId].transform.LookAt(target.transform);
 		
 		//Disable smoke
