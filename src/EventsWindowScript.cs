@@ -342,7 +342,7 @@ public class EventsWindowScript : MonoBehaviour {
 		guildWealthText.UpdateNumber(StaticData.MyGuild.wealth, 1f, string.Empty, string.Empty);
 		guildWorkersText.UpdateNumber(StaticData.MyGuild.workers, 1f, string.Empty, string.Empty);
 		guildGemsText.UpdateNumber(StaticData.MyGuild.gems, 1f, string.Empty, string.Empty);
-		activeEventTimer = StaticData.MyGuild.currentEventEndTime - ServerTime.GetTime();
+		activeEventTimer = StaticData.MyGuild.ActiveEvent != 0 ? StaticData.MyGuild.currentEventEndTime - ServerTime.GetTime() : -1;
 	}
 
 	/// <summary>
