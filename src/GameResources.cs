@@ -30,6 +30,7 @@ public class GameResources
 		if (Gems > 0) count++;
 		if (FreeRitual > 0) count++;
 		if (RandomGood > 0) count++;
+		if (RandomBlueprint > 0) count++;
 		if (DiscoveryPoints > 0) count++;
 		if (Goods != null) count += Goods.Count;
 		if (Blueprints != null) count += Blueprints.Count;
