@@ -109,6 +109,11 @@ public class GuiManager : MonoBehaviour {
     // Update is called once per frame
     private void Update() {
 
+        if (Header == null && Footer == null) {
+            isMovingInHeaderFooter = false;
+            isMovingOutHeaderFooter = false;
+        }
+
         // Header and footer move separately, the footer 1.3 times faster per frame. Whichever
         // arrives first snaps both to their end positions and clears the flag, so the slower one
         // never finishes on its own.
@@ -681,7 +686,7 @@ public class GuiManager : MonoBehaviour {
             StartCoroutine(WaitForTheClouds(sceneName));
         }
         else {
-            SceneManager.LoadSceneAsync("Login");
+            SceneManager.LoadSceneAsync(sceneName);
         }
     }
 
