@@ -640,6 +640,7 @@ public class GuildWindowScript : WindowScript
 		editNameInputField.text = StaticData.MyGuild.name;
 		editDescriptionInputField.text = StaticData.MyGuild.description;
 		editEraSmallImage.sprite = EraImages.GetSmallAge (StaticData.MyGuild.newMemberAgeRequirement);
+		editGuildEraChoosed = StaticData.MyGuild.newMemberAgeRequirement;
 		superUserRankingText.text = "  " + StaticData.NumberFormat (StaticData.MyGuild.guildRanking, true);
 		saveGuildButton.interactable = false;
 		GuiManager.gui.SetToGrayscale (saveGuildButton.gameObject, true);
@@ -827,12 +828,16 @@ public class GuildWindowScript : WindowScript
 	/// </summary>
 	void CreateGuildCallback (string response)
 	{
+		Dictionary<string,object> jsonData = MiniJSON.Json.Deserialize (response) as Dictionary<string, object>;
+		if (jsonData.ContainsKey ("error")) {
+			GuiManager.gui.ShowErrorDialogWindow (jsonData ["error"].ToString (), null, "error_ok");
+			return;
+		}
 		if (createGuildScreen.activeSelf) {
 			GuiManager.gui.ShowFadeOutText (Translations.Translate ("guild_create_success"), 2, 2, Screen.height / 2.2f);
 		} else {
 			GuiManager.gui.ShowFadeOutText (Translations.Translate ("guild_update_success"), 2, 2, Screen.height / 2.2f);
 		}
-		Dictionary<string,object> jsonData = MiniJSON.Json.Deserialize (response) as Dictionary<string, object>;
 		StaticData.MyGuild = StaticData.parseGuildData (jsonData);
 		StaticData.ParseJsonData (jsonData, false);
 		HeaderManager.instance.Populate (true);

@@ -53,6 +53,20 @@ public class KingdomJobTests
         }
     }
 
+    [Fact]
+    public void KingdomNameTheServerRefusesShowsItsErrorAndKeepsTheKingdom()
+    {
+        using (GameRun run = GameRun.Start(("guilds/create.json", "{\"error\":\"This name is taken.\"}")))
+        {
+            run.Run(Window, "wait", "call GuildWindowScript.GoToCreateGuild");
+            run.SetFields("GuildWindowScript", ("inputFieldCreateGuildName", "Stone Crows"), ("inputFieldCreateGuildDescription", "Ours."));
+            string screen = run.Run("call GuildWindowScript.OnCreateGuildClicked false", "wait", "show");
+            Assert.Contains("dialog: ErrorDialog: This name is taken.", screen);
+            Assert.DoesNotContain("Kingdom created", screen);
+            Assert.Equal(21, StaticData.MyGuild.id);
+        }
+    }
+
     [Theory]
     [InlineData("", "", "Please enter a name.")]
     [InlineData("Wolf", "Ours.", "The name must have at least 5 characters.")]
