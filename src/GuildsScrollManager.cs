@@ -20,6 +20,8 @@ public class GuildsScrollManager : MonoBehaviour, ICustomEnhancedScrollerDelegat
 	public List<Guild> guilds = new List<Guild>();
 	
 	private float prefabSize;
+	private int pendingCount = -1;
+	private int pendingPage = -1;
 
 
 	void Start ()
@@ -60,8 +62,10 @@ public class GuildsScrollManager : MonoBehaviour, ICustomEnhancedScrollerDelegat
 		// When the last loaded guild is drawn and more pages remain, the page counter advances
 		// before the loader is invoked, so the loader sees the page to fetch. Guilds.Count grows
 		// after the load, so this fires once per page reached.
-		if(currentPage < totalPages && dataIndex ==  guilds.Count-1){
+		if(currentPage < totalPages && dataIndex ==  guilds.Count-1 && !(guilds.Count == pendingCount && currentPage == pendingPage)){
 			currentPage++;
+			pendingCount = guilds.Count;
+			pendingPage = currentPage;
 			loadNextPageAction?.Invoke();
 		}
 
