@@ -404,7 +404,7 @@ public class HeaderManager : MonoBehaviour
         // The bar is restored only if the population view is showing, unless force is set.
         if (topPopulation.activeSelf || force)
         {
-            SocialMenu.SetActive(StaticData.PlayerPlayedQuests.Contains(33));
+            SocialMenu.SetActive(StaticData.PlayerPlayedQuests.Contains(33) || StaticData.PlayerPlayedQuests.Contains(54));
             topRanking.SetActive(StaticData.PlayerPlayedQuests.Contains(59));
             topCulture.SetActive(true);
             topWealth.SetActive(true);
