@@ -54,10 +54,11 @@ public class Hunter : UnitsCommon
 		if (Side == newSide && !forceChange)
 			return;
 
+		float remainingDegrees = RotateTheUnits ? RotateDegrees - RotateCurrentDegrees : 0f;
 		RotateDegrees = 0f;
 
-		// Turns are quarter or half turns between the four sides; an unlisted pair leaves
-		// RotateDegrees at 0 and only Side changes.
+		// Turns are quarter or half turns between the four sides, added to the rest of a turn still
+		// running; an unlisted pair leaves only that rest.
 		switch (Side)
 		{
 			case UnitSide.BackLeft:
@@ -121,6 +122,8 @@ public class Hunter : UnitsCommon
 			break;
 		}
 
+		RotateDegrees += remainingDegrees;
+		RotateCurrentDegrees = 0f;
 		if (RotateDegrees != 0f)
 		{
 			if (withAnimation)
@@ -130,8 +133,8 @@ public class Hunter : UnitsCommon
 			}
 			else
 			{
-				// Without animation the plate jumps the whole angle now, and any turn still in
-				// progress is cancelled, not finished.
+				// Without animation the plate jumps the whole angle now, the rest of a running turn
+				// included.
 				RotatingPlate.Rotate(Vector3.up, RotateDegrees);
 				RotateTheUnits = false;
 			}
@@ -169,6 +172,8 @@ public class Hunter : UnitsCommon
 	{
 		// Slots below DeadUnits are the dead ones, so only living slots are picked; the pick may
 		// still be a detached, null slot and give null.
+		if (DeadUnits >= TotalUnits)
+			return null;
 		int UnId = Random.Range(DeadUnits, TotalUnits);
 		if (UnitAnimator[UnId] != null)
 			return UnitAnimator[UnId].gameObject;
@@ -381,7 +386,7 @@ public class Hunter : UnitsCommon
 
 		// The rider may have been detached and nulled during the wait, in which case no projectile
 		// is shown.
-		if (UnitAnimator[UnitId] != null) {
+		if (UnitAnimator[UnitId] != null && target != null) {
 			UnitProjectiles[projectileId].SetActive(true);
 			
 			Vector3 projStart = UnitAnimator[UnitId].transform.position;
