@@ -208,8 +208,12 @@ public class Login : MonoBehaviour {
         if (!dict.ContainsKey("error")) {
             string id = dict["id"].ToString();
             string name = dict["first_name"].ToString();
-            string email = dict["email"].ToString();
+            string email = dict.ContainsKey("email") && dict["email"] != null ? dict["email"].ToString() : string.Empty;
             LogWithFacebook(id, name, email);
+        } else {
+            GuiManager.gui.ShowErrorDialogWindow(Translations.Translate("login_facebookInit_failed"));
+            mainView.SetActive(true);
+            loadingScreen.SetActive(false);
         }
     }
 
