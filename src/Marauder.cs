@@ -54,6 +54,7 @@ public class Marauder : UnitsCommon
 		if (Side == newSide && !forceChange)
 			return;
 
+		float remainingDegrees = RotateTheUnits ? RotateDegrees - RotateCurrentDegrees : 0f;
 		RotateDegrees = 0f;
 
 		switch (Side)
@@ -119,6 +120,8 @@ public class Marauder : UnitsCommon
 			break;
 		}
 
+		RotateDegrees += remainingDegrees;
+		RotateCurrentDegrees = 0f;
 		if (RotateDegrees != 0f)
 		{
 			if (withAnimation)
@@ -164,7 +167,7 @@ public class Marauder : UnitsCommon
 	public override GameObject GiveMeTarget()
 	{
 		int UnId = Random.Range(DeadUnits, TotalUnits);
-		if (UnitAnimator[UnId] != null)
+		if (UnId < TotalUnits && UnitAnimator[UnId] != null)
 			return UnitAnimator[UnId].gameObject;
 
 		return null;
@@ -345,6 +348,8 @@ public class Marauder : UnitsCommon
 		// The hit point is fixed before the wind-up; buildings give a random point on themselves
 		// instead of their origin.
 		GameObject target = CurrentTarget.GiveMeTarget();
+		if (target == null)
+			yield break;
 		Vector3 targetPosition = target.transform.position;
 		BuildingInBattle buildingInfo = target.GetComponent<BuildingInBattle>();
 		if (buildingInfo != null)
