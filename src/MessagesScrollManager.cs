@@ -39,6 +39,8 @@ public class MessagesScrollManager : MonoBehaviour, ICustomEnhancedScrollerDeleg
 
     private ScrollRect scrollRect;
     private float cellSize;
+    private int pageRequestedAtCount = -1;
+    private int requestedPage;
 
     /// <summary>
     /// A ScrollRect must sit on the same GameObject, or OnScrollValueChange fails.
@@ -101,8 +103,11 @@ public class MessagesScrollManager : MonoBehaviour, ICustomEnhancedScrollerDeleg
             // Fires only when the last loaded conversation is built. currentPage is raised before
             // the callback so the handler sees the page to fetch, and stops once it reaches
             // totalPages.
-            if (currentPage < totalPages && dataIndex == conversations.Count - 1) {
+            if (currentPage < totalPages && dataIndex == conversations.Count - 1
+                && !(conversations.Count == pageRequestedAtCount && currentPage == requestedPage)) {
                 currentPage++;
+                requestedPage = currentPage;
+                pageRequestedAtCount = conversations.Count;
                 if (loadNextPageAction != null) {
                     loadNextPageAction();
                 }
