@@ -22,7 +22,7 @@ public class OffenseModeWindow : WindowScript {
 
     public void PlaceUnit(int UnitId)
     {
-        Village.instance.NewOffenseUnitPlace(175, OffenseSide.Left);
+        Village.instance.NewOffenseUnitPlace(UnitId, Side);
     }
 
     public void OnHomeClick () {
