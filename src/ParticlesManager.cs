@@ -24,12 +24,19 @@ public class ParticlesManager : MonoBehaviour {
 	private float	nextBurstTimeLeft;
 	private int		emitPerBurst;
 	private float	burstsInteral = 0.1f;
+	private Material materialInstance;
 	
 	void Start()
 	{
 		// The object's lifetime is the emission duration plus the particle lifetime, so the last
 		// particles can fade before the object is destroyed.
 		timeAlive = particles.duration + particles.startLifetime;
+	}
+
+	void OnDestroy()
+	{
+		if (materialInstance != null)
+			Destroy(materialInstance);
 	}
 
 	public void Burst ()
@@ -60,20 +67,22 @@ public class ParticlesManager : MonoBehaviour {
 	/// </summary>
 	private void SetImageToMaterial ()
 	{
-		particleMaterial.mainTexture = materialImage.texture;
-		particleRenderer.material = particleMaterial;
+		if (materialInstance == null)
+			materialInstance = new Material(particleMaterial);
+		materialInstance.mainTexture = materialImage.texture;
+		particleRenderer.material = materialInstance;
 		
 		Vector2 pos = materialImage.rect.position;
 		// For example, a sprite at (256,0) sized 128x128 in a 1024x1024 texture gives offset
 		// (0.25,0) and scale (0.125,0.125).
 		float offsetX = pos.x / materialImage.texture.width;
 		float offsetY = pos.y / materialImage.texture.height;
-		particleMaterial.SetTextureOffset("_MainTex", new Vector2 (offsetX, offsetY));
+		materialInstance.SetTextureOffset("_MainTex", new Vector2 (offsetX, offsetY));
 		
 		Vector2 size = materialImage.rect.size;
 		float scaleX = size.x / materialImage.texture.width;
 		float scaleY = size.y / materialImage.texture.height;
-		particleMaterial.SetTextureScale("_MainTex", new Vector2 (scaleX, scaleY));
+		materialInstance.SetTextureScale("_MainTex", new Vector2 (scaleX, scaleY));
 	}
 
 	void Update ()

@@ -56,6 +56,9 @@ namespace UnityEngine
         public Texture mainTexture;
         readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
+        public Material() { }
+        public Material(Material source) { name = source.name; mainTexture = source.mainTexture; properties = new Dictionary<string, object>(source.properties); }
+
         public float GetFloat(string name) { object v; return properties.TryGetValue(name, out v) ? (float)v : 0f; }
         public void SetVector(string name, Vector4 value) { properties[name] = value; }
         public Vector4 GetVector(string name) { object v; return properties.TryGetValue(name, out v) ? (Vector4)v : Vector4.zero; }
