@@ -232,7 +232,7 @@ public class QuestSystem : MonoBehaviour {
 		questCanvas.SetActive(false);
 		event_id = 0;
 		event_time = 0f;
-		status = 1;
+		status = MoveEvents == null ? 0 : 1;
 	}
 
 	void Update() {
