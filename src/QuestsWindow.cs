@@ -464,9 +464,9 @@ public class QuestsWindow : WindowScript
                 TopBtnHolder.SetActive(true);
             }
 
-            // The bar shows the share of time used up. For example, 3600 seconds total with 900
-            // left gives 0.75.
-            imgTimer.fillAmount = 1f - Mathf.Clamp01(CountDown / TotalTime);
+            // The bar shows the share of time left. For example, 3600 seconds total with 900
+            // left gives 0.25.
+            imgTimer.fillAmount = Mathf.Clamp01(CountDown / TotalTime);
             txtTimer.text = StaticData.SecToTime((int)Mathf.Round(CountDown));
         }
         else
@@ -1464,6 +1464,7 @@ public class QuestsWindow : WindowScript
         }
         else if (SelectedQuestId == 1)
         {
+            StopCoroutine(dailyQuestsCoroutine);
             GuiManager.gui.ShowFadeOutText(Translations.Translate("daily_quests_claim"), 2.5f, 2f, UnityEngine.Screen.height / 3.5f);
             RitualsWindow.ritualType = 3;
             GuiManager.gui.OpenRitualsWindow();
