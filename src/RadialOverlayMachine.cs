@@ -33,7 +33,10 @@ public class RadialOverlayMachine : MonoBehaviour
     {
         if (gameObject.activeSelf)
         {
-            AnimationControler.SetBool("Visible", false);
+            if (gameObject.activeInHierarchy)
+                AnimationControler.SetBool("Visible", false);
+            else
+                AnimationHideDone();
         }
     }
 
