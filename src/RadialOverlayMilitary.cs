@@ -105,7 +105,11 @@ public class RadialOverlayMilitary : MonoBehaviour {
 				}
 
 				if (iconRes2[i] != null) {
-					iconRes2[i].gameObject.SetActive(true);
+					iconRes2[i].gameObject.SetActive(false);
+				}
+
+				if (txtAmount2[i] != null) {
+					txtAmount2[i].text = "";
 				}
 
 				// A gem price takes the whole slot: only the first line is filled, blue when
@@ -147,6 +151,7 @@ public class RadialOverlayMilitary : MonoBehaviour {
 						} else {
 							txtAmount2[i].text = StaticData.NumberFormat(package.price.Workers, false);
 							iconRes2[i].sprite = StaticData.getIcon("workers");
+							iconRes2[i].gameObject.SetActive(true);
 							if (StaticData.MyCastle.workers < package.price.Workers) {
 								txtAmount2[i].color = ParentInstance.RedText;
 							}
@@ -165,6 +170,7 @@ public class RadialOverlayMilitary : MonoBehaviour {
 							} else {
 								txtAmount2[i].text = StaticData.NumberFormat(package.price.Goods[gid], false);
 								iconRes2[i].sprite = StaticData.getIcon(StaticData.AllGoods[gid].name);
+								iconRes2[i].gameObject.SetActive(true);
 								if (!StaticData.MyGoods.ContainsKey(gid) || StaticData.MyGoods[gid] < package.price.Goods[gid]) {
 									txtAmount2[i].color = ParentInstance.RedText;
 								}
