@@ -150,9 +150,8 @@ public class RankingScrollManager : MonoBehaviour, ICustomEnhancedScrollerDelega
 
     private void GetNextPage(int dataIndex)
     {
-        // The last-cell test counts rankingItems even for guilds, so guild paging also depends on
-        // the size of the player list.
-        if ((dataIndex == rankingItems.Count - 1) && (currentPage < totalPages))
+        // The last-cell test counts the list that is currently shown, players or guilds.
+        if ((dataIndex == (isNormalRanking ? rankingItems.Count : guilds.Count) - 1) && (currentPage < totalPages))
         {
             int totalCurrentPages = loadedPages.Length;
 
