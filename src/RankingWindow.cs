@@ -910,6 +910,7 @@ public class RankingWindow : WindowScript
             
             Dictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add("page", page.ToString());
+            parameters.Add("local", isLocal.ToString().ToLower());
             if (currentCategory == 0)
             {
                 ApiService.instance.Call("players_ranking/overall_ranking.json", parameters, OnRankingReceived);
