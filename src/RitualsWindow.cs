@@ -44,12 +44,13 @@ public class RitualsWindow : WindowScript
 
 	public override void PopulateWindow ()
 	{
-		// Type 1 copies only the buyId of the clicked campaign sub-region. Type 2 reuses the
+		// Type 1 copies the buyId and RegionId of the clicked campaign sub-region. Type 2 reuses the
 		// attack sub-region. Type 3 is the daily free roll and uses no sub-region.
 		if (ritualType ==  1)
 		{
 			clickedSubRegion = new TransferCampaignSubRegion();
 			clickedSubRegion.buyId = Campaign.instance.clickedSubRegion.buyId;
+			clickedSubRegion.RegionId = Campaign.instance.clickedSubRegion.RegionId;
 		}
 		else if (ritualType ==  2)
 		{
