@@ -89,9 +89,8 @@ public class ScrollerContentManager : CustomScrollerOptimization
         yield return null;
 
         int number = endIndex - startIndex;
-        // The end index is clamped to totalCount only when the requested span alone is longer than
-        // totalCount.
-        if (number > totalCount)
+        // The end index is clamped to totalCount when it lies beyond totalCount.
+        if (endIndex > totalCount)
         {
             number = totalCount - startIndex;
             endIndex = totalCount;
@@ -303,9 +302,9 @@ public class ScrollerContentManager : CustomScrollerOptimization
         OnScrollValueChange();
         if (horizontalScroller)
         {
-            // A normalized position below 0 means the list was dragged past its end. Clearing
-            // enabled makes this fire once until the next populate.
-            if (uiScoll.horizontalNormalizedPosition < 0 && enabled && currentPage < totalPages)
+            // A horizontal normalized position above 1 means the list was dragged past its end.
+            // Clearing enabled makes this fire once until the next populate.
+            if (uiScoll.horizontalNormalizedPosition > 1 && enabled && currentPage < totalPages)
             {
                 enabled = false;
                 LoadNextPage();
