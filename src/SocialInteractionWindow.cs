@@ -119,8 +119,8 @@ public class SocialInteractionWindow : WindowScript {
 			GuiManager.gui.RemoveGrayscale(btnBadAct.gameObject, true);
 		}
 		
-		// A shield hides the attack button entirely; FixedUpdate shows it again when
-		// shieldTimeLeft ticks to zero.
+		// A shield hides the attack button entirely; FixedUpdate shows it again, if the target
+		// may be attacked, when shieldTimeLeft ticks to zero.
 		if (Village.instance.lockedUntil > ServerTime.GetTime()) {
 			shieldTimeLeft = Village.instance.lockedUntil - ServerTime.GetTime();
 			shieldImage.SetActive(true);
@@ -196,8 +196,9 @@ public class SocialInteractionWindow : WindowScript {
 			}
 			if (shieldTimeLeft == 0) {
 				shieldImage.SetActive(false);
-				btnBadAct.enabled = true;
-				btnBadAct.GetComponent<Image>().enabled = true;
+				bool attackAllowed = !((StaticData.MyGuild != null && Village.instance.neighborInfo.guildId == StaticData.MyGuild.id) || !Village.instance.canIAttack);
+				btnBadAct.enabled = attackAllowed;
+				btnBadAct.GetComponent<Image>().enabled = attackAllowed;
 			}
 		}
 	}

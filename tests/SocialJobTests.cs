@@ -39,6 +39,20 @@ public class SocialJobTests
     }
 
     [Fact]
+    public void ShieldRunningOutLeavesTheAttackHiddenWhereTheNeighbourMayNotBeAttacked()
+    {
+        using (GameRun run = GameRun.Start())
+        {
+            run.Run("call HeaderManager.OnSocialClick", "wait", "call SocialWindowScript.OnCategoryClicked 0", "wait", "call SocialItemScript.OnItemClicked", "wait");
+            // Dagna may not be attacked; her shield runs out ten seconds after the visit.
+            run.Server.SetReply("players/104/visit.json", GameRun.Reply("players/104/visit.json").Replace("1700003600", (ServerTime.GetTime() + 10).ToString()));
+            Assert.Contains("shieldImage/txtShieldTimer: ", run.Run("call SocialInteractionWindow.OnNextPrevPlayerClick -1", "wait", "show SocialInteractionWindow"));
+            Assert.DoesNotContain("txtShieldTimer", run.Run("wait 12", "show SocialInteractionWindow"));
+            Assert.False(UnityEngine.Object.FindObjectOfType<SocialInteractionWindow>().btnBadAct.enabled);
+        }
+    }
+
+    [Fact]
     public void FriendsLeaveOutThePlayerAndOneIsRemoved()
     {
         using (GameRun run = GameRun.Start())
