@@ -120,6 +120,10 @@ public class Swordsman : UnitsCommon
     {
         // Members below DeadUnits are counted as fallen, so only the range DeadUnits..TotalUnits-1
         // is picked; Random.Range with ints excludes the upper bound.
+        if (DeadUnits >= TotalUnits)
+        {
+            return null;
+        }
         int index = Random.Range(DeadUnits, TotalUnits);
         // Detached members are nulled out, so the pick can still land on an empty slot and return
         // null.
@@ -332,7 +336,7 @@ public class Swordsman : UnitsCommon
         // members.
         yield return new WaitForSeconds(throwingTiming / UnitAnimator[unit].speed);
         
-        if (UnitAnimator[unit] != null)
+        if (UnitAnimator[unit] != null && target != null)
         {
             UnitProjectiles[unit].SetActive(true);
 
