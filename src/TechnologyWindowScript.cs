@@ -233,7 +233,7 @@ public class TechnologyWindowScript : WindowScript {
 		float scrollPositionLimit = levelPosition - 
 			Scroller.GetComponent<RectTransform>().rect.width / 2;
 
-		float sliderPosition = (float) (scrollPositionLimit * normalizedPosPerUnit);
+		float sliderPosition = Mathf.Clamp01((float) (scrollPositionLimit * normalizedPosPerUnit));
 		//Wait for the layout to be rebuilt and final position of objects set
 		yield return new WaitForEndOfFrame();
 
@@ -532,13 +532,15 @@ public class TechnologyWindowScript : WindowScript {
 			btnText2.transform.parent.gameObject.SetActive(btn2Active);
 		}
 
-		DiscoveryBarAnimation = StartCoroutine(
+		Coroutine barAnimation = StartCoroutine(
 			PopulateDiscoveryPoints(
 				StaticData.PlayerResearches[ResearchId].discovery_points_spend, 
 				StaticData.PlayerResearches[ResearchId].discovery_points_needed,
 				justUpdate
 			)
 		);
+		// The coroutine hides the skip button when it ends, so a hidden button means it already finished.
+		DiscoveryBarAnimation = btnPopupSkipAnimations.activeSelf ? barAnimation : null;
 
 	}
 
