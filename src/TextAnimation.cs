@@ -34,8 +34,9 @@ public class TextAnimation : MonoBehaviour, IPointerClickHandler
                 // The tagged span appears in one step, up to the > of the next closing tag.
                 if (finalText.Substring(counter, 1) == "<")
                 {
-                    counter = finalText.IndexOf("</", counter);
-                    counter = finalText.IndexOf(">", counter);
+                    int close = finalText.IndexOf("</", counter);
+                    if (close >= 0) close = finalText.IndexOf(">", close);
+                    if (close >= 0) counter = close;
                 }
             }
             counter++;
