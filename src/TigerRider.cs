@@ -58,6 +58,21 @@ public class TigerRider : UnitsCommon
             return;
         }
 
+        // A turn still running is completed at once so the new turn starts from its final heading.
+        if (RotateTheUnits)
+        {
+            RotatingPlate.Rotate(Vector3.up, RotateDegrees - RotateCurrentDegrees);
+            RotateTheUnits = false;
+
+            foreach(Animator anime in UnitAnimator)
+            {
+                if (anime != null)
+                {
+                    anime.SetBool("Walk", (State == UnitState.Walk));
+                }
+            }
+        }
+
         // RotateDegrees stays 0 for any pair of sides not listed, and then no turn happens.
         RotateDegrees = 0f;
 
@@ -185,6 +200,11 @@ public class TigerRider : UnitsCommon
 
     public override GameObject GiveMeTarget()
     {
+        if (DeadUnits >= TotalUnits)
+        {
+            return null;
+        }
+
         int index = Random.Range(DeadUnits, TotalUnits);
         if (UnitAnimator[index] != null)
         {
@@ -432,7 +452,7 @@ public class TigerRider : UnitsCommon
         // animation.
         yield return new WaitForSeconds(throwingTiming / UnitAnimator[unit].speed);
 
-        if (UnitAnimator[unit] != null)
+        if (UnitAnimator[unit] != null && target != null)
         {
             UnitProjectiles[projectileId].SetActive(true);
 
