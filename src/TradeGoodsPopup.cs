@@ -29,6 +29,7 @@ public class TradeGoodsPopup: MonoBehaviour
     
     private Action<int, Sprite> CallbackMethod;
     private List<int> GoodsButtonsId;
+    private Coroutine fillGoodsRoutine;
     
     private bool StartMooving = false;
     private Vector2 destinationCoordinates;
@@ -91,7 +92,8 @@ public class TradeGoodsPopup: MonoBehaviour
         StartMooving = true;
         
         SnapComponent.SetScreen(age_id);
-        StartCoroutine(ShowGoodsFromAgeEnum(age_id));
+        if (fillGoodsRoutine != null) StopCoroutine(fillGoodsRoutine);
+        fillGoodsRoutine = StartCoroutine(ShowGoodsFromAgeEnum(age_id));
     }
 
     public void HidePopup()
@@ -185,7 +187,8 @@ public class TradeGoodsPopup: MonoBehaviour
     /// </summary>
     public void OnScreenSelect(int age_id)
     {
-        StartCoroutine(ShowGoodsFromAgeEnum(age_id));
+        if (fillGoodsRoutine != null) StopCoroutine(fillGoodsRoutine);
+        fillGoodsRoutine = StartCoroutine(ShowGoodsFromAgeEnum(age_id));
     }
 
     /// <summary>
