@@ -246,11 +246,13 @@ public class TradeItemRow : CustomEnhancedScrollerCellView
 	/// </summary>
 	private IEnumerator RemoveTrade()
 	{
+		Vector3 originalScale = transform.localScale;
 		while(transform.localScale.x > 0)
 		{
 			transform.localScale -= new Vector3(removeItemStep, removeItemStep, removeItemStep);
 			yield return new WaitForEndOfFrame();
 		}
+		transform.localScale = originalScale;
         
 		if(isMyOffer)
 		{
