@@ -238,6 +238,7 @@ public class TradeWindowScript : WindowScript
             rightFilterbtnClear.gameObject.SetActive(false);
             rightFilterPlaceholder.SetActive(true);
 
+            ResetOffers();
             GetOffers(1);
 
             // The guild-only toggle is shown only to players in a guild.
