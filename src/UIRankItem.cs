@@ -89,7 +89,14 @@ public class UIRankItem : CustomEnhancedScrollerCellView, IPointerClickHandler
         // Avatars are cached on the window by link, so rows sharing a link download it once.
         if (!rankingWindowScript.avatars.ContainsKey(item.playerAvatarLink))
         {
-            ApiService.instance.DownloadTexture(item.playerAvatarLink, AvatarCallback);
+            string link = item.playerAvatarLink;
+            ApiService.instance.DownloadTexture(link, (avatarTx, error) =>
+            {
+                if (this.item.playerAvatarLink == link)
+                {
+                    AvatarCallback(avatarTx, error);
+                }
+            });
         }
         else
         {
