@@ -216,12 +216,15 @@ public class UniversalScrollerOptimizaion : MonoBehaviour
         }
 
         // Turning the component off stops OnScrollValueChange from hiding items again until it is
-        // re-enabled. Unlike the other methods, this loop does not skip null entries.
+        // re-enabled. Like the other methods, this loop skips null entries.
         enabled = false;
 
         for (int i = 0; i < childRects.Length; i++)
         {
-            childRects[i].gameObject.SetActive(true);
+            if (childRects[i] != null)
+            {
+                childRects[i].gameObject.SetActive(true);
+            }
         }
     }
 }
