@@ -27,7 +27,7 @@ public class VictoryWindow : WindowScript
 
     public override void PopulateWindow()
     {
-        if (claimButton == null || rewardResourceItems == null || goodsIcons == null || goodsToggles == null || clickedSubRegion) {
+        if (claimButton == null || rewardResourceItems == null || goodsIcons == null || goodsToggles == null) {
             return;
         }
 
