@@ -132,8 +132,9 @@ public class VoyageWindow : WindowScript {
         }
 
         CampaignSounds.instance.Play(CampaignSounds.instance.TravelPopupTapTravel);
+        travelButton.interactable = false;
         Campaign.instance.WEB.Call("campaign/observe_region/" + clickedRegion.TravelId + ".json", null, TravelRegionCallback, false);
-        // The button is grayed but stays interactable while the request is pending.
+        // The button is grayed and not interactable while the request is pending.
         GuiManager.gui.SetToGrayscale(travelButton.gameObject,false);
     }
 
@@ -141,6 +142,7 @@ public class VoyageWindow : WindowScript {
     {
         Dictionary<string, object> dict = Json.Deserialize(response) as Dictionary<string, object>;
         if (dict.ContainsKey("error")) {
+            travelButton.interactable = true;
             GuiManager.gui.ShowErrorDialogWindow(dict["error"].ToString(), null, "error_ok");
             Debug.Log("Error on receiving capaign data" + dict["error"].ToString());
             return;
