@@ -161,8 +161,8 @@ public class WondersWindowScript : WindowScript
 		}
 		else
 		{
-			// The check is for "wonder", but the code reads "wonder_stats" below.
-			if (resultInfo.ContainsKey("wonder"))
+			// The check is for "wonder_stats", the same key the code reads below.
+			if (resultInfo.ContainsKey("wonder_stats"))
 			{
 				Dictionary<string, object> stats = resultInfo["wonder_stats"] as Dictionary<string, object>;
 				CurrentPoints = int.Parse(stats["points"].ToString());
