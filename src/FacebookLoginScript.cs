@@ -60,7 +60,7 @@ public class FacebookLoginScript : MonoBehaviour
 
 		fbId = data["id"].ToString();
 		fbFirstName = data["first_name"].ToString();
-		fbEmail = data["email"].ToString();
+		fbEmail = data.ContainsKey("email") && data["email"] != null ? data["email"].ToString() : string.Empty;
 
 		string text = string.Format(Translations.Translate("login_facebook_name_change"), fbFirstName, StaticData.Player.name);
 		GuiManager.gui.ShowConfirmDialogWindow(text, this.ChangePlayerName, this.LogWithFacebook, "confirm_ok", "confirm_cancel");

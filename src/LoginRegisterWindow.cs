@@ -138,7 +138,7 @@ public class LoginRegisterWindow : WindowScript {
         {
             fbId = deserializedObject["id"].ToString();
             fbFirstName = deserializedObject["first_name"].ToString();
-            fbEmail = deserializedObject["email"].ToString();
+            fbEmail = deserializedObject.ContainsKey("email") && deserializedObject["email"] != null ? deserializedObject["email"].ToString() : string.Empty;
 
             string msg = string.Format(Translations.Translate("login_facebook_name_change"), fbFirstName, StaticData.Player.name);
 
