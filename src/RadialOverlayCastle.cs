@@ -35,7 +35,10 @@ public class RadialOverlayCastle : MonoBehaviour
         // An inactive panel is skipped, because its Animator would never fire the close event.
         if (gameObject.activeSelf)
         {
-            AnimationControler.SetBool("Visible", false);
+            if (gameObject.activeInHierarchy)
+                AnimationControler.SetBool("Visible", false);
+            else
+                AnimationHideDone();
         }
     }
 

@@ -112,7 +112,10 @@ public class RadialOverlayGoods : MonoBehaviour
     {
         if (gameObject.activeSelf)
         {
-            AnimationControler.SetBool("Visible", false);
+            if (gameObject.activeInHierarchy)
+                AnimationControler.SetBool("Visible", false);
+            else
+                AnimationHideDone();
         }
     }
 

@@ -50,7 +50,10 @@ public class RadialOverlayUnits : MonoBehaviour {
 	/// </summary>
 	public void Hide() {
 		if (gameObject.activeSelf) {
-			AnimationControler.SetBool("Visible", false);
+			if (gameObject.activeInHierarchy)
+				AnimationControler.SetBool("Visible", false);
+			else
+				AnimationHideDone();
 		} 
 	}
 

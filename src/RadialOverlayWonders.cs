@@ -24,7 +24,10 @@ public class RadialOverlayWonders : MonoBehaviour {
 
 	public void Hide() {
 		if (gameObject.activeSelf) {
-			AnimationControler.SetBool("Visible", false);
+			if (gameObject.activeInHierarchy)
+				AnimationControler.SetBool("Visible", false);
+			else
+				AnimationHideDone();
 		} 
 	}
 
