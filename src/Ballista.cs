@@ -216,7 +216,7 @@ public class Ballista : UnitsCommon {
 		}
 		// 1.4 s release point in the Hit animation, scaled by animator speed.
 		yield return new WaitForSeconds (1.4f / UnitAnimator.speed);
-		if (UnitAnimator != null)
+		if (UnitAnimator != null && target != null)
 		{
 			UnitProjectiles [projectileId].SetActive (true);
 			Vector3		projStart 	= UnitProjectilesStart.transform.position;

@@ -120,7 +120,7 @@ public class Birdie : UnitsCommon {
 		{
 			currentProjectileId = 0;
 		}
-		if (UnitAnimator != null)
+		if (UnitAnimator != null && target != null)
 		{
 			UnitProjectiles [projectileId].SetActive (true);
 			Vector3		projStart 	= UnitAnimator.transform.position;

@@ -185,6 +185,7 @@ public class Catapult : UnitsCommon
 
 	IEnumerator UpdateProjectile(){
 		GameObject target = CurrentTarget.GiveMeTarget();
+		if(target == null) yield break;
 		Vector3 targetPosition = target.transform.position;
 
 		BuildingInBattle buildingInfo = target.GetComponent<BuildingInBattle>();

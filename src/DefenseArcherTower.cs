@@ -72,6 +72,7 @@ public class DefenseArcherTower : UnitsCommon
 
 	IEnumerator UpdateProjectile(){
 		GameObject target = CurrentTarget.GiveMeTarget();
+		if(target == null) yield break;
 
 		int projectileId = currentProjectileId;
 		currentProjectileId++;

@@ -91,7 +91,7 @@ public class FlyingSpiral : UnitsCommon
 		// release frame.
 		yield return new WaitForSeconds(1.4f / UnitAnimator.speed);
 		
-		if(UnitAnimator != null){
+		if(UnitAnimator != null && target != null){
 			UnitProjectiles[projectileId].SetActive(true);
 
 			Vector3 projStart = UnitProjectilesStart.position;

@@ -87,7 +87,7 @@ public class Warbalon : UnitsCommon
 	IEnumerator UpdateProjectile()
 	{
 		var target = CurrentTarget.GiveMeTarget ();
-		if (UnitAnimator != null)
+		if (UnitAnimator != null && target != null)
 		{
 			UnitProjectiles.SetActive(true);
 			Vector3 projStart = UnitProjectilesStartPosition.position;
