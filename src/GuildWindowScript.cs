@@ -520,9 +520,7 @@ public class GuildWindowScript : WindowScript
 				GuiManager.gui.ShowErrorDialogWindow (Translations.Translate ("rankingwindow_search_min_char"), null, "error_ok");
 				return;
 			}
-			// The search key is escaped here. The empty string is still sent, which asks for an
-			// unfiltered list.
-			searchKey = WWW.EscapeURL (searchKey, System.Text.Encoding.UTF8);
+			// The empty string is still sent, which asks for an unfiltered list.
 			Dictionary<string, string> apiData = new Dictionary<string, string> ();
 			apiData.Add ("search", searchKey);
 
@@ -642,6 +640,7 @@ public class GuildWindowScript : WindowScript
 		editNameInputField.text = StaticData.MyGuild.name;
 		editDescriptionInputField.text = StaticData.MyGuild.description;
 		editEraSmallImage.sprite = EraImages.GetSmallAge (StaticData.MyGuild.newMemberAgeRequirement);
+		editGuildEraChoosed = StaticData.MyGuild.newMemberAgeRequirement;
 		superUserRankingText.text = "  " + StaticData.NumberFormat (StaticData.MyGuild.guildRanking, true);
 		saveGuildButton.interactable = false;
 		GuiManager.gui.SetToGrayscale (saveGuildButton.gameObject, true);
@@ -829,12 +828,16 @@ public class GuildWindowScript : WindowScript
 	/// </summary>
 	void CreateGuildCallback (string response)
 	{
+		Dictionary<string,object> jsonData = MiniJSON.Json.Deserialize (response) as Dictionary<string, object>;
+		if (jsonData.ContainsKey ("error")) {
+			GuiManager.gui.ShowErrorDialogWindow (jsonData ["error"].ToString (), null, "error_ok");
+			return;
+		}
 		if (createGuildScreen.activeSelf) {
 			GuiManager.gui.ShowFadeOutText (Translations.Translate ("guild_create_success"), 2, 2, Screen.height / 2.2f);
 		} else {
 			GuiManager.gui.ShowFadeOutText (Translations.Translate ("guild_update_success"), 2, 2, Screen.height / 2.2f);
 		}
-		Dictionary<string,object> jsonData = MiniJSON.Json.Deserialize (response) as Dictionary<string, object>;
 		StaticData.MyGuild = StaticData.parseGuildData (jsonData);
 		StaticData.ParseJsonData (jsonData, false);
 		HeaderManager.instance.Populate (true);

@@ -910,6 +910,7 @@ public class RankingWindow : WindowScript
             
             Dictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add("page", page.ToString());
+            parameters.Add("local", isLocal.ToString().ToLower());
             if (currentCategory == 0)
             {
                 ApiService.instance.Call("players_ranking/overall_ranking.json", parameters, OnRankingReceived);
@@ -948,7 +949,6 @@ public class RankingWindow : WindowScript
             else
             {
                 ResetScroller();
-                text = WWW.EscapeURL(text, Encoding.UTF8);
                 Dictionary<string, string> parameters = new Dictionary<string, string>();
                 parameters.Add("local", isLocal.ToString().ToLower());
                 parameters.Add("username", text);
@@ -1001,7 +1001,6 @@ public class RankingWindow : WindowScript
                 else
                 {
                     ResetScroller();
-                    text = WWW.EscapeURL(text, Encoding.UTF8);
                     RequestGuilds(text);
                 }
             }
