@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 9's V20 wonders, V21 rituals and V22 the time machine, as a player runs them. The wonder 1001 (level 1)
+// The V20 wonders, V21 rituals and V22 the time machine, as a player runs them. The wonder 1001 (level 1)
 // stands at 1202,200; the player holds 3 discovery points, 25 spices, 10 wood, 250 gems.
 public class WonderJobTests
 {
