@@ -861,6 +861,14 @@ public class MessagesWindowScript : WindowScript {
 		if (data.ContainsKey("error"))
 		{
 			Debug.Log("Error on receiving capaign data" + data["error"].ToString());
+			GuiManager.gui.ShowErrorDialogWindow(data["error"].ToString(), null, "error_ok");
+			loadingOverlay.SetActive(false);
+			// An older page that GetPreviousMessagesPage asked for is asked for again on the next scroll.
+			if (isWaiting)
+			{
+				firstLoadedPage++;
+				isWaiting = false;
+			}
 			return;
 		}
 		

@@ -51,6 +51,27 @@ public class MessagesJobTests
     }
 
     [Fact]
+    public void OlderPageTheServerRefusesCanBeAskedForAgain()
+    {
+        string page1 = GameRun.Reply("players/conversations/messages/102/20/1.json").Replace("\"pages\":1", "\"pages\":2");
+        string page2 = "{\"pages\":2,\"messages\":[{\"conversation_id\":501,\"author_id\":102,\"author_name\":\"Berta\",\"body\":\"Still there?\",\"time\":1699999000,\"read\":true}]}";
+        using (GameRun run = GameRun.Start(("players/conversations/messages/102/20/1.json", page1), ("players/conversations/messages/102/20/2.json", page2)))
+        {
+            Open(run, 0);
+            run.Run("call ConvesationItemScript.OnItemClicked", "wait");
+            run.Server.SetReply("players/conversations/messages/102/20/1.json", "{\"error\":\"Try later.\"}");
+            Assert.Contains("dialog: ErrorDialog: Try later.", run.Run("call MessagesWindowScript.GetPreviousMessagesPage", "wait", "show"));
+            MessagesWindowScript messages = UnityEngine.Object.FindObjectOfType<MessagesWindowScript>();
+            Assert.False(messages.loadingOverlay.activeSelf);
+
+            run.Server.SetReply("players/conversations/messages/102/20/1.json", page1);
+            string chat = run.Run("call ErrorDialog.OKClicked", "call MessagesWindowScript.GetPreviousMessagesPage", "wait", "show MessagesWindowScript");
+            Assert.Contains("messageText: Need wood?\n", chat);
+            Assert.Contains("messageText: Still there?\n", chat);
+        }
+    }
+
+    [Fact]
     public void BattleReportsListFilterDeleteAndDeleteAll()
     {
         using (GameRun run = GameRun.Start())
