@@ -312,20 +312,22 @@ public class CustomScrollerOptimization : MonoBehaviour, IBeginDragHandler, IDra
                     float xMin = item.Value.position.x - itemHalfSize.x;
                     float xMax = item.Value.position.x + itemHalfSize.x;
                 
-                    // Horizontal swaps use the scroll rect's vertical velocity, unlike the
-                    // vertical branch, which swaps on position alone.
+                    // Horizontal swaps also check the scroll rect's horizontal velocity, unlike the
+                    // vertical branch, which swaps on position alone. An item leaving on the right
+                    // is replaced from further left in the list; one leaving on the left from
+                    // further right.
                     if (xMin > maxParentPositionX)
                     {
-                        if (uiScoll.velocity.y > 0)
+                        if (uiScoll.velocity.x > 0)
                         {
-                            ReParentPair(item, true);
+                            ReParentPair(item, false);
                         }
                     }
                     else if (xMax < minParentPositionX)
                     {
-                        if (uiScoll.velocity.y < 0)
+                        if (uiScoll.velocity.x < 0)
                         {
-                            ReParentPair(item, false);
+                            ReParentPair(item, true);
                         }
                     }
                 }
